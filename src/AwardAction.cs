@@ -1,0 +1,20 @@
+using UnityEngine;
+
+public class AwardAction : TriggeredAction
+{
+    [SerializeField]
+    private AwardDefinition m_award;
+
+    /// <summary>
+    /// With no award set the action just completes.
+    /// </summary>
+    protected override void OnActivated()
+    {
+        if (m_award != null)
+        {
+            Roost.Singleton_MonoBehaviour<GameManager>.Instance.ApplyAwardAll(m_award, this.Activator);
+        }
+
+        Complete();
+    }
+}

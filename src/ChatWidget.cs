@@ -1,0 +1,15 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty component; its Start and Update do nothing.
+/// </summary>
+public class ChatWidget : MonoBehaviour
+{
+	private void Start ()
+	{
+	}
+
+	private void Update ()
+	{
+	}
+}

@@ -1,0 +1,45 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class PickupGroup : TriggeredAction
+{
+	[SerializeField][Header("Use this script on parent to destructible objects")]
+	private PickupEntry[] m_pickups;
+
+	[Serializable]
+	public class PickupEntry
+	{
+		public Pickup PickupPrefab;
+
+		public ActivatableObject[] ActivatableObjects = new ActivatableObject[0];
+	}
+
+	/// <summary>
+	/// Only the server assigns prefabs, so clients never make their own random choice.
+	/// </summary>
+	private void OnGameStart()
+	{
+		if (!Roost.Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer)
+		{
+			return;
+		}
+		List<EntityPickupSpawner> list = new List<EntityPickupSpawner>(base.GetComponentsInChildren<EntityPickupSpawner>());
+		// Each entry goes to a separate spawner chosen at random; extra entries or extra spawners
+		// stay unused.
+		int num = Mathf.Min(list.Count, m_pickups.Length);
+		for (int i = 0; i < num; i++)
+		{
+			int index = UnityEngine.Random.Range(0, list.Count);
+			list[index].OverridePrefab(m_pickups[i].PickupPrefab, m_pickups[i].ActivatableObjects);
+			// Removing the used spawner keeps two entries from landing on the same spawner.
+			list.RemoveAt(index);
+		}
+		Activate(null);
+	}
+
+	protected override void OnActivated()
+	{
+		Complete();
+	}
+}
