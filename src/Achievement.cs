@@ -24,6 +24,7 @@ public class Achievement : DatabaseScriptableObject
         Character,
         Prestige,
         System,
+        LevelCompletion,
     }
 
 	public Stat RequiredStatType;

@@ -1,8 +1,5 @@
 using UnityEngine;
-using Captain.VFX;
 using Roost;
-using Roost.IO;
-using Roost.Utilities;
 using Debug = Roost.Debug;
 
 

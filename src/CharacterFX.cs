@@ -1,5 +1,4 @@
 using UnityEngine;
-using RoostNetworking;
 using System.Collections;
 using Roost;
 using System.Collections.Generic;

@@ -3,7 +3,9 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 using Roost;
+using Debug = Roost.Debug;
 using ExitGames.Client.Photon;
+using Hashtable = ExitGames.Client.Photon.Hashtable;
 
 
 /// <summary>
@@ -34,7 +36,7 @@ public class ConnectionManager : Singleton_MonoBehaviour<ConnectionManager>
     public enum RoomPrivacy
     {
         Public,
-        InviteOnly,
+        FriendsOnly,
         Private
     }
 
@@ -345,7 +347,7 @@ public class ConnectionManager : Singleton_MonoBehaviour<ConnectionManager>
         Debug.Assert(onConnectionComplete != null);
         StartCoroutine(ConnectToPhotonCloud_Coroutine(version, (result) => 
             { 
-                Debug.Log(string.Format("ConnectionManager.ConnectToPhotonCloud_Coroutine() completed {0}successfully", result ? string.Empty : "un"));
+                UnityEngine.Debug.Log(string.Format("ConnectionManager.ConnectToPhotonCloud_Coroutine() completed {0}successfully", result ? string.Empty : "un"));
                 onConnectionComplete(result); 
             }));
     }
@@ -553,7 +555,7 @@ public class ConnectionManager : Singleton_MonoBehaviour<ConnectionManager>
         NetworkListener.ConnectionEvent onFailedToConnect = (message) => { attemptingToConnect = false; };
         Listener.event_ConnectedToNetwork += onConnected;
         Listener.event_FailedToConnect += onFailedToConnect;
-        Debug.Log(string.Format("ConnectionManager calling PhotonNetwork.ConnectUsingSettings({0})", version));
+        UnityEngine.Debug.Log(string.Format("ConnectionManager calling PhotonNetwork.ConnectUsingSettings({0})", version));
         if (!PhotonNetwork.ConnectUsingSettings(version))
         {
             attemptingToConnect = false;
@@ -594,7 +596,7 @@ public class ConnectionManager : Singleton_MonoBehaviour<ConnectionManager>
 
         string lobbyName = GetDesiredLobbyName();
         string roomName = GetDesiredRoomName();
-        Debug.Log(string.Format("Calling PhotonNetwork.CreateRoom({0})", roomName));
+        UnityEngine.Debug.Log(string.Format("Calling PhotonNetwork.CreateRoom({0})", roomName));
 
         // Only lobby-visible keys can be used as filters by JoinRandomRoom.
         List<string> roomPropertiesInLobby = new List<string>();
@@ -711,11 +713,11 @@ public class ConnectionManager : Singleton_MonoBehaviour<ConnectionManager>
         Listener.event_CreateRoomFailed += onFailedToCreateOrJoin;
         Listener.event_JoinRoomFailed += onFailedToCreateOrJoin;
         
-        Debug.Log(string.Format("Calling PhotonNetwork.JoinRoom({0})", roomName));
+        UnityEngine.Debug.Log(string.Format("Calling PhotonNetwork.JoinRoom({0})", roomName));
 
         //Photon can only join a room after its connection is completely ready
         yield return StartCoroutine(WaitForConnectionReadiness());
-        Debug.Log("connected and ready!");
+        UnityEngine.Debug.Log("connected and ready!");
         if (Connected)
         {
             if (!PhotonNetwork.JoinRoom(roomName))
@@ -757,7 +759,7 @@ public class ConnectionManager : Singleton_MonoBehaviour<ConnectionManager>
         
         if (connectionTimeout.HasElapsed)
         {
-            Debug.LogWarning("ConnectionManager timed out connecting to Photon!");
+            UnityEngine.Debug.LogWarning("ConnectionManager timed out connecting to Photon!");
         }
 
         yield break;

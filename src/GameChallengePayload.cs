@@ -39,7 +39,7 @@ public class GameChallengePayload : GameChallenge
 
     public override void CleanUp()
     {
-        GameData gameData = Game.GameData;
+        GameData gameData = GameManager.Instance.GameData;
         Roost.Debug.Assert(gameData != null);
 
         gameData.ShowPayloadUI = false;
@@ -56,7 +56,7 @@ public class GameChallengePayload : GameChallenge
 
     public override void Update()
     {
-        GameData gameData = Game.GameData;
+        GameData gameData = GameManager.Instance.GameData;
         Roost.Debug.Assert(gameData != null);
         // Holds only while the cart has not reached the last point. Reaching it destroys the cart
         // and completes the challenge.
@@ -120,7 +120,7 @@ public class GameChallengePayload : GameChallenge
                 {
                     Roost.Util.NetworkDestroy(m_payloadCart.gameObject);
                     m_payloadChallengeAction.Complete();
-                    Singleton<GameManager>.Instance.Mode.CompleteGameChallenge();
+                    Roost.Singleton_MonoBehaviour<GameManager>.Instance.Mode.CompleteGameChallenge();
                 }
             }
 
@@ -133,7 +133,7 @@ public class GameChallengePayload : GameChallenge
                 var message = RandomCharacterMessage.GetRandomCharacterMessage(m_payloadChallengeAction.RandomOutOfFuelMessage);
                 if (message != null)
                 {
-                    Game.ShowCharacterMessage(message, false);
+                    GameManager.Instance.ShowCharacterMessage(message, false);
                 }
             }
         }
@@ -207,7 +207,7 @@ public class GameChallengePayload : GameChallenge
 
                             if (playerData != null && m_payloadChallengeAction.PickedUpFuelAward != null)
                             {
-                                Singleton<GameManager>.Instance.ApplyAward(playerData, m_payloadChallengeAction.PickedUpFuelAward, true);
+                                Roost.Singleton_MonoBehaviour<GameManager>.Instance.ApplyAward(playerData, m_payloadChallengeAction.PickedUpFuelAward, true);
                             }
                         } );
                         break;
@@ -248,7 +248,7 @@ public class GameChallengePayload : GameChallenge
     {
         Roost.Debug.Assert(playerIndex >= 0);
         Roost.Debug.Assert(playerIndex < 4);
-        PlayerData playerData = Singleton<GameManager>.Instance.GameData.Players[playerIndex];
+        PlayerData playerData = Roost.Singleton_MonoBehaviour<GameManager>.Instance.GameData.Players[playerIndex];
         Roost.Debug.Assert(playerData != null);
 
         if (playerData != null)
@@ -259,7 +259,7 @@ public class GameChallengePayload : GameChallenge
 
             if (m_payloadChallengeAction.DeliveredFuelAward != null)
             {
-                Singleton<GameManager>.Instance.ApplyAward(playerData, m_payloadChallengeAction.DeliveredFuelAward, true);
+                Roost.Singleton_MonoBehaviour<GameManager>.Instance.ApplyAward(playerData, m_payloadChallengeAction.DeliveredFuelAward, true);
             }
         }
     }
@@ -267,7 +267,7 @@ public class GameChallengePayload : GameChallenge
     private int NumPlayersWithFuel()
     {
         // Counts players holding any fuel, not units of fuel.
-        return Singleton<GameManager>.Instance.GameData.ValidPlayers.Where(player => player.FuelCount > 0).Count();
+        return Roost.Singleton_MonoBehaviour<GameManager>.Instance.GameData.ValidPlayers.Where(player => player.FuelCount > 0).Count();
     }
 
     private readonly PayloadChallengeAction m_payloadChallengeAction;

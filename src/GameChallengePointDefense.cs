@@ -32,7 +32,7 @@ public class GameChallengePointDefense : GameChallengeWaves
             m_pointStatuses[substation] = new PointStatusData(substation, m_pointDefenseChallengeAction.SubstationUnderAttackAlert);
         }
 
-        Singleton<GameManager>.Instance.GameData.ShowObjectiveBarUI = true;
+        Roost.Singleton_MonoBehaviour<GameManager>.Instance.GameData.ShowObjectiveBarUI = true;
     }
 
     public override void CleanUp()
@@ -46,9 +46,9 @@ public class GameChallengePointDefense : GameChallengeWaves
         base.Update();
 
         // Wave state and the objective bar are driven from the server only.
-        Roost.Debug.Assert(Singleton<ConnectionManager>.Instance.IsServer);
+        Roost.Debug.Assert(Roost.Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer);
 
-        GameData gameData = Game.GameData;
+        GameData gameData = GameManager.Instance.GameData;
         Roost.Debug.Assert(gameData != null);
 
         gameData.ObjectiveBarHealth = m_generator.Stats.HealthPercentage;
@@ -65,7 +65,7 @@ public class GameChallengePointDefense : GameChallengeWaves
         {
             if (m_pointDefenseChallengeAction.GeneratorLowHealthMessage != null)
             {
-                Singleton<GameManager>.Instance.ShowCharacterMessage(m_pointDefenseChallengeAction.GeneratorLowHealthMessage);
+                Roost.Singleton_MonoBehaviour<GameManager>.Instance.ShowCharacterMessage(m_pointDefenseChallengeAction.GeneratorLowHealthMessage);
             }
 
             m_generator.event_OnDamageReceived -= OnGeneratorDamaged;
@@ -81,7 +81,7 @@ public class GameChallengePointDefense : GameChallengeWaves
     {
         if (victim.Stats.HealthPercentage < m_pointDefenseChallengeAction.SubstationLowHealthThreshold)
         {
-            Singleton<GameManager>.Instance.ShowCharacterMessage(m_pointDefenseChallengeAction.SubstationLowHealthMessage);
+            Roost.Singleton_MonoBehaviour<GameManager>.Instance.ShowCharacterMessage(m_pointDefenseChallengeAction.SubstationLowHealthMessage);
             // The handler is removed per substation, so each substation warns at most once.
             victim.event_OnDamageReceived -= OnSubstationDamaged;
         }
@@ -92,15 +92,15 @@ public class GameChallengePointDefense : GameChallengeWaves
         // Messages escalate when one substation or none remain.
         int numActiveSubstations = m_substations.Count(substation => !substation.IsDead);
 
-        Singleton<GameManager>.Instance.ShowTitleMessage("变电站被毁", string.Empty);
+        Roost.Singleton_MonoBehaviour<GameManager>.Instance.ShowTitleMessage("变电站被毁", string.Empty);
 
         if (numActiveSubstations == 0)
         {
-            Singleton<GameManager>.Instance.ShowCharacterMessage(m_pointDefenseChallengeAction.AllSubstationsDestroyedMessage);
+            Roost.Singleton_MonoBehaviour<GameManager>.Instance.ShowCharacterMessage(m_pointDefenseChallengeAction.AllSubstationsDestroyedMessage);
         }
         else if (numActiveSubstations == 1)
         {
-            Singleton<GameManager>.Instance.ShowCharacterMessage(m_pointDefenseChallengeAction.OneSubstationLeftMessage);
+            Roost.Singleton_MonoBehaviour<GameManager>.Instance.ShowCharacterMessage(m_pointDefenseChallengeAction.OneSubstationLeftMessage);
         }
     }
 
@@ -119,7 +119,7 @@ public class GameChallengePointDefense : GameChallengeWaves
         // Flawless means generator health at wave end is at least its health at wave start.
         if (m_pointDefenseChallengeAction.Award_FlawlessWave != null && m_generator.Stats.m_stats.curHealth >= m_startWavePointHealth)
         {
-            Singleton<GameManager>.Instance.ApplyAwardAll(m_pointDefenseChallengeAction.Award_FlawlessWave);
+            Roost.Singleton_MonoBehaviour<GameManager>.Instance.ApplyAwardAll(m_pointDefenseChallengeAction.Award_FlawlessWave);
         }
     }
 
@@ -162,7 +162,7 @@ public class GameChallengePointDefense : GameChallengeWaves
             if (Time.time - m_lastDamageAlertTime >= PointDamageAlertIntervalSeconds)
             {
                 m_lastDamageAlertTime = Time.time;
-                Singleton<GameManager>.Instance.ShowTopAlertMessage(m_alertMessage);
+                Roost.Singleton_MonoBehaviour<GameManager>.Instance.ShowTopAlertMessage(m_alertMessage);
             }
         }
 

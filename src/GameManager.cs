@@ -185,7 +185,7 @@ public sealed class GameManager : Singleton_MonoBehaviour<GameManager>
   }
 
 
-  public void ShowCharacterMessage(CharacterMessageDefinition characterMessageDefinition, bool interrupt, int speakingPlayerPhotonID = -1)
+  public void ShowCharacterMessage(CharacterMessageDefinition characterMessageDefinition, bool interrupt = false, int speakingPlayerPhotonID = -1)
   { 
     m_photonView.RPC("ShowCharacterMessage_RPC", PhotonTargets.All, characterMessageDefinition.ID, interrupt, speakingPlayerPhotonID);
   }
@@ -415,7 +415,7 @@ public sealed class GameManager : Singleton_MonoBehaviour<GameManager>
     }
   }
 
-  public void ApplyAwardAll(AwardDefinition awardDefinition, PlayerCharacter primaryRecipient)
+  public void ApplyAwardAll(AwardDefinition awardDefinition, PlayerCharacter primaryRecipient = null)
   {
     Debug.Assert(awardDefinition);
     Debug.Assert(ConnectionManager.Instance.IsServer);

@@ -345,7 +345,7 @@ public class GameMode : ApplicationMode
             return;
 
         PlayerData playerData = playerCharacter.Data;
-        if (abilityData.ComboType == AbilityData.ComboTypes.Melee)
+        if (abilityData.ComboType == PlayerCharacter.ComboType.Melee)
         {
             // A melee combo with no attacks set is ignored, so it does not break the ranged-only
             // stat.

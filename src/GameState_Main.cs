@@ -210,7 +210,7 @@ public class GameState_Main : GameState
 		// Only one title message is shown at a time; a new one replaces the previous widget.
 		if (m_currentTitleMessage != null)
 		{
-			Destroy(m_currentTitleMessage.gameObject);
+			Object.Destroy(m_currentTitleMessage.gameObject);
 			m_currentTitleMessage = null;
 		}
 
@@ -343,13 +343,13 @@ public class GameState_Main : GameState
 		
 		if (m_currentCharacterMessage != null)
 		{
-			Destroy(m_currentCharacterMessage.gameObject);
+			Object.Destroy(m_currentCharacterMessage.gameObject);
 			m_currentCharacterMessage = null;
 		}
 
 		if (m_currentCharacterMessageSubitle != null)
 		{
-			Destroy(m_currentCharacterMessageSubitle.gameObject);
+			Object.Destroy(m_currentCharacterMessageSubitle.gameObject);
 			m_currentCharacterMessageSubitle = null;
 		}
 
@@ -375,7 +375,7 @@ public class GameState_Main : GameState
 		// Only one top alert is shown at a time; a new one replaces the previous widget.
 		if (m_currentTopAlertMessage != null)
 		{
-			Destroy(m_currentTopAlertMessage.gameObject);
+			Object.Destroy(m_currentTopAlertMessage.gameObject);
 			m_currentTopAlertMessage = null;
 		}
 

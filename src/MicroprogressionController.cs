@@ -249,7 +249,7 @@ public class MicroprogressionController
 
 			if( DoesPlayerOwnUpgrade( node.Upgrade ) )
 			{
-				state = selected ? MicroprogressionNode.NodeState.OwnedSelected : MicroprogressionNode.NodeState.Owned;
+				state = selected ? MicroprogressionNode.NodeState.Equipped_On : MicroprogressionNode.NodeState.Equipped_Off;
 			}
 			else if( !DoesPlayerMeetPreclusionRequirements( node.Upgrade ) )
 			{
@@ -257,15 +257,15 @@ public class MicroprogressionController
 			}
 			else if( !DoesPlayerMeetChallengeRequirements( node.Upgrade ) )
 			{
-				state = selected ? MicroprogressionNode.NodeState.ChallengeLockedSelected : MicroprogressionNode.NodeState.ChallengeLocked;
+				state = selected ? MicroprogressionNode.NodeState.ChallengeLocked_On : MicroprogressionNode.NodeState.ChallengeLocked_Off;
 			}
 			else if( !DoesPlayerMeetDependencyRequirements( node.Upgrade ) )
 			{
-				state = selected ? MicroprogressionNode.NodeState.LockedSelected : MicroprogressionNode.NodeState.Locked;
+				state = selected ? MicroprogressionNode.NodeState.Locked_On : MicroprogressionNode.NodeState.Locked_Off;
 			}
 			else
 			{
-				state = selected ? MicroprogressionNode.NodeState.AvailableSelected : MicroprogressionNode.NodeState.Available;
+				state = selected ? MicroprogressionNode.NodeState.Available_On : MicroprogressionNode.NodeState.Available_Off;
 			}
 
 			node.SetNodeState( state );

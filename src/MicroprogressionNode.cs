@@ -1,5 +1,4 @@
 using System;
-using DarkTonic.MasterAudio;
 using Roost;
 using UnityEngine;
 using UnityEngine.UI;

@@ -257,7 +257,7 @@ public class PayloadChallengeAction : GameChallengeAction
    {
       // The challenge is built only on the server, which is also where fuel points accept spawns
       // and pickups.
-      Roost.Debug.Assert(Roost.ConnectionManager.Instance.IsServer);
+      Roost.Debug.Assert(ConnectionManager.Instance.IsServer);
       return new GameChallengePayload(GameManager.Instance.Mode, this);
    }
 }

@@ -1,6 +1,5 @@
 using Roost;
 using UnityEngine;
-using UnityEngine.Networking;
 
 /// <summary>
 /// Empty marker component with no behaviour.

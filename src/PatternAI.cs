@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Roost;
-using Roost.Utilities;
 using UnityEngine;
 using Debug = Roost.Debug;
 

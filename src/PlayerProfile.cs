@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Roost;
-using Roost.Carcosa.Gameplay;
 using System;
 using System.Collections.Generic;
 using System.IO;

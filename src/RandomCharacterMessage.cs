@@ -22,7 +22,7 @@ public class RandomCharacterMessage : ScriptableObject
 	[Range(0.0f, 1.0f)]
 	public float ChanceForNoMessage;
 
-	public static CharacterMessageDefinition GetRandomCharacterMessage(RandomCharacterMessage randomCharacterMessage, PlayableCharacterDefinition characterFilter)
+	public static CharacterMessageDefinition GetRandomCharacterMessage(RandomCharacterMessage randomCharacterMessage, PlayableCharacterDefinition characterFilter = null)
 	{
 		Roost.Debug.Assert(randomCharacterMessage != null);
 

@@ -1,5 +1,6 @@
 using System.Collections;
 using Roost;
+using Debug = Roost.Debug;
 using UnityEngine;
 
 public class Ruby : PlayerCharacter

@@ -3,6 +3,7 @@ using UnityEngine.Audio;
 using System.Collections;
 using System.Collections.Generic;
 using Roost;
+using Debug = Roost.Debug;
 using System.Linq; 
 
 [CreateAssetMenu(menuName="Audio/Sound Effect")]
@@ -51,11 +52,11 @@ public class SoundEffect : DatabaseScriptableObject
     /// Spawns one instance for the effect and one for each reachable secondary, breadth first.
     /// Returns the effect's own instance, or null for a null effect.
     /// </summary>
-    public static AudioSource Create3DAudioInstance(SoundEffect soundEffect, Vector3 position, Transform parent)
+    public static AudioSource Create3DAudioInstance(SoundEffect soundEffect, Vector3 position, Transform parent = null)
     {
         if (soundEffect == null)
         {
-            Debug.LogWarning("Cannot play null SoundEffect!");
+            UnityEngine.Debug.LogWarning("Cannot play null SoundEffect!");
             return null;
         }
 

@@ -1,4 +1,3 @@
-using PlayerVariables;
 using Roost;
 using System.Collections;
 using System.Collections.Generic;

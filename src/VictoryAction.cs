@@ -1,5 +1,4 @@
 using UnityEngine;
-using Roost.GameplayObjects.Stats;
 using Roost;
 using Debug = Roost.Debug;
 

@@ -25,7 +25,7 @@ namespace Roost
 		/// <summary>
 		/// Convenience method for Object.Instantiate with a few checks
 		/// </summary>
-		public static T InstantiatePrefab<T>(T prefab, Vector3 position, Quaternion rotation, Transform parent) where T : Component
+		public static T InstantiatePrefab<T>(T prefab, Vector3 position, Quaternion rotation, Transform parent = null) where T : Component
 		{
 			Debug.Assert(prefab != null);
 
@@ -181,7 +181,7 @@ namespace Roost
 		/// Vector2 is a struct passed by value, so the caller's vector is untouched and only the
 		/// returned copy has the new x.
 		/// </summary>
-		public static Vector2 SetVector2X(Vector2 v, float x)
+		public static Vector2 SetVector2X(this Vector2 v, float x)
 		{
 			v.x = x;
 			return v;
