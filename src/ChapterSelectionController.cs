@@ -45,7 +45,7 @@ public class ChapterSelectionController : PanelController
 		Roost.Debug.Assert( m_chapterInfoWidget != null );
 		m_chapterInfoWidget.ChapterName.gameObject.SetActive( false );
 		m_selectionPanel.TitlePrefaceLabel.text = "选择 A";
-		m_selectionPanel.TitleLabel.text = "角色";
+		m_selectionPanel.TitleLabel.text = "章节";
 
 		// Create chapter selections
 		for( int characterDefinitionIndex = 0; characterDefinitionIndex < m_campaignDefinition.Levels.Length; ++characterDefinitionIndex )

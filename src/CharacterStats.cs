@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Roost;
-using Debug = Roost.Debug;
 
 /// <summary>
 /// Health, regenerating aura (shield) and special meter of one entity, plus damage resolution.

@@ -42,7 +42,8 @@ public class CoroutineKeeper
 	}
 
 	/// <summary>
-	/// Stops every coroutine and destroys the host; the keeper cannot be used afterwards.
+	/// Stops every coroutine and destroys the host at the end of the frame; the keeper cannot be
+	/// used afterwards (a coroutine started later in the same frame stops with the host).
 	/// </summary>
 	public void Release()
 	{
@@ -50,7 +51,6 @@ public class CoroutineKeeper
 		{
 			m_host.StopAllCoroutines();
 			Object.Destroy(m_host.gameObject);
-			m_host = null;
 		}
 	}
 }

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Reflection;
 using InControl;
 using UnityEngine;
@@ -141,7 +140,6 @@ public static class Views
             worldUI.OwnershipIndicator = CreateWorldWidget("OwnershipIndicator", "▼");
             worldUI.WorldSpaceMessagePrefab = NewTransientText("WorldSpaceMessage", 2.0f);
             worldUI.StunnedIndicatorPrefab = new GameObject("StunnedEffect").transform;
-            worldUI.StunnedIndicatorPrefab.gameObject.AddComponent<TransientObject>();
 
             return worldUI;
         }
@@ -471,6 +469,7 @@ public static class Views
         screen.Description = NewText("Description", t);
         screen.Tip = NewText("Tip", t);
         screen.Spinner = NewMessage("Spinner", t, "载入中…");
+        screen.Spinner.SetActive(true);
         return screen;
     }
 
@@ -704,7 +703,7 @@ public static class Views
         TitleMessage message = NewComponent<TitleMessage>("TitleMessage", null);
         message.Title = NewText("Title", message.transform);
         message.Subtitle = NewText("Subtitle", message.transform);
-        message.gameObject.AddComponent<TransientObject>().LifetimeSeconds = 4.0f;
+        GameContent.RemoveAfter(message.gameObject, 4.0f);
         return message;
     }
 
@@ -808,7 +807,7 @@ public static class Views
 
     // World widgets
 
-    static WorldWidget CreateWorldWidget(string name, string text)
+    internal static WorldWidget CreateWorldWidget(string name, string text)
     {
         WorldWidget widget = NewComponent<WorldWidget>(name, null);
         SetField(widget, "m_canvasGroup", widget.gameObject.AddComponent<CanvasGroup>());
@@ -928,7 +927,7 @@ public static class Views
     static Text NewTransientText(string name, float lifetimeSeconds)
     {
         Text text = NewText(name, null);
-        text.gameObject.AddComponent<TransientObject>().LifetimeSeconds = lifetimeSeconds;
+        GameContent.RemoveAfter(text.gameObject, lifetimeSeconds);
         return text;
     }
 

@@ -1,0 +1,363 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Builds the objective tests' levels from the game's own components (LevelData, GameManager, the
+/// TriggeredAction family, encounters and challenges) and registers them under a level's scene
+/// name. Players spawn around (0, 0, 0), or (0, 0, 20) from checkpoint 1, facing +z.
+/// </summary>
+public static class ObjectiveLevels
+{
+    // The level being built: what Add makes goes under it, since OnGameStart is broadcast to the
+    // LevelData's hierarchy.
+    static Transform s_levelRoot;
+
+    static GameplayDatabase Database { get { return ApplicationManager.Instance.GameplayDatabase; } }
+
+    /// <summary>
+    /// Registers a level: the placement data (with a second checkpoint 20 m ahead), the
+    /// GameManager and a floor, then what build adds; scene views get their IDs as in the editor.
+    /// </summary>
+    public static void Register(string sceneName, Action build)
+    {
+        EngineHost.RegisterScene(sceneName, () =>
+        {
+            LevelData levelData = Views.BuildLevelData(sceneName + "LevelData");
+            s_levelRoot = levelData.transform;
+            LevelData.SpawnPoints checkpoint = new LevelData.SpawnPoints();
+            for (int i = 0; i < checkpoint.PlayerSpawnPoints.Length; ++i)
+            {
+                checkpoint.PlayerSpawnPoints[i] = Point("Checkpoint1Spawn" + i, new Vector3(i * 2.0f - 3.0f, 0.0f, 20.0f));
+            }
+            GameContent.SetField(levelData, "m_checkpointSpawnPoints", new[] { levelData.GetCheckpointData(0), checkpoint });
+            Views.BuildGameManager(Views.CreateFXManagerPrefab());
+
+            BoxCollider floor = Add<BoxCollider>("Floor");
+            floor.center = new Vector3(0.0f, -0.5f, 0.0f);
+            floor.size = new Vector3(200.0f, 1.0f, 200.0f);
+
+            build();
+
+            int sceneViewID = 0;
+            foreach (PhotonView view in s_levelRoot.GetComponentsInChildren<PhotonView>(true))
+            {
+                view.viewID = ++sceneViewID;
+            }
+        });
+    }
+
+    /// <summary>
+    /// A level component on its own object; fields are pairs of a field name and its value.
+    /// </summary>
+    public static T Add<T>(string name, params object[] fields) where T : Component
+    {
+        return AddAt<T>(name, Vector3.zero, fields);
+    }
+
+    public static T AddAt<T>(string name, Vector3 position, params object[] fields) where T : Component
+    {
+        T component = Point(name, position).gameObject.AddComponent<T>();
+        for (int i = 0; i < fields.Length; i += 2)
+        {
+            GameContent.SetField(component, (string)fields[i], fields[i + 1]);
+        }
+        return component;
+    }
+
+    /// <summary>
+    /// A LevelLoadedAction that runs the actions one after another from the level's start.
+    /// </summary>
+    public static LevelLoadedAction OnStart(params TriggeredAction[] actions)
+    {
+        LevelLoadedAction start = Add<LevelLoadedAction>("OnStart");
+        Chain(start, actions);
+        return start;
+    }
+
+    /// <summary>
+    /// Links each action to the next; returns the first.
+    /// </summary>
+    public static TriggeredAction Chain(TriggeredAction first, params TriggeredAction[] actions)
+    {
+        TriggeredAction previous = first;
+        foreach (TriggeredAction action in actions)
+        {
+            previous.SetNextAction(action);
+            previous = action;
+        }
+        return first;
+    }
+
+    public static Transform Point(string name, Vector3 position)
+    {
+        Transform point = new GameObject(name).transform;
+        point.SetParent(s_levelRoot, false);
+        point.position = position;
+        return point;
+    }
+
+    public static T Under<T>(T component, Component parent) where T : Component
+    {
+        component.transform.SetParent(parent.transform, true);
+        return component;
+    }
+
+    /// <summary>
+    /// A box trigger volume of the given trigger type, 10 m wide, around position.
+    /// </summary>
+    public static T Volume<T>(string name, Vector3 position, TriggeredAction action) where T : Trigger
+    {
+        BoxCollider box = AddAt<BoxCollider>(name, position);
+        box.size = new Vector3(10.0f, 4.0f, 4.0f);
+        box.isTrigger = true;
+        T trigger = box.gameObject.AddComponent<T>();
+        GameContent.SetField(trigger, "m_action", action);
+        return trigger;
+    }
+
+    public static Spawner Spawner(string enemyID, Vector3 position)
+    {
+        return AddAt<Spawner>(enemyID + "Spawner", position, "m_enemyDefinition", Database.Enemies.Find(enemyID));
+    }
+
+    /// <summary>
+    /// An ad hoc encounter of one group, spawning from a pool of two points 25 m ahead.
+    /// </summary>
+    public static AdHocEncounter AdHoc(string enemyID, int count)
+    {
+        AdHocEncounter encounter = Add<AdHocEncounter>("AdHoc" + enemyID);
+        Transform pool = Under(Point("Pool", Vector3.zero), encounter);
+        Under(Point("PoolPoint0", new Vector3(-2.0f, 0.0f, 25.0f)), pool);
+        Under(Point("PoolPoint1", new Vector3(2.0f, 0.0f, 25.0f)), pool);
+        SubEncounter group = new SubEncounter();
+        group.Data.EnemyDefinition = Database.Enemies.Find(enemyID);
+        group.Data.TotalEnemies = count;
+        group.Data.DelayBetweenSpawns = 0.1f;
+        group.Data.DelayVariation = 0.0f;
+        GameContent.SetField(encounter, "m_spawnPool", pool);
+        GameContent.SetField(encounter, "m_subEncounters", new List<SubEncounter> { group });
+        return encounter;
+    }
+
+    public static AwardDefinition Award(string id)
+    {
+        return Database.AwardDefinitionDatabase.Find(id);
+    }
+
+    public static CharacterMessageDefinition Message(string id)
+    {
+        return Database.CharacterMessages.Find(id);
+    }
+
+    // The levels
+
+    /// <summary>
+    /// Every level of the campaign: victory 1 s after the start, then the next level.
+    /// </summary>
+    public static void QuickVictory()
+    {
+        foreach (LevelDefinition level in Database.CampaignDefinitionDatabase.GetDefault().Levels)
+        {
+            Register(level.SceneName, () => OnStart(Add<VictoryAction>("Victory", "m_delaySeconds", 1.0f), Add<AdvanceLevelAction>("Advance")));
+        }
+    }
+
+    /// <summary>
+    /// A scripted level: objective, title and music at the start; a volume 5 m ahead shows a
+    /// navigation point 20 m ahead (then checkpoint 1); a volume at 30 m starts an encounter of two
+    /// Beowolves, then an award, victory and the next level.
+    /// </summary>
+    public static void Story(string sceneName)
+    {
+        Register(sceneName, () =>
+        {
+            BoxCollider pointVolume = AddAt<BoxCollider>("NavigationPoint", new Vector3(-3.0f, 0.0f, 20.0f));
+            pointVolume.size = new Vector3(4.0f, 4.0f, 4.0f);
+            pointVolume.gameObject.AddComponent<PhotonView>();
+            NavigationPoint point = pointVolume.gameObject.AddComponent<NavigationPoint>();
+            Under(Point("Marker", pointVolume.transform.position), point);
+            NavigationPointSystem navigation = Add<NavigationPointSystem>("Navigation", "m_navigationPoints", new[] { point });
+
+            Encounter encounter = Add<Encounter>("Encounter");
+            Under(Spawner("Beowolf", new Vector3(-2.0f, 0.0f, 40.0f)), encounter);
+            Under(Spawner("Beowolf", new Vector3(2.0f, 0.0f, 40.0f)), encounter);
+            Chain(encounter,
+                Add<AwardAction>("Award", "m_award", Award("Award_Objective")),
+                Add<VictoryAction>("Victory"),
+                Add<AdvanceLevelAction>("Advance", "m_delaySeconds", 1.0f));
+            Volume<SimpleTriggerVolume>("EncounterVolume", new Vector3(0.0f, 0.0f, 30.0f), encounter);
+
+            TriggeredAction navigate = Chain(
+                Add<NavigationPointAction>("Navigate", "m_navigationPointSystem", navigation),
+                Add<CheckpointAction>("Checkpoint", "m_index", 1),
+                Add<SetObjectiveAction>("Objective2", "m_message", "消灭狼群"));
+            Volume<SimpleTriggerVolume>("NavigationVolume", new Vector3(0.0f, 0.0f, 5.0f), navigate);
+
+            OnStart(
+                Add<SetObjectiveAction>("Objective", "m_message", "前往哨站"),
+                Add<TitleMessageAction>("Title", "m_titleMessage", "第一章", "m_subtitleMessage", "森林"),
+                Add<MusicAction>("Music", "m_music", Database.MusicDatabase.Find("Music_Level")));
+        });
+    }
+
+    /// <summary>
+    /// Two waves behind a volume 5 m ahead that needs every player: one Beowolf group from a
+    /// spawn pool, then the Beowolves encounter set; then victory and the next level.
+    /// </summary>
+    public static void Waves(string sceneName)
+    {
+        Register(sceneName, () =>
+        {
+            BeginChallengeAction begin = Add<BeginChallengeAction>("Begin");
+            Volume<AllPlayerTrigger>("WavesVolume", new Vector3(0.0f, 0.0f, 5.0f), begin);
+
+            WaveDefinition first = Add<WaveDefinition>("Wave1");
+            first.Encounters = new EncounterBase[] { AdHoc("Beowolf", 2) };
+            first.OnWaveStarted = Add<TitleMessageAction>("Wave1Title", "m_titleMessage", "第一波", "m_subtitleMessage", string.Empty);
+            WaveDefinition second = Add<WaveDefinition>("Wave2");
+            DynamicEncounter dynamic = AddAt<DynamicEncounter>("Dynamic", new Vector3(0.0f, 0.0f, 25.0f));
+            dynamic.PrimaryEncounter = Database.EnemyEncounterSetDatabase.Find("Encounter_Beowolves");
+            second.Encounters = new EncounterBase[] { dynamic };
+
+            WaveChallengeAction waves = Add<WaveChallengeAction>("Waves", "m_beginChallengeAction", begin);
+            waves.Waves = new[] { first, second };
+            waves.ShowProgressBar = true;
+            waves.ProgressBarLabel = "防守进度";
+            waves.TimeBetweenWavesSeconds = 2.0f;
+            waves.Award_WaveComplete = Award("Award_WaveComplete");
+            waves.Award_WaveMVP = Award("Award_WaveMVP");
+
+            OnStart(Add<SetObjectiveAction>("Objective", "m_message", "守住营地"), waves, Add<VictoryAction>("Victory"), Add<AdvanceLevelAction>("Advance"));
+        });
+    }
+
+    /// <summary>
+    /// Point defence started by a volume 5 m ahead: a generator 12 m ahead and a substation beside
+    /// it, one wave of two Beowolves; losing the generator is a defeat.
+    /// </summary>
+    public static void PointDefense(string sceneName)
+    {
+        Prop generator = ObjectiveContent.CreateObjectivePropPrefab(ObjectiveContent.GeneratorName, 3000, 5.0f);
+        Prop substation = ObjectiveContent.CreateObjectivePropPrefab(ObjectiveContent.SubstationName, 1500, 5.0f);
+        Register(sceneName, () =>
+        {
+            WaveDefinition wave = Add<WaveDefinition>("Wave");
+            wave.Encounters = new EncounterBase[] { AdHoc("Beowolf", 2) };
+
+            PointDefenseChallengeAction defense = Add<PointDefenseChallengeAction>("Defense");
+            defense.PrimaryPointEntityPrefab = generator;
+            defense.SecondaryPointEntityPrefab = substation;
+            defense.GeneratorSpawnPoint = Point("GeneratorPoint", new Vector3(0.0f, 0.0f, 12.0f));
+            defense.SubstationSpawnPoints = new[] { Point("SubstationPoint", new Vector3(8.0f, 0.0f, 12.0f)) };
+            defense.PointLabel = "发电机";
+            defense.GeneratorLowHealthMessage = Message("Msg_Commander_Objective");
+            defense.SubstationLowHealthMessage = Message("Msg_Commander_Objective");
+            defense.OneSubstationLeftMessage = Message("Msg_Commander_Objective");
+            defense.AllSubstationsDestroyedMessage = Message("Msg_Commander_Objective");
+            defense.GeneratorUnderAttackAlert = Database.AlertMessages.Find("Alert_GeneratorUnderAttack");
+            defense.SubstationUnderAttackAlert = Database.AlertMessages.Find("Alert_SubstationDestroyed");
+            defense.Award_FlawlessWave = Award("Award_FlawlessWave");
+            defense.Waves = new[] { wave };
+            defense.OnDefeat = Add<DefeatAction>("Defeat");
+
+            Volume<SimpleTriggerVolume>("DefenseVolume", new Vector3(0.0f, 0.0f, 5.0f), Chain(
+                Add<SetObjectiveAction>("Objective", "m_message", "保护发电机"), defense, Add<VictoryAction>("Victory"), Add<AdvanceLevelAction>("Advance")));
+        });
+    }
+
+    /// <summary>
+    /// Point offence from the start: two crates 10 m ahead and a Creep spawner 30 m ahead that
+    /// runs until both crates are broken (a gate over their actions stops it).
+    /// </summary>
+    public static void PointOffense(string sceneName)
+    {
+        Register(sceneName, () =>
+        {
+            Prop[] crates = new Prop[2];
+            TriggeredAction[] broken = new TriggeredAction[crates.Length];
+            for (int i = 0; i < crates.Length; ++i)
+            {
+                crates[i] = UnityEngine.Object.Instantiate(EntityViews.Prefabs.Crate, new Vector3(i * 2.0f - 4.0f, 0.0f, 8.0f), Quaternion.identity);
+                crates[i].transform.SetParent(s_levelRoot, true);
+                broken[i] = Add<PassThruAction>("CrateBroken" + i);
+                GameContent.SetField(crates[i], "m_nextAction", broken[i]);
+            }
+
+            ContinuousSpawner spawner = Add<ContinuousSpawner>("ContinuousSpawner",
+                "m_spawner", Spawner("Creep", new Vector3(0.0f, 0.0f, 30.0f)),
+                "m_maxAllowedEntitiesPerPlayer", new[] { 1, 2, 3, 4 },
+                "m_spawnInterval", 2.0f);
+            Chain(Add<GateAction>("AllCratesBroken", "m_actions", broken),
+                Add<SetContinuousSpawnerState>("StopSpawner", "m_continuousSpawners", new[] { spawner }, "m_state", false));
+
+            PointOffenseChallengeAction offense = Add<PointOffenseChallengeAction>("Offense");
+            offense.Props = crates;
+            offense.ContinuousSpawners = new[] { spawner };
+            offense.PropPluralNoun = "箱子";
+
+            OnStart(Add<SetContinuousSpawnerState>("StartSpawner", "m_continuousSpawners", new[] { spawner }), offense, Add<VictoryAction>("Victory"), Add<AdvanceLevelAction>("Advance"));
+        });
+    }
+
+    /// <summary>
+    /// Payload started by a volume 5 m ahead: a cart on a track from 8 m to 28 m ahead, fuel at
+    /// a point beside the start, and a 30 s defeat timer from the first track point.
+    /// </summary>
+    public static void Payload(string sceneName)
+    {
+        PayloadCart cart = ObjectiveContent.CreatePayloadCartPrefab();
+        Register(sceneName, () =>
+        {
+            PayloadFuelPoint fuel = AddAt<PayloadFuelPoint>("FuelPoint", new Vector3(-6.0f, 0.0f, 8.0f));
+            fuel.gameObject.AddComponent<PhotonView>();
+            GameContent.SetField(fuel, "m_fuelObject", Under(Point("Fuel", fuel.transform.position), fuel).gameObject);
+            GameContent.SetField(fuel, "m_activatableObject", ObjectiveContent.CreateActivatableObject("FuelPickup", fuel.transform, "拾取燃料"));
+
+            PayloadTrackPoint[] track = new PayloadTrackPoint[3];
+            for (int i = 0; i < track.Length; ++i)
+            {
+                track[i] = AddAt<PayloadTrackPoint>("TrackPoint" + i, new Vector3(0.0f, 0.0f, 8.0f + i * 10.0f));
+                track[i].FuelSpawnPoints = new[] { fuel };
+                track[i].FuelSpawnInterval = 1.0f;
+            }
+            track[0].StartDefeatTimer = true;
+
+            PayloadChallengeAction payload = Add<PayloadChallengeAction>("Payload");
+            payload.PayloadCartPrefab = cart;
+            payload.TrackPoints = track;
+            payload.ForwardSpeed = 4.0f;
+            payload.TimeLimitSeconds = 30.0f;
+            payload.PickedUpFuelAward = Award("Award_Objective");
+            payload.DeliveredFuelAward = Award("Award_Objective");
+            payload.OnDefeat = Add<DefeatAction>("Defeat");
+
+            Volume<SimpleTriggerVolume>("PayloadVolume", new Vector3(0.0f, 0.0f, 3.0f), Chain(
+                Add<SetObjectiveAction>("Objective", "m_message", "护送货车"), payload, Add<VictoryAction>("Victory"), Add<AdvanceLevelAction>("Advance")));
+        });
+    }
+
+    /// <summary>
+    /// A Deathstalker boss started by a volume 5 m ahead, spawned 20 m ahead, with two taunt
+    /// tiers; then victory and the next level.
+    /// </summary>
+    public static void Boss(string sceneName)
+    {
+        Register(sceneName, () =>
+        {
+            BossChallengeAction boss = Add<BossChallengeAction>("Boss");
+            boss.BossSpawner = Spawner("Deathstalker", new Vector3(0.0f, 0.0f, 20.0f));
+            boss.MovePoints = new[] { Point("MovePoint0", new Vector3(-5.0f, 0.0f, 20.0f)), Point("MovePoint1", new Vector3(5.0f, 0.0f, 20.0f)) };
+            BossChallengeAction.BossTaunt healthy = new BossChallengeAction.BossTaunt();
+            healthy.MinHealthPercentage = 0.5f;
+            healthy.TauntMessageActions = new[] { Add<CharacterMessageAction>("Taunt", "m_messages", new[] { Message("Msg_Commander_Objective") }) };
+            BossChallengeAction.BossTaunt enraged = new BossChallengeAction.BossTaunt();
+            enraged.MinHealthPercentage = 0.0f;
+            enraged.TierChangeTriggeredAction = Add<TitleMessageAction>("Enraged", "m_titleMessage", "首领狂暴了", "m_subtitleMessage", string.Empty);
+            boss.BossTaunts = new[] { healthy, enraged };
+
+            Volume<SimpleTriggerVolume>("BossVolume", new Vector3(0.0f, 0.0f, 5.0f), Chain(
+                Add<SetObjectiveAction>("Objective", "m_message", "击败首领"), boss, Add<VictoryAction>("Victory"), Add<AdvanceLevelAction>("Advance")));
+        });
+    }
+}
