@@ -121,6 +121,7 @@ public class GameChallengePayload : GameChallenge
                     Roost.Util.NetworkDestroy(m_payloadCart.gameObject);
                     m_payloadChallengeAction.Complete();
                     Roost.Singleton_MonoBehaviour<GameManager>.Instance.Mode.CompleteGameChallenge();
+                    return;
                 }
             }
 

@@ -462,7 +462,11 @@ public static class Views
         Transform t = screen.transform;
         screen.BlackBackground = NewImage("BlackBackground", t).transform;
         screen.ImageBackground = NewImage("ImageBackground", t);
-        screen.Logo = NewImage("Logo", t).transform;
+        // The logo's placeholder sprite carries the logo's name, so the printed UI shows it.
+        Image logo = NewImage("Logo", t);
+        logo.sprite = GameContent.CreateBlankSprite();
+        logo.sprite.name = "Logo";
+        screen.Logo = logo.transform;
         screen.Header = NewNode("Header", t);
         screen.TitlePreface = NewText("TitlePreface", screen.Header.transform);
         screen.Title = NewText("Title", screen.Header.transform);
@@ -590,6 +594,19 @@ public static class Views
 
         panel.BackButton = NewButton("Back", t, "返回");
         panel.FirstSelected = panel.ChatButton;
+
+        // The row buttons take the keyboard; their toggles and bars follow them and are left out of
+        // navigation.
+        foreach (Selectable control in panel.GetComponentsInChildren<Selectable>(true))
+        {
+            if (control is Button)
+            {
+                continue;
+            }
+            Navigation navigation = control.navigation;
+            navigation.mode = Navigation.Mode.None;
+            control.navigation = navigation;
+        }
         return panel;
     }
 

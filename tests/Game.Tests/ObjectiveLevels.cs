@@ -150,6 +150,68 @@ public static class ObjectiveLevels
         return Database.CharacterMessages.Find(id);
     }
 
+    // The player
+
+    /// <summary>
+    /// One step of a fight as a player makes it: the movement key towards the nearest living
+    /// enemy or breakable (as the camera sees it) is held, with a light attack once within reach.
+    /// False when none is left.
+    /// </summary>
+    public static bool StrikeNearestEnemy()
+    {
+        PlayerCharacter player = GameManager.Instance.LocalPlayer;
+        BaseEntity enemy = null;
+        foreach (BaseEntity entity in GameManager.Instance.Entities)
+        {
+            if (entity != null && entity.IsAlive && player.IsHostileTowards(entity) && (enemy == null ||
+                Vector3.Distance(entity.transform.position, player.transform.position) < Vector3.Distance(enemy.transform.position, player.transform.position)))
+            {
+                enemy = entity;
+            }
+        }
+        if (enemy == null)
+        {
+            return false;
+        }
+
+        Vector3 toEnemy = enemy.transform.position - player.transform.position;
+        string key = KeyTowards(toEnemy);
+        GameStart.RunCommand("hold " + key, System.IO.TextWriter.Null);
+        GameStart.RunCommand(toEnemy.magnitude > 3.0f ? "wait 0.1" : "press F", System.IO.TextWriter.Null);
+        GameStart.RunCommand("release " + key, System.IO.TextWriter.Null);
+        GameStart.RunCommand("wait 0.2", System.IO.TextWriter.Null);
+        return true;
+    }
+
+    /// <summary>
+    /// Walks the local player, a movement key at a time, until within a metre of position (on the
+    /// ground plane).
+    /// </summary>
+    public static void WalkTo(Vector3 position)
+    {
+        for (int steps = 0; steps < 200; ++steps)
+        {
+            Vector3 toPosition = position - GameManager.Instance.LocalPlayer.transform.position;
+            toPosition.y = 0.0f;
+            if (toPosition.magnitude < 1.0f)
+            {
+                return;
+            }
+            string key = KeyTowards(toPosition);
+            GameStart.RunCommand("hold " + key, System.IO.TextWriter.Null);
+            GameStart.RunCommand("release " + key, System.IO.TextWriter.Null);
+        }
+    }
+
+    // The movement key (as the camera sees it) closest to a world direction.
+    static string KeyTowards(Vector3 direction)
+    {
+        Transform camera = Camera.main.transform;
+        float forward = Vector3.Dot(direction, camera.forward);
+        float right = Vector3.Dot(direction, camera.right);
+        return Mathf.Abs(forward) > Mathf.Abs(right) ? (forward > 0.0f ? "W" : "S") : (right > 0.0f ? "D" : "A");
+    }
+
     // The levels
 
     /// <summary>
@@ -301,8 +363,9 @@ public static class ObjectiveLevels
     }
 
     /// <summary>
-    /// Payload started by a volume 5 m ahead: a cart on a track from 8 m to 28 m ahead, fuel at
-    /// a point beside the start, and a 30 s defeat timer from the first track point.
+    /// Payload started by a volume 3 m ahead: a cart on a track from 8 m to 28 m ahead, fuel at
+    /// a point beside the start, and a 30 s defeat timer from the first track point; victory 2 s
+    /// after delivery.
     /// </summary>
     public static void Payload(string sceneName)
     {
@@ -333,13 +396,14 @@ public static class ObjectiveLevels
             payload.OnDefeat = Add<DefeatAction>("Defeat");
 
             Volume<SimpleTriggerVolume>("PayloadVolume", new Vector3(0.0f, 0.0f, 3.0f), Chain(
-                Add<SetObjectiveAction>("Objective", "m_message", "护送货车"), payload, Add<VictoryAction>("Victory"), Add<AdvanceLevelAction>("Advance")));
+                Add<SetObjectiveAction>("Objective", "m_message", "护送货车"), payload,
+                Add<SetObjectiveAction>("Delivered", "m_message", "货车已送达"), Add<VictoryAction>("Victory", "m_delaySeconds", 2.0f), Add<AdvanceLevelAction>("Advance")));
         });
     }
 
     /// <summary>
-    /// A Deathstalker boss started by a volume 5 m ahead, spawned 20 m ahead, with two taunt
-    /// tiers; then victory and the next level.
+    /// A Deathstalker boss started by a volume 5 m ahead, spawned 20 m ahead, with four move points
+    /// and two taunt tiers; then victory and the next level.
     /// </summary>
     public static void Boss(string sceneName)
     {
@@ -347,7 +411,11 @@ public static class ObjectiveLevels
         {
             BossChallengeAction boss = Add<BossChallengeAction>("Boss");
             boss.BossSpawner = Spawner("Deathstalker", new Vector3(0.0f, 0.0f, 20.0f));
-            boss.MovePoints = new[] { Point("MovePoint0", new Vector3(-5.0f, 0.0f, 20.0f)), Point("MovePoint1", new Vector3(5.0f, 0.0f, 20.0f)) };
+            boss.MovePoints = new Transform[4];
+            for (int i = 0; i < boss.MovePoints.Length; ++i)
+            {
+                boss.MovePoints[i] = Point("MovePoint" + i, new Vector3(i * 4.0f - 6.0f, 0.0f, 20.0f));
+            }
             BossChallengeAction.BossTaunt healthy = new BossChallengeAction.BossTaunt();
             healthy.MinHealthPercentage = 0.5f;
             healthy.TauntMessageActions = new[] { Add<CharacterMessageAction>("Taunt", "m_messages", new[] { Message("Msg_Commander_Objective") }) };

@@ -133,6 +133,11 @@ namespace UnityEngine
                     AppendLine(sb, depth, false, line.TrimEnd('\r'));
                 }
             }
+            else if (go.GetComponent<Image>() != null && go.GetComponent<Image>().sprite != null && go.GetComponent<Image>().sprite.name.Length > 0)
+            {
+                // A named sprite stands for art the player would see (a logo, say).
+                AppendLine(sb, depth, false, "<" + go.GetComponent<Image>().sprite.name + ">");
+            }
             for (int i = 0; i < node.childCount; i++)
             {
                 DescribeNode(sb, node.GetChild(i), depth, selected, skip);
