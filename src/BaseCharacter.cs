@@ -536,14 +536,14 @@ public abstract class BaseCharacter : BaseEntity
   }
 
   /// <summary>
-  /// Hits every hostile entity whose damageable collider overlaps the attack's sphere, once each.
-  /// Returns whether anything was hit.
+  /// Hits every hostile entity whose damageable collider overlaps the attack's sphere, once each
+  /// (a dead character's too, as a death explosion). Returns whether anything was hit.
   /// </summary>
   public bool CheckHit(Attack attack)
   {
     Debug.Assert(attack != null);
     Debug.Assert(attack != null && attack.Collider != null);
-    if (attack == null || attack.Collider == null || IsDead)
+    if (attack == null || attack.Collider == null)
     {
       return false;
     }

@@ -277,18 +277,9 @@ public abstract class PlayerCharacter : BaseCharacter
     m_lastPosition = transform.position;
 
     event_OnHit += (victim, attacker, hitInfo) => { LastTimeHitEnemy = Time.time; };
-  }
 
-  public override void Initialize(EntityDefinition entityDefinition)
-  {
-    base.Initialize(entityDefinition);
-    RefreshUpgrades();
-  }
-
-  protected override void Start()
-  {
-    base.Start();
-
+    // Made at once, since the local player's controller reads them from the frame this character
+    // is spawned.
     WorldUI worldUI = WorldUI.Instance;
     Debug.Assert(worldUI != null);
     if (worldUI != null)
@@ -308,6 +299,12 @@ public abstract class PlayerCharacter : BaseCharacter
     }
     Debug.Assert(m_playerNameplate != null);
     Debug.Assert(m_reviveIndicator != null);
+  }
+
+  public override void Initialize(EntityDefinition entityDefinition)
+  {
+    base.Initialize(entityDefinition);
+    RefreshUpgrades();
   }
 
   protected override void OnDestroy()

@@ -33,7 +33,7 @@ public static class EntityViews
     // The abilities each regular enemy's RWBYAI attacks with, and the range each keeps.
     static readonly Dictionary<string, string[]> s_aiAbilities = new Dictionary<string, string[]>
     {
-        { "Beowolf", new[] { "Flurry", "Swipe" } },
+        { "Beowolf", new[] { "Roar", "RoarAlpha", "Swipe" } },
         { "Creep", new[] { "Flip", "Dig" } },
         { "BombCreep", new[] { "Flip", "Dig" } },
         { "AndroidMelee", new[] { "Jab", "Combo", "Spin" } },
@@ -84,6 +84,7 @@ public static class EntityViews
         public void Build()
         {
             CreateProjectiles();
+            CreateEnemyAbilityChains();
             foreach (string id in GameContent.PlayableCharacterIDs)
             {
                 GameContent.SetEntityPrefab(m_database, id, CreatePlayerCharacter(id));
@@ -130,8 +131,10 @@ public static class EntityViews
                 SphereCollider sphere = root.AddComponent<SphereCollider>();
                 sphere.radius = 0.5f;
                 sphere.isTrigger = true;
+                // Launch forces of a few thousand give it some tens of metres per second.
                 Rigidbody body = root.AddComponent<Rigidbody>();
                 body.useGravity = false;
+                body.mass = 4.0f;
                 Projectile projectile = root.AddComponent<Projectile>();
                 GameContent.SetField(projectile, "m_attack", ability.PrimaryAttack);
                 if (s_homingProjectileAbilities.Contains(abilityID))
@@ -142,6 +145,22 @@ public static class EntityViews
                 ability.PrimaryProjectile = projectile;
                 ability.SecondaryProjectile = projectile;
             }
+        }
+
+        /// <summary>
+        /// The Beowolf's roars are the counterable wind-ups of its attacks: each opens the counter
+        /// window near the end of its telegraph, then its attack follows as a sub ability. The
+        /// Ursa fights guarded: a few hits break its guard before one staggers it.
+        /// </summary>
+        void CreateEnemyAbilityChains()
+        {
+            AbilityData roar = Ability("Beowolf", "Roar");
+            roar.TelegraphAnimation = Clip(roar.ID + "_Telegraph", 1.2f);
+            roar.SubAbilities = new[] { Ability("Beowolf", "Swipe") };
+            AbilityData roarAlpha = Ability("Beowolf", "RoarAlpha");
+            roarAlpha.TelegraphAnimation = Clip(roarAlpha.ID + "_Telegraph", 1.0f);
+            roarAlpha.SubAbilities = new[] { Ability("Beowolf", "Flurry") };
+            m_database.Enemies.Find("Ursa").DefaultHitState = BaseEntity.HitState.Guarded;
         }
 
         // Characters
@@ -309,7 +328,7 @@ public static class EntityViews
             {
                 GameContent.SetField(grimm, "m_recoverAbility", Ability(id, "Recover"));
             }
-            SetEnemyParts(id, grimm, root.transform, height);
+            SetEnemyParts(id, grimm, root.transform, height, radius);
 
             if (s_bosses.Contains(id))
             {
@@ -336,7 +355,7 @@ public static class EntityViews
         /// Class-specific parts: the androids' digitized meshes and bursts, the creeps' and boars'
         /// extra abilities, the mutant's spawn effects and reactions, the deathstalkers' stingers.
         /// </summary>
-        void SetEnemyParts(string id, GrimmCharacter grimm, Transform root, float height)
+        void SetEnemyParts(string id, GrimmCharacter grimm, Transform root, float height, float radius)
         {
             switch (id)
             {
@@ -366,9 +385,9 @@ public static class EntityViews
                     break;
                 case "MiniDeathstalker":
                 case "Deathstalker":
-                    // The stinger is the first hittable collider; the Deathstalker can be hit only
-                    // there, and only while it is stuck after a lunge.
-                    Transform stinger = Point("Stinger", root, new Vector3(0.0f, height, -0.5f));
+                    // The stinger (in front, where a lunge sticks it) is the first hittable collider;
+                    // the Deathstalker can be hit only there, and only while it is stuck.
+                    Transform stinger = Point("Stinger", root, new Vector3(0.0f, height * 0.5f, radius + 1.0f));
                     SphereCollider stingerCollider = stinger.gameObject.AddComponent<SphereCollider>();
                     stingerCollider.radius = 1.0f;
                     stingerCollider.isTrigger = true;
@@ -430,16 +449,33 @@ public static class EntityViews
                 behavior.AttackChains = new[] { chain(1.5f, new[] { "Uppercut", "Frenzy" }), chain(1.5f, new[] { "CrystalSpikes", "ImmuneRoar" }) };
             }
 
-            // Melee links reach a few metres; the ranged ones the whole arena.
+            // Melee links reach a few metres, with a hit shape the boss's size; the ranged ones
+            // reach the whole arena.
             foreach (PatternAI.AbilityChain abilityChain in behavior.AttackChains)
             {
                 foreach (AbilityData ability in abilityChain.Abilities)
                 {
                     bool ranged = ability.CoroutineName == "ShootAcid" || ability.CoroutineName == "CrystalSpikes";
                     ability.TargetingFilters.MaxRange = ranged ? 20.0f : 5.0f;
+                    ability.PrimaryAttack = BossAttack(ability.PrimaryAttack);
                 }
             }
             return new[] { behavior };
+        }
+
+        static Attack BossAttack(Attack attack)
+        {
+            SphereCollider shape = new GameObject("BossAttackShape").AddComponent<SphereCollider>();
+            shape.transform.position = new Vector3(0.0f, 1.0f, 2.0f);
+            shape.radius = 3.0f;
+            shape.isTrigger = true;
+            Attack bossAttack = ScriptableObject.CreateInstance<Attack>();
+            bossAttack.name = "Boss" + attack.name;
+            bossAttack.Collider = shape;
+            bossAttack.HitInfo = attack.HitInfo;
+            bossAttack.CriticalHitInfo = attack.CriticalHitInfo;
+            bossAttack.RangedLayerMask = attack.RangedLayerMask;
+            return bossAttack;
         }
 
         // Pickups and props

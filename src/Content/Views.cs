@@ -365,7 +365,7 @@ public static class Views
         hud.Ability = NewNode("Ability", t);
         hud.AbilityLabel = NewText("Label", hud.Ability.transform);
         hud.AbilityLabelController = NewMessage("Controller", hud.Ability.transform, "Y");
-        hud.AbilityLabelKeyboard = NewMessage("Keyboard", hud.Ability.transform, "Q");
+        hud.AbilityLabelKeyboard = NewMessage("Keyboard", hud.Ability.transform, "F+G");
 
         hud.Hitchain = NewNode("Hitchain", t);
         hud.HitchainBar = NewBar("Bar", hud.Hitchain.transform);

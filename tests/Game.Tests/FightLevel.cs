@@ -113,6 +113,41 @@ public static class FightLevel
     }
 
     /// <summary>
+    /// A pit floor that knocks out whoever falls in (the kill volume attack, again every half
+    /// second while they stay).
+    /// </summary>
+    public static void KillVolume(Vector3 position)
+    {
+        BoxCollider box = Node("KillVolume", position).AddComponent<BoxCollider>();
+        box.size = new Vector3(4.0f, 1.0f, 4.0f);
+        box.isTrigger = true;
+        DamageVolume volume = box.gameObject.AddComponent<DamageVolume>();
+        GameContent.SetField(volume, "m_attack", Database.HitInfo.KillVolumeAttack);
+        GameContent.SetField(volume, "m_attackUntilExit", true);
+        GameContent.SetField(volume, "m_attackCooldown", 0.5f);
+    }
+
+    /// <summary>
+    /// Hosts an online game that a remote friend joins, then into the level as the character.
+    /// The friend's client is played by its messages' effect on the server: loaded, character
+    /// chosen and confirmed; the server then spawns the friend's character, which is returned.
+    /// </summary>
+    public static PlayerCharacter EnterOnlineWithFriend(string characterID, string friendCharacterID)
+    {
+        Click("在线游戏");
+        RunUntil(() => ApplicationManager.Instance.State is GameState_Lobby);
+        PlayerData friend = ApplicationManager.Instance.Data.GetPlayerDataFromPhotonPlayer(PhotonHost.AddRemotePlayer("Friend"));
+        Click("开始游戏");
+        RunUntil(() => ApplicationManager.Instance.State is GameState_LevelIntro);
+        friend.LoadedAndReady = true;
+        friend.CharacterDefinitionID = friendCharacterID;
+        friend.CharacterDefinitionChoiceConfirmed = true;
+        ChooseCharacter(characterID);
+        RunUntil(() => friend.GetPlayerCharacter() != null);
+        return friend.GetPlayerCharacter();
+    }
+
+    /// <summary>
     /// From the main menu into the level offline as the character: the lobby's start, then the
     /// level intro's character choice and start.
     /// </summary>
@@ -122,10 +157,17 @@ public static class FightLevel
         RunUntil(() => ApplicationManager.Instance.State is GameState_Lobby);
         Click("开始游戏");
         RunUntil(() => ApplicationManager.Instance.State is GameState_LevelIntro);
+        ChooseCharacter(characterID);
+    }
+
+    static void ChooseCharacter(string characterID)
+    {
         Click("选择人物");
         Click(characterID.ToUpper());
         Click("开始游戏");
         RunUntil(() => ApplicationManager.Instance.State is GameState_Main);
+        // The camera leaves the intro view and settles behind the player.
+        EngineHost.RunSeconds(1.0f);
     }
 
     static void Click(string label)

@@ -154,16 +154,16 @@ public static class ObjectiveLevels
 
     /// <summary>
     /// One step of a fight as a player makes it: the movement key towards the nearest living
-    /// enemy or breakable (as the camera sees it) is held, with a light attack once within reach.
-    /// False when none is left.
+    /// enemy, or also breakable, (as the camera sees it) is held, with a light attack once within
+    /// reach. False when none is left.
     /// </summary>
-    public static bool StrikeNearestEnemy()
+    public static bool StrikeNearestEnemy(bool breakables)
     {
         PlayerCharacter player = GameManager.Instance.LocalPlayer;
         BaseEntity enemy = null;
         foreach (BaseEntity entity in GameManager.Instance.Entities)
         {
-            if (entity != null && entity.IsAlive && player.IsHostileTowards(entity) && (enemy == null ||
+            if (entity != null && entity.IsAlive && player.IsHostileTowards(entity) && (breakables || entity is GrimmCharacter) && (enemy == null ||
                 Vector3.Distance(entity.transform.position, player.transform.position) < Vector3.Distance(enemy.transform.position, player.transform.position)))
             {
                 enemy = entity;
@@ -226,9 +226,12 @@ public static class ObjectiveLevels
     }
 
     /// <summary>
-    /// A scripted level: objective, title and music at the start; a volume 5 m ahead shows a
-    /// navigation point 20 m ahead (then checkpoint 1); a volume at 30 m starts an encounter of two
-    /// Beowolves, then an award, victory and the next level.
+    /// A scripted level. From the start: an objective and music. A volume 5 m ahead shows a
+    /// navigation point 20 m ahead; reaching it is checkpoint 1 (a retry from there skips the
+    /// volume and sets the second objective). A volume at 30 m starts an encounter of two
+    /// Beowolves (one for one player); once it is won: an award, a barrier switched off, the
+    /// players teleported 50 m ahead, a supply drop there, one of two random titles, victory
+    /// and the next level.
     /// </summary>
     public static void Story(string sceneName)
     {
@@ -241,24 +244,45 @@ public static class ObjectiveLevels
             Under(Point("Marker", pointVolume.transform.position), point);
             NavigationPointSystem navigation = Add<NavigationPointSystem>("Navigation", "m_navigationPoints", new[] { point });
 
+            NetworkedSwitch barrier = AddAt<NetworkedSwitch>("Barrier", new Vector3(0.0f, 0.0f, 45.0f), "m_initialSwitchState", true);
+            barrier.gameObject.AddComponent<PhotonView>();
+            Under(Point("BarrierWall", barrier.transform.position), barrier);
+
+            SupplyDropAction supplyDrop = AddAt<SupplyDropAction>("SupplyDrop", new Vector3(0.0f, 0.0f, 55.0f));
+            PassThruAction pod = Under(Add<PassThruAction>("Pod"), supplyDrop);
+            SupplyDrop crates = Add<SupplyDrop>("Crates", "m_supplyCrate", EntityViews.Prefabs.SupplyCrate, "m_supplyCrateSpecial", EntityViews.Prefabs.SupplyCrateSpecial);
+            Under(AddAt<HighlightParent>("CrateSpot0", new Vector3(-2.0f, 0.0f, 55.0f)), crates);
+            Under(AddAt<HighlightParent>("CrateSpot1", new Vector3(2.0f, 0.0f, 55.0f)), crates);
+            pod.SetNextAction(crates);
+
             Encounter encounter = Add<Encounter>("Encounter");
             Under(Spawner("Beowolf", new Vector3(-2.0f, 0.0f, 40.0f)), encounter);
             Under(Spawner("Beowolf", new Vector3(2.0f, 0.0f, 40.0f)), encounter);
             Chain(encounter,
                 Add<AwardAction>("Award", "m_award", Award("Award_Objective")),
-                Add<VictoryAction>("Victory"),
+                Add<SwitchAction>("OpenBarrier", "m_switches", new[] { barrier }),
+                Add<TeleportPlayersAction>("Teleport", "m_teleportTransforms", new[] { Point("Extraction", new Vector3(0.0f, 0.0f, 50.0f)) }),
+                supplyDrop,
+                Add<RandomAction>("RandomTitle", "m_actionList", new TriggeredAction[]
+                {
+                    Add<TitleMessageAction>("TitleA", "m_titleMessage", "区域已肃清", "m_subtitleMessage", string.Empty),
+                    Add<TitleMessageAction>("TitleB", "m_titleMessage", "区域已肃清", "m_subtitleMessage", "干得好"),
+                }),
+                Add<VictoryAction>("Victory", "m_delaySeconds", 1.0f),
                 Add<AdvanceLevelAction>("Advance", "m_delaySeconds", 1.0f));
             Volume<SimpleTriggerVolume>("EncounterVolume", new Vector3(0.0f, 0.0f, 30.0f), encounter);
 
-            TriggeredAction navigate = Chain(
+            SetObjectiveAction killObjective = Add<SetObjectiveAction>("Objective2", "m_message", "消灭狼群");
+            SimpleTriggerVolume navigationVolume = Volume<SimpleTriggerVolume>("NavigationVolume", new Vector3(0.0f, 0.0f, 5.0f), Chain(
                 Add<NavigationPointAction>("Navigate", "m_navigationPointSystem", navigation),
                 Add<CheckpointAction>("Checkpoint", "m_index", 1),
-                Add<SetObjectiveAction>("Objective2", "m_message", "消灭狼群"));
-            Volume<SimpleTriggerVolume>("NavigationVolume", new Vector3(0.0f, 0.0f, 5.0f), navigate);
+                killObjective));
+            LevelData.SpawnPoints checkpoint = s_levelRoot.GetComponent<LevelData>().GetCheckpointData(1);
+            checkpoint.DisabledObjects = new[] { navigationVolume.gameObject };
+            checkpoint.TriggeredActions = new TriggeredAction[] { killObjective };
 
             OnStart(
                 Add<SetObjectiveAction>("Objective", "m_message", "前往哨站"),
-                Add<TitleMessageAction>("Title", "m_titleMessage", "第一章", "m_subtitleMessage", "森林"),
                 Add<MusicAction>("Music", "m_music", Database.MusicDatabase.Find("Music_Level")));
         });
     }
@@ -402,30 +426,46 @@ public static class ObjectiveLevels
     }
 
     /// <summary>
-    /// A Deathstalker boss started by a volume 5 m ahead, spawned 20 m ahead, with four move points
-    /// and two taunt tiers; then victory and the next level.
+    /// A Mutant Beowolf boss started by a volume 5 m ahead, spawned 20 m ahead, with four move points
+    /// and two taunt tiers (the second from its first wound); a cannon beside the start kills
+    /// every enemy when used. Then victory and the next level.
     /// </summary>
     public static void Boss(string sceneName)
     {
         Register(sceneName, () =>
         {
             BossChallengeAction boss = Add<BossChallengeAction>("Boss");
-            boss.BossSpawner = Spawner("Deathstalker", new Vector3(0.0f, 0.0f, 20.0f));
+            boss.BossSpawner = Spawner("MutantBeowolf", new Vector3(0.0f, 0.0f, 20.0f));
             boss.MovePoints = new Transform[4];
             for (int i = 0; i < boss.MovePoints.Length; ++i)
             {
                 boss.MovePoints[i] = Point("MovePoint" + i, new Vector3(i * 4.0f - 6.0f, 0.0f, 20.0f));
             }
             BossChallengeAction.BossTaunt healthy = new BossChallengeAction.BossTaunt();
-            healthy.MinHealthPercentage = 0.5f;
+            healthy.MinHealthPercentage = 0.99f;
             healthy.TauntMessageActions = new[] { Add<CharacterMessageAction>("Taunt", "m_messages", new[] { Message("Msg_Commander_Objective") }) };
             BossChallengeAction.BossTaunt enraged = new BossChallengeAction.BossTaunt();
             enraged.MinHealthPercentage = 0.0f;
             enraged.TierChangeTriggeredAction = Add<TitleMessageAction>("Enraged", "m_titleMessage", "首领狂暴了", "m_subtitleMessage", string.Empty);
             boss.BossTaunts = new[] { healthy, enraged };
 
+            ActivatableObject cannon = ObjectiveContent.CreateActivatableObject("Cannon", s_levelRoot, "发射");
+            cannon.transform.position = new Vector3(-8.0f, 0.0f, 6.0f);
+            GameContent.SetField(cannon, "m_triggerdAction", Add<KillAllEnemiesAction>("Fire"));
+
             Volume<SimpleTriggerVolume>("BossVolume", new Vector3(0.0f, 0.0f, 5.0f), Chain(
                 Add<SetObjectiveAction>("Objective", "m_message", "击败首领"), boss, Add<VictoryAction>("Victory"), Add<AdvanceLevelAction>("Advance")));
         });
+    }
+
+    /// <summary>
+    /// A volume 5 m ahead gives every player the stat of the collector challenge, and the one who
+    /// entered it the first revive (a platform achievement).
+    /// </summary>
+    public static void Stats(string sceneName)
+    {
+        Register(sceneName, () => Volume<SimpleTriggerVolume>("StatsVolume", new Vector3(0.0f, 0.0f, 5.0f), Chain(
+            Add<StatAction>("Artifacts", "m_stat", Database.StatDatabase.Stat_Collected_Ten_Artifacts),
+            Add<StatAction>("Revive", "m_stat", Database.StatDatabase.Stat_Revives_Total, "m_activatorOnly", true))));
     }
 }
