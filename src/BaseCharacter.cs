@@ -128,7 +128,6 @@ public abstract class BaseCharacter : BaseEntity
   public AbilityData CurrentAbility { get { return m_currentAbility; } }
   public BaseEntity CurrentAbilityTarget { get { return m_currentAbilityTarget; } }
   public bool IsCurrentAbilityUninterruptible { get { return m_currentAbility != null && m_currentAbility.IsUninterruptible; } }
-  public bool IsPushing { get { return m_isPushing; } }
   public float CurrentPushSpeed { get { return m_isPushing ? m_pushSpeed : 0.0f; } }
   #endregion
 

@@ -92,19 +92,6 @@ public static class PhotonHost
         EngineHost.SendToAll("OnPhotonPlayerDisconnected", player);
     }
 
-    // Makes a player of the room (local or remote) master: OnMasterClientSwitched.
-    public static void SetMasterClient(PhotonPlayer player)
-    {
-        Room room = OnlineRoom();
-        if (!room.players.Contains(player))
-        {
-            throw new InvalidOperationException(player + " is not in the room.");
-        }
-
-        room.masterClientId = player.ID;
-        EngineHost.SendToAll("OnMasterClientSwitched", player);
-    }
-
     // Disconnected, not offline, no rooms, views, pending answers, recorded RPCs or failure;
     // registered prefabs stay. EngineHost.Reset calls it (and signs the platform user out).
     public static void Reset()

@@ -178,11 +178,6 @@ public class PhotonStream
 
     public bool isWriting { get; private set; }
 
-    public bool isReading
-    {
-        get { return !isWriting; }
-    }
-
     public int Count
     {
         get { return m_data.Count; }

@@ -7,8 +7,6 @@ namespace UnityEngine
         public static bool isPlaying { get { return true; } }
         public static string persistentDataPath { get { return EngineHost.DataFolder; } }
         public static string version { get; set; } = "1.0";
-        public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
 
         /// <summary>Sets EngineHost.QuitRequested; the host's loop decides when to stop.</summary>
         public static void Quit()

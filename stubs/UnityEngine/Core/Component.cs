@@ -120,11 +120,6 @@ namespace UnityEngine
                 c.Stop();
             }
         }
-
-        public static void print(object message)
-        {
-            Debug.Log(message);
-        }
     }
 
     public class ScriptableObject : Object

@@ -13,11 +13,6 @@ namespace UnityEngine
             }
         }
 
-        public static void LogFormat(string format, params object[] args)
-        {
-            Log(string.Format(format, args));
-        }
-
         public static void LogWarning(object message)
         {
             EngineHost.Log.WriteLine("Warning: " + message);

@@ -138,20 +138,6 @@ namespace UnityEngine
             return new PrefabScopeHandle();
         }
 
-        public static GameObject CreatePrefab(string name, Transform parent = null)
-        {
-            GameObject go;
-            using (PrefabScope())
-            {
-                go = new GameObject(name);
-            }
-            if (parent != null)
-            {
-                go.transform.SetParent(parent, false);
-            }
-            return go;
-        }
-
         // ---- lifecycle ----
 
         static readonly List<Component> s_pendingAwake = new List<Component>();
@@ -627,7 +613,6 @@ namespace UnityEngine
 
         public static void PressKey(KeyCode key) { Input.Press(key); }
         public static void ReleaseKey(KeyCode key) { Input.Release(key); }
-        public static bool IsKeyHeld(KeyCode key) { return Input.IsHeld(key); }
 
         /// <summary>Becomes Input.inputString for the next frame.</summary>
         public static void TypeText(string text) { Input.Type(text); }

@@ -7,19 +7,13 @@ namespace UnityEngine
     {
         static readonly HashSet<KeyCode> s_held = new HashSet<KeyCode>();          // host's keyboard now
         static readonly HashSet<KeyCode> s_pressedSince = new HashSet<KeyCode>();  // pressed since the last latch
-        static readonly HashSet<KeyCode> s_releasedSince = new HashSet<KeyCode>(); // released since the last latch
         static HashSet<KeyCode> s_frameHeld = new HashSet<KeyCode>();
         static HashSet<KeyCode> s_frameDown = new HashSet<KeyCode>();
-        static HashSet<KeyCode> s_frameUp = new HashSet<KeyCode>();
         static string s_pendingText = "";
 
         public static bool GetKey(KeyCode key) { return s_frameHeld.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return s_frameDown.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return s_frameUp.Contains(key); }
-        public static bool anyKey { get { return s_frameHeld.Count > 0; } }
-        public static bool anyKeyDown { get { return s_frameDown.Count > 0; } }
         public static string inputString { get; private set; } = "";
-        public static Vector3 mousePosition { get { return Vector3.zero; } }
 
         internal static void Press(KeyCode key)
         {
@@ -31,13 +25,8 @@ namespace UnityEngine
 
         internal static void Release(KeyCode key)
         {
-            if (s_held.Remove(key))
-            {
-                s_releasedSince.Add(key);
-            }
+            s_held.Remove(key);
         }
-
-        internal static bool IsHeld(KeyCode key) { return s_held.Contains(key); }
 
         internal static void Type(string text)
         {
@@ -50,20 +39,9 @@ namespace UnityEngine
             HashSet<KeyCode> held = new HashSet<KeyCode>(s_held);
             held.UnionWith(s_pressedSince);
             HashSet<KeyCode> down = new HashSet<KeyCode>(s_pressedSince);
-            HashSet<KeyCode> up = new HashSet<KeyCode>(s_releasedSince);
-            up.IntersectWith(s_frameHeld);
-            foreach (KeyCode k in s_frameHeld)
-            {
-                if (!held.Contains(k))
-                {
-                    up.Add(k);
-                }
-            }
             s_frameHeld = held;
             s_frameDown = down;
-            s_frameUp = up;
             s_pressedSince.Clear();
-            s_releasedSince.Clear();
             inputString = s_pendingText;
             s_pendingText = "";
         }
@@ -72,10 +50,8 @@ namespace UnityEngine
         {
             s_held.Clear();
             s_pressedSince.Clear();
-            s_releasedSince.Clear();
             s_frameHeld = new HashSet<KeyCode>();
             s_frameDown = new HashSet<KeyCode>();
-            s_frameUp = new HashSet<KeyCode>();
             s_pendingText = "";
             inputString = "";
         }

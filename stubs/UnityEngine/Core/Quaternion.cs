@@ -288,12 +288,6 @@ namespace UnityEngine
             return new Vector3(v.X, v.Y, v.Z);
         }
 
-        public Vector3 MultiplyVector(Vector3 d)
-        {
-            System.Numerics.Vector3 v = System.Numerics.Vector3.TransformNormal(new System.Numerics.Vector3(d.x, d.y, d.z), m_m);
-            return new Vector3(v.X, v.Y, v.Z);
-        }
-
         /// <summary>The inverse; a singular matrix gives zero.</summary>
         public Matrix4x4 inverse
         {

@@ -16,9 +16,6 @@ namespace UnityEngine
         public static int frameCount { get; internal set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
 
-        /// <summary>Host time since start: the unscaled frame time, not the wall clock.</summary>
-        public static float realtimeSinceStartup { get { return unscaledTime; } }
-
         /// <summary>Scales deltaTime and WaitForSeconds from the next frame on.</summary>
         public static float timeScale
         {

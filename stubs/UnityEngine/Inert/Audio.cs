@@ -48,11 +48,6 @@ namespace UnityEngine
             m_startTime = Time.unscaledTime + delay;
         }
 
-        /// <summary>Fire and forget: does not change isPlaying.</summary>
-        public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
-        {
-        }
-
         public void Stop()
         {
             m_playing = false;

@@ -8,12 +8,8 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         [SerializeField] private float m_FieldOfView = 60f;
-        [SerializeField] private float m_NearClip = 0.3f;
-        [SerializeField] private float m_FarClip = 1000f;
 
         public float fieldOfView { get { return m_FieldOfView; } set { m_FieldOfView = value; } }
-        public float nearClipPlane { get { return m_NearClip; } set { m_NearClip = value; } }
-        public float farClipPlane { get { return m_FarClip; } set { m_FarClip = value; } }
         public float aspect { get { return Screen.height > 0 ? (float)Screen.width / Screen.height : 1f; } }
 
         public static Camera main

@@ -18,11 +18,6 @@ namespace UnityEngine
         /// <summary>Always normalized.</summary>
         public Vector3 direction { get { return m_direction; } set { m_direction = value.normalized; } }
 
-        public Vector3 GetPoint(float distance)
-        {
-            return m_origin + m_direction * distance;
-        }
-
         public override string ToString() { return string.Format("Origin: {0}, Dir: {1}", m_origin, m_direction); }
     }
 

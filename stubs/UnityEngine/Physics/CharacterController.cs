@@ -16,7 +16,6 @@ namespace UnityEngine
         [SerializeField] private float m_Radius = 0.5f;
         [SerializeField] private Vector3 m_Center = Vector3.zero;
 
-        private CollisionFlags m_collisionFlags;
         private Vector3 m_velocity;
 
         public float height { get { return m_Height; } set { m_Height = value; } }
@@ -25,8 +24,6 @@ namespace UnityEngine
 
         /// <summary>Displacement of the last Move divided by that frame's deltaTime.</summary>
         public Vector3 velocity { get { return m_velocity; } }
-        public bool isGrounded { get { return (m_collisionFlags & CollisionFlags.Below) != 0; } }
-        public CollisionFlags collisionFlags { get { return m_collisionFlags; } }
 
         internal override Shape GetShape()
         {
@@ -82,7 +79,7 @@ namespace UnityEngine
                     flags |= axis != 1 ? CollisionFlags.Sides : (sign > 0f ? CollisionFlags.Below : CollisionFlags.Above);
                     if (hits.FindIndex(h => h.collider == c) < 0)
                     {
-                        hits.Add(new ControllerColliderHit(this, c, other.ClosestPoint(mine.center), normal, motion));
+                        hits.Add(new ControllerColliderHit(this, c, other.ClosestPoint(mine.center), normal));
                     }
                 }
                 if (!pushed)
@@ -91,7 +88,6 @@ namespace UnityEngine
                 }
             }
 
-            m_collisionFlags = flags;
             m_velocity = Time.deltaTime > 0f ? (t.position - start) / Time.deltaTime : Vector3.zero;
             foreach (ControllerColliderHit hit in hits)
             {
@@ -146,15 +142,13 @@ namespace UnityEngine
         private readonly Collider m_collider;
         private readonly Vector3 m_point;
         private readonly Vector3 m_normal;
-        private readonly Vector3 m_motion;
 
-        internal ControllerColliderHit(CharacterController controller, Collider collider, Vector3 point, Vector3 normal, Vector3 motion)
+        internal ControllerColliderHit(CharacterController controller, Collider collider, Vector3 point, Vector3 normal)
         {
             m_controller = controller;
             m_collider = collider;
             m_point = point;
             m_normal = normal;
-            m_motion = motion;
         }
 
         public CharacterController controller { get { return m_controller; } }
@@ -164,8 +158,6 @@ namespace UnityEngine
         public Rigidbody rigidbody { get { return m_collider != null ? m_collider.attachedRigidbody : null; } }
         public Vector3 point { get { return m_point; } }
         public Vector3 normal { get { return m_normal; } }
-        public Vector3 moveDirection { get { return m_motion.normalized; } }
-        public float moveLength { get { return m_motion.magnitude; } }
     }
 
     /// <summary>Argument of OnCollisionEnter; the stand-in sends no collision messages.</summary>
@@ -175,6 +167,5 @@ namespace UnityEngine
         public GameObject gameObject { get { return collider != null ? collider.gameObject : null; } }
         public Transform transform { get { return collider != null ? collider.transform : null; } }
         public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
-        public Vector3 relativeVelocity { get; internal set; }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the engine's physics step (engine not present): EngineHost.StepPhysics moves the
-// non-kinematic Rigidbodies and sends OnTriggerEnter/OnTriggerExit; ResetPhysics clears the state kept
+// Rigidbodies and sends OnTriggerEnter/OnTriggerExit; ResetPhysics clears the state kept
 // by this folder and the other H2 stand-ins (gravity, overlaps, Random's seed, screen settings).
 using System.Collections.Generic;
 

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine's Rigidbody (engine not present): a point body that EngineHost.StepPhysics
-// moves by its velocity and gravity each frame unless kinematic. It does not collide with anything.
+// moves by its velocity and gravity each frame. It does not collide with anything.
 using System;
 
 namespace UnityEngine
@@ -10,10 +10,8 @@ namespace UnityEngine
         private const float k_maxAngularVelocity = 7f;
 
         [SerializeField] private float m_Mass = 1f;
-        [SerializeField] private float m_Drag;
         [SerializeField] private float m_AngularDrag = 0.05f;
         [SerializeField] private bool m_UseGravity = true;
-        [SerializeField] private bool m_IsKinematic;
 
         private Vector3 m_velocity;
         private Vector3 m_angularVelocity;
@@ -22,12 +20,8 @@ namespace UnityEngine
         private Vector3 m_pendingAngularVelocity;
 
         public float mass { get { return m_Mass; } set { m_Mass = Math.Max(1e-7f, value); } }
-        public float drag { get { return m_Drag; } set { m_Drag = value; } }
-        public float angularDrag { get { return m_AngularDrag; } set { m_AngularDrag = value; } }
         public bool useGravity { get { return m_UseGravity; } set { m_UseGravity = value; } }
-        public bool isKinematic { get { return m_IsKinematic; } set { m_IsKinematic = value; } }
         public Vector3 velocity { get { return m_velocity; } set { m_velocity = value; } }
-        public Vector3 angularVelocity { get { return m_angularVelocity; } set { m_angularVelocity = value; } }
 
         /// <summary>A Force acts for one fixed step, as the engine applies it at its next physics step.</summary>
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
@@ -72,12 +66,6 @@ namespace UnityEngine
         /// <summary>One physics step of <paramref name="dt"/> seconds (called by EngineHost.StepPhysics).</summary>
         internal void Integrate(float dt)
         {
-            if (m_IsKinematic)
-            {
-                m_pendingVelocity = Vector3.zero;
-                m_pendingAngularVelocity = Vector3.zero;
-                return;
-            }
             m_velocity += m_pendingVelocity;
             m_angularVelocity += m_pendingAngularVelocity;
             m_pendingVelocity = Vector3.zero;
@@ -86,7 +74,6 @@ namespace UnityEngine
             {
                 m_velocity += Physics.gravity * dt;
             }
-            m_velocity *= Mathf.Clamp01(1f - m_Drag * dt);
             m_angularVelocity = Vector3.ClampMagnitude(m_angularVelocity * Mathf.Clamp01(1f - m_AngularDrag * dt), k_maxAngularVelocity);
 
             Transform t = transform;

@@ -77,16 +77,8 @@ namespace UnityEngine
 
     public class CanvasRenderer : Component
     {
-        private float m_alpha = 1f;
-
         public void SetAlpha(float alpha)
         {
-            m_alpha = alpha;
-        }
-
-        public float GetAlpha()
-        {
-            return m_alpha;
         }
     }
 }

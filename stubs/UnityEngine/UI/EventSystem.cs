@@ -35,11 +35,6 @@ namespace UnityEngine.EventSystems
             m_eventSystem = eventSystem;
         }
 
-        public BaseInputModule currentInputModule
-        {
-            get { return m_eventSystem != null ? m_eventSystem.GetComponent<BaseInputModule>() : null; }
-        }
-
         public GameObject selectedObject
         {
             get { return m_eventSystem != null ? m_eventSystem.currentSelectedGameObject : null; }

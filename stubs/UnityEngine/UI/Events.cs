@@ -36,14 +36,6 @@ namespace UnityEngine.Events
             }
         }
 
-        public void RemoveAllListeners()
-        {
-            if (m_calls != null)
-            {
-                m_calls.Clear();
-            }
-        }
-
         /// <summary>A copy, so listeners may add or remove listeners while being called.</summary>
         protected Delegate[] PrepareInvoke()
         {
