@@ -108,14 +108,6 @@ public static class EntityViews
             return EngineHost.CreateClip(name, lengthSeconds);
         }
 
-        static Transform Point(string name, Transform parent, Vector3 localPosition)
-        {
-            Transform point = new GameObject(name).transform;
-            point.SetParent(parent, false);
-            point.localPosition = localPosition;
-            return point;
-        }
-
         // Projectiles
 
         /// <summary>
@@ -189,12 +181,12 @@ public static class EntityViews
             animation.clip = idle;
             animation.AddClip(idle, "Idle");
 
-            Transform model = Point("Model", root.transform, Vector3.zero);
+            Transform model = Views.NewPoint("Model", root.transform, Vector3.zero);
             CharacterFX.Body body = new CharacterFX.Body();
             body.root = model;
             body.bodyStutter = model.gameObject.AddComponent<BodyStutter>();
-            body.hands = new[] { Point("HandL", model, new Vector3(-0.4f, height * 0.6f, 0.3f)), Point("HandR", model, new Vector3(0.4f, height * 0.6f, 0.3f)) };
-            body.feet = new[] { Point("FootL", model, new Vector3(-0.2f, 0.0f, 0.0f)), Point("FootR", model, new Vector3(0.2f, 0.0f, 0.0f)) };
+            body.hands = new[] { Views.NewPoint("HandL", model, new Vector3(-0.4f, height * 0.6f, 0.3f)), Views.NewPoint("HandR", model, new Vector3(0.4f, height * 0.6f, 0.3f)) };
+            body.feet = new[] { Views.NewPoint("FootL", model, new Vector3(-0.2f, 0.0f, 0.0f)), Views.NewPoint("FootR", model, new Vector3(0.2f, 0.0f, 0.0f)) };
 
             CharacterFX fx = root.AddComponent<CharacterFX>();
             GameContent.SetField(fx, "m_animation", animation);
@@ -216,14 +208,14 @@ public static class EntityViews
         static BaseCharacter.Hardpoints CreateHardpoints(Transform root, float height, float radius)
         {
             BaseCharacter.Hardpoints hardpoints = new BaseCharacter.Hardpoints();
-            hardpoints.MuzzlePrimary = Point("MuzzlePrimary", root, new Vector3(0.3f, height * 0.6f, radius + 0.2f));
-            hardpoints.MuzzleSecondary = Point("MuzzleSecondary", root, new Vector3(-0.3f, height * 0.6f, radius + 0.2f));
-            hardpoints.FrontAndCenter = Point("FrontAndCenter", root, new Vector3(0.0f, height * 0.5f, radius));
-            hardpoints.BackAndCenter = Point("BackAndCenter", root, new Vector3(0.0f, height * 0.5f, -radius));
-            hardpoints.BottomPoint = Point("BottomPoint", root, Vector3.zero);
-            hardpoints.MeleeChargePoint = Point("MeleeChargePoint", root, new Vector3(0.3f, height * 0.6f, radius));
-            hardpoints.CameraRoot = Point("CameraRoot", root, new Vector3(0.0f, height * 0.75f, 0.0f));
-            hardpoints.rootBone = Point("RootBone", root, new Vector3(0.0f, height * 0.5f, 0.0f));
+            hardpoints.MuzzlePrimary = Views.NewPoint("MuzzlePrimary", root, new Vector3(0.3f, height * 0.6f, radius + 0.2f));
+            hardpoints.MuzzleSecondary = Views.NewPoint("MuzzleSecondary", root, new Vector3(-0.3f, height * 0.6f, radius + 0.2f));
+            hardpoints.FrontAndCenter = Views.NewPoint("FrontAndCenter", root, new Vector3(0.0f, height * 0.5f, radius));
+            hardpoints.BackAndCenter = Views.NewPoint("BackAndCenter", root, new Vector3(0.0f, height * 0.5f, -radius));
+            hardpoints.BottomPoint = Views.NewPoint("BottomPoint", root, Vector3.zero);
+            hardpoints.MeleeChargePoint = Views.NewPoint("MeleeChargePoint", root, new Vector3(0.3f, height * 0.6f, radius));
+            hardpoints.CameraRoot = Views.NewPoint("CameraRoot", root, new Vector3(0.0f, height * 0.75f, 0.0f));
+            hardpoints.rootBone = Views.NewPoint("RootBone", root, new Vector3(0.0f, height * 0.5f, 0.0f));
             return hardpoints;
         }
 
@@ -259,7 +251,7 @@ public static class EntityViews
             GameContent.SetField(character, "m_shootSound", m_sound);
 
             // The marker teammates see over this character while it is KO'd.
-            POITarget deadPOI = Point("DeadPOI", root.transform, new Vector3(0.0f, 2.5f, 0.0f)).gameObject.AddComponent<POITarget>();
+            POITarget deadPOI = Views.NewPoint("DeadPOI", root.transform, new Vector3(0.0f, 2.5f, 0.0f)).gameObject.AddComponent<POITarget>();
             GameContent.SetField(deadPOI, "m_targetTransform", deadPOI.transform);
             GameContent.SetField(deadPOI, "m_label", "倒地");
 
@@ -274,7 +266,7 @@ public static class EntityViews
                 Transform[] barrageSpawns = new Transform[5];
                 for (int i = 0; i < barrageSpawns.Length; ++i)
                 {
-                    barrageSpawns[i] = Point("BarrageSpawn" + i, root.transform, new Vector3(i - 2.0f, 2.5f, -0.5f));
+                    barrageSpawns[i] = Views.NewPoint("BarrageSpawn" + i, root.transform, new Vector3(i - 2.0f, 2.5f, -0.5f));
                 }
                 GameContent.SetField(character, "barrageSpawns", barrageSpawns);
             }
@@ -320,7 +312,7 @@ public static class EntityViews
             animations.HitReactionAir = new[] { Clip(id + "_HitAir0", 0.3f) };
             animation.AddClip(animations.Run, "Run");
             GameContent.SetField(grimm, "m_baseAnimations", animations);
-            GameContent.SetField(grimm, "m_healthBarTransform", Point("HealthBar", root.transform, new Vector3(0.0f, height + 0.5f, 0.0f)));
+            GameContent.SetField(grimm, "m_healthBarTransform", Views.NewPoint("HealthBar", root.transform, new Vector3(0.0f, height + 0.5f, 0.0f)));
             GameContent.SetField(root.GetComponent<CharacterFX>(), "m_grimmDeathFadeTime", 0.5f);
 
             string[] abilities;
@@ -361,7 +353,7 @@ public static class EntityViews
             {
                 case "AndroidMelee":
                 case "AndroidRanged":
-                    GameContent.SetField(grimm, "m_digitizedMeshes", new Renderer[] { Point("Digitized", root, Vector3.zero).gameObject.AddComponent<MeshRenderer>() });
+                    GameContent.SetField(grimm, "m_digitizedMeshes", new Renderer[] { Views.NewPoint("Digitized", root, Vector3.zero).gameObject.AddComponent<MeshRenderer>() });
                     GameContent.SetField(grimm, "m_deathBurstEffect", m_effect);
                     GameContent.SetField(grimm, "m_spawnBurstEffect", m_effect);
                     if (id == "AndroidRanged")
@@ -387,7 +379,7 @@ public static class EntityViews
                 case "Deathstalker":
                     // The stinger (in front, where a lunge sticks it) is the first hittable collider;
                     // the Deathstalker can be hit only there, and only while it is stuck.
-                    Transform stinger = Point("Stinger", root, new Vector3(0.0f, height * 0.5f, radius + 1.0f));
+                    Transform stinger = Views.NewPoint("Stinger", root, new Vector3(0.0f, height * 0.5f, radius + 1.0f));
                     SphereCollider stingerCollider = stinger.gameObject.AddComponent<SphereCollider>();
                     stingerCollider.radius = 1.0f;
                     stingerCollider.isTrigger = true;
@@ -400,12 +392,12 @@ public static class EntityViews
                     GameContent.SetField(grimm, "m_hittableColliders", new Collider[] { stingerCollider });
                     GameContent.SetField(grimm, "m_stuckRecoverAbility", Ability(id, "StuckRecover"));
                     GameContent.SetField(grimm, "m_digAbility", Ability(id, "Dig"));
-                    GameContent.SetField(grimm, "m_tailEffectsParent", Point("TailEffects", stinger, Vector3.zero));
-                    GameObject rocks = Point("StingerRocks", root, new Vector3(0.0f, 0.0f, 2.0f)).gameObject;
+                    GameContent.SetField(grimm, "m_tailEffectsParent", Views.NewPoint("TailEffects", stinger, Vector3.zero));
+                    GameObject rocks = Views.NewPoint("StingerRocks", root, new Vector3(0.0f, 0.0f, 2.0f)).gameObject;
                     rocks.SetActive(false);
                     GameContent.SetField(grimm, "m_stingerRocks", rocks);
                     GameContent.SetField(grimm, "m_stingerHitSpark", m_effect);
-                    GameContent.SetField(grimm, "m_knockbackVolume", Point("KnockbackVolume", root, Vector3.zero));
+                    GameContent.SetField(grimm, "m_knockbackVolume", Views.NewPoint("KnockbackVolume", root, Vector3.zero));
                     GameContent.SetField(grimm, "m_minionSpawnEncounter", CreateMinionEncounter());
                     m_database.Enemies.Find(id).DefaultHitState = BaseEntity.HitState.Invincible;
                     break;
@@ -500,7 +492,7 @@ public static class EntityViews
             root.AddComponent<PhotonView>();
             root.AddComponent<SphereCollider>().radius = 1.0f;
             Pickup pickup = root.AddComponent<Pickup>();
-            GameContent.SetField(pickup, "m_visual", Point("Visual", root.transform, new Vector3(0.0f, 0.5f, 0.0f)).gameObject);
+            GameContent.SetField(pickup, "m_visual", Views.NewPoint("Visual", root.transform, new Vector3(0.0f, 0.5f, 0.0f)).gameObject);
             GameContent.SetField(pickup, "m_acquiredEffect", m_effect);
             GameContent.SetField(pickup, "m_pickupData", m_database.PickupDataDatabase.Find(pickupDataID));
             PhotonHost.RegisterPrefab(root);
@@ -521,8 +513,8 @@ public static class EntityViews
             stats.m_stats.maxHealth = maxHealth;
             stats.m_stats.curHealth = maxHealth;
             Prop prop = root.AddComponent<Prop>();
-            GameContent.SetField(prop, "m_livingGameObject", Point("Intact", root.transform, Vector3.zero).gameObject);
-            GameContent.SetField(prop, "m_deadGameObject", Point("Broken", root.transform, Vector3.zero).gameObject);
+            GameContent.SetField(prop, "m_livingGameObject", Views.NewPoint("Intact", root.transform, Vector3.zero).gameObject);
+            GameContent.SetField(prop, "m_deadGameObject", Views.NewPoint("Broken", root.transform, Vector3.zero).gameObject);
             GameContent.SetField(prop, "m_hitSpark", m_effect);
             GameContent.SetField(prop, "m_propType", Prop.PropTypeEnum.Breakable);
             GameContent.SetField(prop, "m_awardDefinition", m_database.AwardDefinitionDatabase.Find("Award_PropDestroyed"));

@@ -975,7 +975,7 @@ public static class Views
         return node;
     }
 
-    static Transform NewPoint(string name, Transform parent, Vector3 localPosition)
+    internal static Transform NewPoint(string name, Transform parent, Vector3 localPosition)
     {
         Transform point = new GameObject(name).transform;
         point.SetParent(parent, false);
