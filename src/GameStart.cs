@@ -1,11 +1,12 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
 /// The program's start: builds the boot objects (the ApplicationManager prefab with its data and the
-/// prefabs it creates), registers the menu scene and runs the frame loop on typed commands read from
-/// standard input. Tests boot through Boot and RunCommand too.
+/// prefabs it creates), registers the menu scene and the playable levels' scenes and runs the frame
+/// loop on typed commands read from standard input. Tests boot through Boot and RunCommand too.
 /// </summary>
 public static class GameStart
 {
@@ -41,6 +42,11 @@ public static class GameStart
         using (EngineHost.PrefabScope())
         {
             GameplayDatabase database = GameContent.CreateGameplayDatabase();
+            foreach (LevelDefinition level in database.LevelDefinitionDatabase.GetData().Where(level => level.IsPlayable))
+            {
+                string sceneName = level.SceneName;
+                EngineHost.RegisterScene(sceneName, () => Views.BuildLevelScene(sceneName));
+            }
             prefab = new GameObject("ApplicationManager").AddComponent<ApplicationManager>();
             GameContent.SetField(prefab, "m_gameplayDatabase", database);
             GameContent.SetField(prefab, "m_connectionManagerPrefab", Views.CreateConnectionManagerPrefab());

@@ -270,6 +270,22 @@ public static class Views
     }
 
     /// <summary>
+    /// Builds the plain form of a playable level's scene: its placement data, its GameManager and a
+    /// floor to stand on. A level's content (enemies, challenges, pickups, doors) is placed by
+    /// whoever builds one over it.
+    /// </summary>
+    public static LevelData BuildLevelScene(string sceneName)
+    {
+        LevelData levelData = BuildLevelData(sceneName + "LevelData");
+        BuildGameManager(CreateFXManagerPrefab());
+
+        BoxCollider floor = new GameObject("Floor").AddComponent<BoxCollider>();
+        floor.center = new Vector3(0.0f, -0.5f, 0.0f);
+        floor.size = new Vector3(200.0f, 1.0f, 200.0f);
+        return levelData;
+    }
+
+    /// <summary>
     /// A level's placement data: camera anchors, one checkpoint with four player spawns, a default,
     /// debug and enemy spawn point, all at plain positions around the origin.
     /// </summary>

@@ -20,7 +20,6 @@ public class AppCoreTests : GameTest
     public void HostsStateChangeReachesAClientByItsTypeID()
     {
         JoinRemoteLobby();
-        TestLevel.RegisterAll(ApplicationManager.Instance.GameplayDatabase);
         GameData hostData = new GameData();
         hostData.Players[0].PhotonPlayerID = PhotonNetwork.masterClient.ID;
         hostData.Players[1].PhotonPlayerID = PhotonNetwork.player.ID;

@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 
 /// <summary>
-/// The fight jobs' level: TestLevel's level (placement data, GameManager, floor) plus what a job
+/// The fight jobs' level: the start's plain level (placement data, GameManager, floor) plus what a job
 /// places in it with the helpers below, all from the game's own components and prefabs. Scene
 /// objects with a PhotonView get scene view IDs, as the editor gives them.
 /// </summary>
@@ -22,8 +22,7 @@ public static class FightLevel
             string sceneName = level.SceneName;
             EngineHost.RegisterScene(sceneName, () =>
             {
-                TestLevel.Build(sceneName);
-                s_root = UnityEngine.Object.FindObjectOfType<LevelData>().transform;
+                s_root = Views.BuildLevelScene(sceneName).transform;
                 s_nextViewID = 1;
                 if (build != null)
                 {

@@ -16,14 +16,14 @@ public static class ObjectiveLevels
     static GameplayDatabase Database { get { return ApplicationManager.Instance.GameplayDatabase; } }
 
     /// <summary>
-    /// Registers a level: the placement data (with a second checkpoint 20 m ahead), the
-    /// GameManager and a floor, then what build adds; scene views get their IDs as in the editor.
+    /// Registers a level: the start's plain level (placement data, GameManager, floor) with a second
+    /// checkpoint 20 m ahead, then what build adds; scene views get their IDs as in the editor.
     /// </summary>
     public static void Register(string sceneName, Action build)
     {
         EngineHost.RegisterScene(sceneName, () =>
         {
-            LevelData levelData = Views.BuildLevelData(sceneName + "LevelData");
+            LevelData levelData = Views.BuildLevelScene(sceneName);
             s_levelRoot = levelData.transform;
             LevelData.SpawnPoints checkpoint = new LevelData.SpawnPoints();
             for (int i = 0; i < checkpoint.PlayerSpawnPoints.Length; ++i)
@@ -31,11 +31,6 @@ public static class ObjectiveLevels
                 checkpoint.PlayerSpawnPoints[i] = Point("Checkpoint1Spawn" + i, new Vector3(i * 2.0f - 3.0f, 0.0f, 20.0f));
             }
             GameContent.SetField(levelData, "m_checkpointSpawnPoints", new[] { levelData.GetCheckpointData(0), checkpoint });
-            Views.BuildGameManager(Views.CreateFXManagerPrefab());
-
-            BoxCollider floor = Add<BoxCollider>("Floor");
-            floor.center = new Vector3(0.0f, -0.5f, 0.0f);
-            floor.size = new Vector3(200.0f, 1.0f, 200.0f);
 
             build();
 

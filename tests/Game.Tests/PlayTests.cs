@@ -30,7 +30,6 @@ public class PlayTests : GameTest
     public void ConfirmedCharacterSpawnsAtTheCheckpointAsTheLocalPlayerWithTheHud()
     {
         BootToMainMenu();
-        FightLevel.Register();
         Click("离线游戏");
         RunUntil(() => ApplicationManager.Instance.State is GameState_Lobby, 2f);
         Click("开始游戏");
@@ -215,5 +214,8 @@ public class PlayTests : GameTest
         Click("YES");
         RunUntil(() => ApplicationManager.Instance.State is GameState_MainMenu, 5f);
         Assert.False(PhotonNetwork.inRoom);
+
+        FightLevel.EnterOffline("Weiss");
+        Assert.IsType<Weiss>(Player);
     }
 }

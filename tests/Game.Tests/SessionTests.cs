@@ -190,7 +190,6 @@ public class SessionTests : GameTest
     public void StartGameLoadsTheChosenLevelThenItsIntro()
     {
         PlayOffline();
-        TestLevel.RegisterAll(ApplicationManager.Instance.GameplayDatabase);
         Click("开始游戏");
         Assert.True(ApplicationManager.Instance.State is GameState_Load);
         Assert.Contains("森林", VisibleUI());
@@ -206,7 +205,6 @@ public class SessionTests : GameTest
     public void HostLeavingMakesThisClientTheHostThatReloadsTheLevel()
     {
         BootToMainMenu();
-        TestLevel.RegisterAll(ApplicationManager.Instance.GameplayDatabase);
         CreateRemoteRoom(ConnectionManager.GameStatus.InProgress_Joinable_BestCase);
         Click("在线游戏");
         RunUntil(() => PhotonNetwork.inRoom, 2f);
