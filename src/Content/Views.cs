@@ -384,7 +384,7 @@ public static class Views
         hud.AbilityLabelKeyboard = NewMessage("Keyboard", hud.Ability.transform, "F+G");
 
         hud.Hitchain = NewNode("Hitchain", t);
-        hud.HitchainBar = NewBar("Bar", hud.Hitchain.transform);
+        hud.HitchainBar = NewBar("HitchainBar", hud.Hitchain.transform);
         hud.HitchainLabel = NewText("Label", hud.Hitchain.transform);
 
         hud.PayloadWidgets = NewNode("Payload", t);
@@ -401,12 +401,12 @@ public static class Views
         hud.WaveInfo = NewText("Wave", hud.ObjectiveWidget.transform);
         hud.EnemyCountInfo = NewText("EnemyCount", hud.ObjectiveWidget.transform);
         hud.ObjectiveBarWidgets = NewNode("ObjectiveBar", hud.ObjectiveWidget.transform);
-        hud.ObjectiveBar = NewBar("Bar", hud.ObjectiveBarWidgets.transform);
+        hud.ObjectiveBar = NewBar("ObjectiveBar", hud.ObjectiveBarWidgets.transform);
         hud.ObjectiveBarLabel = NewText("Label", hud.ObjectiveBarWidgets.transform);
         hud.ObjectiveBarWidgets.SetActive(false);
 
         hud.ExperienceWidget = NewNode("Experience", t);
-        hud.ExperienceBar = NewBar("Bar", hud.ExperienceWidget.transform);
+        hud.ExperienceBar = NewBar("ExperienceBar", hud.ExperienceWidget.transform);
         hud.ExperienceLabel = NewText("Label", hud.ExperienceWidget.transform);
         hud.NewSkillsAvailable = NewMessage("NewSkills", t, "有可用的技能点");
 
@@ -435,7 +435,7 @@ public static class Views
         hud.Minimap = minimap;
 
         hud.ReviveWidget = NewNode("Revive", t);
-        hud.ReviveBar = NewBar("Bar", hud.ReviveWidget.transform);
+        hud.ReviveBar = NewBar("ReviveBar", hud.ReviveWidget.transform);
         hud.ReviveLabel = NewText("Label", hud.ReviveWidget.transform);
         hud.ReviveWidget.SetActive(false);
 
@@ -925,7 +925,7 @@ public static class Views
     static UIBar NewBar(string name, Transform parent)
     {
         UIBar_Filled bar = NewComponent<UIBar_Filled>(name, parent);
-        SetField(bar, "m_barImage", NewImage("Fill", bar.transform));
+        SetField(bar, "m_barImage", NewImage(name, bar.transform));
         return bar;
     }
 

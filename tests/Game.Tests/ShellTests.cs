@@ -25,7 +25,7 @@ public class ShellTests : GameTest
     }
 
     [Fact]
-    public void OptionsChangeIsStillSetAfterARestart()
+    public void OptionsAndVideoChangesAreStillSetAfterARestart()
     {
         BootToMainMenu();
         Click("设置");
@@ -34,11 +34,16 @@ public class ShellTests : GameTest
 
         Click("反转镜头");
         Assert.True(ApplicationManager.Instance.Profile.Settings.InvertCamera);
+        Click("质量: GOOD");
+        Click("分辨率：1920x1080");
+        Click("应用视频设置");
+        RunUntil(() => EngineHost.Click("确认更改"), 1f);
 
         Restart();
         Assert.True(ApplicationManager.Instance.Profile.Settings.InvertCamera);
         Click("设置");
         Assert.Contains("[反转镜头]\n        [x] Toggle", VisibleUI());
+        Assert.Contains("[质量: BEAUTIFUL]\n      [分辨率：1280x720]", VisibleUI());
     }
 
     [Fact]

@@ -26,7 +26,7 @@ namespace UnityEngine
         /// <summary>Seconds per frame (unscaled).</summary>
         public static float FrameStep { get; set; } = 1f / 30f;
 
-        /// <summary>Where PlayerPrefs.json and Application.persistentDataPath live.</summary>
+        /// <summary>Where PlayerPrefs.json, Display.json and Application.persistentDataPath live.</summary>
         public static string DataFolder
         {
             get
@@ -45,6 +45,7 @@ namespace UnityEngine
                 {
                     s_dataFolder = value;
                     PlayerPrefs.Invalidate();
+                    DisplayState.Invalidate();
                 }
             }
         }

@@ -1,5 +1,10 @@
 // Stand-in for UnityEngine's Screen, Resolution, QualitySettings, Cursor, Gizmos and Font (engine not
-// present): no window or drawing; the settings the game reads and writes are kept in memory.
+// present): no window or drawing. As the engine does, the screen mode and quality level are kept
+// between runs, in <EngineHost.DataFolder>/Display.json; the cursor is kept in memory.
+using System;
+using System.IO;
+using System.Text.Json;
+
 namespace UnityEngine
 {
     /// <summary>Public width/height/refreshRate properties, so Json.NET writes and reads it.</summary>
@@ -21,61 +26,99 @@ namespace UnityEngine
             new Resolution { width = 1920, height = 1080, refreshRate = 60 },
         };
 
-        private static int s_width;
-        private static int s_height;
-        private static bool s_fullScreen;
-
-        static Screen()
-        {
-            ResetState();
-        }
-
         /// <summary>Never empty.</summary>
         public static Resolution[] resolutions { get { return (Resolution[])s_resolutions.Clone(); } }
 
         /// <summary>The desktop's mode: the largest of resolutions.</summary>
         public static Resolution currentResolution { get { return s_resolutions[s_resolutions.Length - 1]; } }
 
-        public static int width { get { return s_width; } }
-        public static int height { get { return s_height; } }
-        public static bool fullScreen { get { return s_fullScreen; } set { s_fullScreen = value; } }
+        public static int width { get { return DisplayState.Current.Width; } }
+        public static int height { get { return DisplayState.Current.Height; } }
+        public static bool fullScreen { get { return DisplayState.Current.FullScreen; } set { SetResolution(width, height, value); } }
 
         public static void SetResolution(int width, int height, bool fullscreen)
         {
-            s_width = width;
-            s_height = height;
-            s_fullScreen = fullscreen;
-        }
-
-        internal static void ResetState()
-        {
-            Resolution desktop = currentResolution;
-            SetResolution(desktop.width, desktop.height, true);
+            DisplayState.Current.Width = width;
+            DisplayState.Current.Height = height;
+            DisplayState.Current.FullScreen = fullscreen;
+            DisplayState.Save();
         }
     }
 
     public static class QualitySettings
     {
         private static readonly string[] s_names = { "Fastest", "Fast", "Simple", "Good", "Beautiful", "Fantastic" };
-        private const int k_defaultLevel = 3;
-        private static int s_level = k_defaultLevel;
 
         /// <summary>Never empty.</summary>
         public static string[] names { get { return (string[])s_names.Clone(); } }
 
         public static int GetQualityLevel()
         {
-            return s_level;
+            return DisplayState.Current.Quality;
         }
 
         public static void SetQualityLevel(int index, bool applyExpensiveChanges = true)
         {
-            s_level = Mathf.Clamp(index, 0, s_names.Length - 1);
+            DisplayState.Current.Quality = Mathf.Clamp(index, 0, s_names.Length - 1);
+            DisplayState.Save();
+        }
+    }
+
+    /// <summary>
+    /// The screen mode and quality level the program last set, read from the data folder once;
+    /// a first run starts full screen at the desktop's mode with the default quality (Good).
+    /// </summary>
+    internal class DisplayState
+    {
+        public int Width { get; set; } = Screen.currentResolution.width;
+        public int Height { get; set; } = Screen.currentResolution.height;
+        public bool FullScreen { get; set; } = true;
+        public int Quality { get; set; } = 3;
+
+        static DisplayState s_current;
+
+        static string FilePath { get { return Path.Combine(EngineHost.DataFolder, "Display.json"); } }
+
+        public static DisplayState Current
+        {
+            get
+            {
+                if (s_current == null)
+                {
+                    s_current = new DisplayState();
+                    try
+                    {
+                        if (File.Exists(FilePath))
+                        {
+                            s_current = JsonSerializer.Deserialize<DisplayState>(File.ReadAllText(FilePath)) ?? s_current;
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        Debug.LogWarning("Display: could not read " + FilePath + ": " + e.Message);
+                    }
+                }
+                return s_current;
+            }
         }
 
-        internal static void ResetState()
+        /// <summary>Forgets the loaded state (the data folder changed, or the host reset).</summary>
+        public static void Invalidate()
         {
-            s_level = k_defaultLevel;
+            s_current = null;
+        }
+
+        public static void Save()
+        {
+            try
+            {
+                Directory.CreateDirectory(EngineHost.DataFolder);
+                File.WriteAllText(FilePath, JsonSerializer.Serialize(Current));
+            }
+            catch (Exception e)
+            {
+                Debug.LogWarning("Display: could not write " + FilePath + ": " + e.Message);
+            }
         }
     }
 

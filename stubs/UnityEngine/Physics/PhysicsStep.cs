@@ -31,8 +31,7 @@ namespace UnityEngine
             s_triggerPairs.Clear();
             Physics.ResetSettings();
             Random.ResetState();
-            Screen.ResetState();
-            QualitySettings.ResetState();
+            DisplayState.Invalidate();
             Cursor.ResetState();
         }
 

@@ -133,6 +133,11 @@ namespace UnityEngine
                     AppendLine(sb, depth, false, line.TrimEnd('\r'));
                 }
             }
+            else if (go.GetComponent<Image>() != null && go.GetComponent<Image>().FillSet)
+            {
+                // A bar: its name and how full the game has set it.
+                AppendLine(sb, depth, false, "<" + go.name + " " + Mathf.RoundToInt(go.GetComponent<Image>().fillAmount * 100.0f) + "%>");
+            }
             else if (go.GetComponent<Image>() != null && go.GetComponent<Image>().sprite != null && go.GetComponent<Image>().sprite.name.Length > 0)
             {
                 // A named sprite stands for art the player would see (a logo, say).

@@ -76,10 +76,13 @@ namespace UnityEngine.UI
             set { m_Sprite = value; }
         }
 
+        /// <summary>Whether the game has set the fill, so the printed UI shows it.</summary>
+        internal bool FillSet { get; private set; }
+
         public float fillAmount
         {
             get { return m_FillAmount; }
-            set { m_FillAmount = Mathf.Clamp01(value); }
+            set { m_FillAmount = Mathf.Clamp01(value); FillSet = true; }
         }
     }
 
