@@ -76,13 +76,11 @@ public static class Views
 
         using (EngineHost.PrefabScope())
         {
-            panels.RTXStartPanel = CreateRTXStartPanel();
             panels.RTXEndPanel = CreateRTXEndPanel();
             panels.HUDPanel = CreateHUDPanel();
             panels.Scoreboard = CreateScoreboard();
             panels.LoadingScreen = CreateLoadingScreen();
             panels.MainMenuScreen = CreateMainMenuPanel();
-            panels.HostMigrationScreen = CreateMessagePanel<HostMigrationPanel>("HostMigrationPanel", "正在迁移主机");
             panels.ReturnToShellScreen = CreateMessagePanel<ReturnToShellPanel>("ReturnToShellPanel", "正在返回主菜单");
             panels.GenericSelectionPanel = CreateGenericSelectionPanel();
             panels.PrestigeDetailsBox = CreatePrestigeDetailsBox();
@@ -105,7 +103,6 @@ public static class Views
             panels.CharacterSelectionTeamRoster = CreateTeamRoster("CharacterSelectionTeamRoster");
             panels.CharacterSelection = CreateCharacterSelection();
             panels.ChapterInfo = CreateChapterInfo();
-            panels.GameList = CreateGameList();
             panels.Credits = CreateCredits(database);
         }
 
@@ -336,21 +333,6 @@ public static class Views
     }
 
     // Panels
-
-    static RTXStartPanel CreateRTXStartPanel()
-    {
-        RTXStartPanel panel = NewComponent<RTXStartPanel>("RTXStartPanel", null);
-        Transform t = panel.transform;
-        panel.PlayMessage = NewMessage("PlayMessage", t, "按任意键开始");
-        panel.ConnectingMessage = NewMessage("ConnectingMessage", t, "正在连接…");
-        panel.ConnectedMessage = NewMessage("ConnectedMessage", t, "已连接");
-        panel.ErrorMessage = NewMessage("ErrorMessage", t, "连接失败");
-        panel.WaitingForOthersMessage = NewMessage("WaitingForOthersMessage", t, "等待其他玩家…");
-        panel.SkipMessage = NewMessage("SkipMessage", t, "按跳跃键跳过");
-        panel.Countdown = NewText("Countdown", t);
-        panel.PlayerCount = NewText("PlayerCount", t);
-        return panel;
-    }
 
     static RTXEndPanel CreateRTXEndPanel()
     {
@@ -804,21 +786,6 @@ public static class Views
         ChapterInfoWidget widget = NewComponent<ChapterInfoWidget>("ChapterInfo", null);
         widget.ChapterPreview = NewImage("Preview", widget.transform);
         widget.ChapterName = NewText("Name", widget.transform);
-        return widget;
-    }
-
-    static GameListWidget CreateGameList()
-    {
-        FriendGameEntry entry = NewComponent<FriendGameEntry>("FriendGameEntry", null);
-        entry.ShellUIButton = entry.gameObject.AddComponent<ShellUIButton>();
-        entry.PlayerName = NewText("PlayerName", entry.transform);
-        entry.PlayerCount = NewText("PlayerCount", entry.transform);
-        entry.Status = NewText("Status", entry.transform);
-
-        GameListWidget widget = NewComponent<GameListWidget>("GameList", null);
-        widget.GameEntryPrefab = entry;
-        widget.GameEntryContainer = (RectTransform)NewNode("Games", widget.transform).transform;
-        widget.EmptyListPanel = NewMessage("Empty", widget.transform, "没有可加入的游戏");
         return widget;
     }
 

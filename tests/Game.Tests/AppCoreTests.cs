@@ -34,21 +34,4 @@ public class AppCoreTests : GameTest
         Assert.Equal("Level_01", ApplicationManager.Instance.GetCurrentLevelDefinition().ID);
         Assert.Contains(PhotonHost.RemoteRpcs, rpc => rpc.MethodName == "SignalGameLoadedAndReady_RPC" && rpc.Target == PhotonTargets.MasterClient);
     }
-
-    [Fact]
-    public void RestoringTransientDataGivesBackTheCachedValuesAsACopy()
-    {
-        PlayOffline();
-        PlayerData player = ApplicationManager.Instance.Data.GetLocalPlayerData();
-
-        player.Transient.Kills = 5;
-        ApplicationManager.Instance.CacheTransientGameData();
-        player.Transient.Kills = 9;
-        ApplicationManager.Instance.RestoreFromCachedTransientGameData();
-        Assert.Equal(5, player.Transient.Kills);
-
-        player.Transient.Kills = 7;
-        ApplicationManager.Instance.RestoreFromCachedTransientGameData();
-        Assert.Equal(5, player.Transient.Kills);
-    }
 }

@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The fight's rules (issue 4), played with keys against enemies of the fight level: damage and
+/// The fight's rules, played with keys against enemies of the fight level: damage and
 /// the kill, a death explosion, abilities from their input, the AI's turns, assists, the
 /// special's cost, combos, guard and counter.
 /// </summary>

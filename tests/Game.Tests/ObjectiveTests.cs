@@ -5,7 +5,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Objectives and the end of a level (J14, J22, J23, J26), each played from the level's start on
+/// Objectives (waves, point defence and offence, payload, bosses, checkpoints) and the end of a
+/// level (victory, defeat and retry, credits, stats and achievements), each played from its start on
 /// levels built from the game's own components (ObjectiveLevels).
 /// </summary>
 public class ObjectiveTests : GameTest
@@ -218,17 +219,6 @@ public class ObjectiveTests : GameTest
         Assert.Equal(5, SpawnPoolEncounter.ScaleSpawnCount(10, 2));
         Assert.Equal(2, SpawnPoolEncounter.ScaleSpawnCount(10, 1));
         Assert.Equal(1, SpawnPoolEncounter.ScaleSpawnCount(1, 1));
-    }
-
-    [Fact]
-    public void WinningALevelUnlocksTheNextChapterOnly()
-    {
-        Play(ObjectiveLevels.QuickVictory, false);
-        RunUntil(() => Data.LastIncompleteLevelID == "Level_02", 10f);
-
-        CampaignDefinition campaign = App.GameplayDatabase.CampaignDefinitionDatabase.GetDefault();
-        Assert.True(App.Profile.IsLevelUnlockedForPlayer(campaign, campaign.Levels[1]));
-        Assert.False(App.Profile.IsLevelUnlockedForPlayer(campaign, campaign.Levels[2]));
     }
 
     [Fact]

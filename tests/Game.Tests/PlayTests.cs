@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Playing a level (issue 7): into the level, fighting, pickups and doors, KO and revive, level up
+/// Playing a level: into the level, fighting, pickups and doors, KO and revive, level up
 /// and the skill tree, the scoreboard and the in-game menu, played with keys on the fight level.
 /// </summary>
 public class PlayTests : GameTest

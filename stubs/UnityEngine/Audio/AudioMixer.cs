@@ -13,12 +13,6 @@ namespace UnityEngine.Audio
             m_floats[name] = value;
             return true;
         }
-
-        /// <summary>False (and 0) for a parameter never set.</summary>
-        public bool GetFloat(string name, out float value)
-        {
-            return m_floats.TryGetValue(name, out value);
-        }
     }
 
     public class AudioMixerGroup : Object

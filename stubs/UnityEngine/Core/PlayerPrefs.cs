@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine's PlayerPrefs (engine not present): kept in <EngineHost.DataFolder>/PlayerPrefs.json.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Text.Json;
 
@@ -9,7 +8,7 @@ namespace UnityEngine
 {
     public static class PlayerPrefs
     {
-        // Values are stored with a type prefix ("s:", "i:", "f:") so a key read with the wrong type gives the default.
+        // Values are stored with the type prefix "s:" (a string); a value without it reads as the default.
         static Dictionary<string, string> s_values;
 
         static string FilePath { get { return Path.Combine(EngineHost.DataFolder, "PlayerPrefs.json"); } }
@@ -58,26 +57,6 @@ namespace UnityEngine
         public static string GetString(string key) { return GetString(key, ""); }
         public static string GetString(string key, string defaultValue) { return Get(key, "s:") ?? defaultValue; }
         public static void SetString(string key, string value) { Set(key, "s:", value ?? ""); }
-
-        public static int GetInt(string key) { return GetInt(key, 0); }
-
-        public static int GetInt(string key, int defaultValue)
-        {
-            string v = Get(key, "i:");
-            return v == null ? defaultValue : int.Parse(v, CultureInfo.InvariantCulture);
-        }
-
-        public static void SetInt(string key, int value) { Set(key, "i:", value.ToString(CultureInfo.InvariantCulture)); }
-
-        public static float GetFloat(string key) { return GetFloat(key, 0f); }
-
-        public static float GetFloat(string key, float defaultValue)
-        {
-            string v = Get(key, "f:");
-            return v == null ? defaultValue : float.Parse(v, CultureInfo.InvariantCulture);
-        }
-
-        public static void SetFloat(string key, float value) { Set(key, "f:", value.ToString("R", CultureInfo.InvariantCulture)); }
 
         /// <summary>Writes the file (every setter also writes through).</summary>
         public static void Save()

@@ -156,7 +156,7 @@ namespace UnityEngine
         {
             get
             {
-                Texture texture = GetTexture("_MainTex");
+                Texture texture = Get<Texture>("_MainTex", null);
                 if (texture == null)
                 {
                     texture = new Texture2D(1, 1);
@@ -176,11 +176,8 @@ namespace UnityEngine
         public void SetColor(string name, Color value) { m_properties[name] = value; }
         public Color GetColor(string name) { return Get(name, new Color(0f, 0f, 0f, 0f)); }
         public void SetFloat(string name, float value) { m_properties[name] = value; }
-        public float GetFloat(string name) { return Get(name, 0f); }
         public void SetInt(string name, int value) { m_properties[name] = (float)value; }
-        public int GetInt(string name) { return (int)Get(name, 0f); }
         public void SetTexture(string name, Texture value) { m_properties[name] = value; }
-        public Texture GetTexture(string name) { return Get<Texture>(name, null); }
 
         private T Get<T>(string name, T fallback)
         {

@@ -155,7 +155,6 @@ namespace UnityEngine
         public Collider collider { get { return m_collider; } }
         public GameObject gameObject { get { return m_collider != null ? m_collider.gameObject : null; } }
         public Transform transform { get { return m_collider != null ? m_collider.transform : null; } }
-        public Rigidbody rigidbody { get { return m_collider != null ? m_collider.attachedRigidbody : null; } }
         public Vector3 point { get { return m_point; } }
         public Vector3 normal { get { return m_normal; } }
     }
@@ -166,6 +165,5 @@ namespace UnityEngine
         public Collider collider { get; internal set; }
         public GameObject gameObject { get { return collider != null ? collider.gameObject : null; } }
         public Transform transform { get { return collider != null ? collider.transform : null; } }
-        public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
     }
 }

@@ -28,15 +28,7 @@ namespace UnityEngine.Events
             m_calls.Add(call);
         }
 
-        protected void RemoveCall(Delegate call)
-        {
-            if (m_calls != null)
-            {
-                m_calls.Remove(call);
-            }
-        }
-
-        /// <summary>A copy, so listeners may add or remove listeners while being called.</summary>
+        /// <summary>A copy, so listeners may add listeners while being called.</summary>
         protected Delegate[] PrepareInvoke()
         {
             return m_calls == null ? new Delegate[0] : m_calls.ToArray();
@@ -47,7 +39,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) { AddCall(call); }
-        public void RemoveListener(UnityAction call) { RemoveCall(call); }
 
         public void Invoke()
         {
@@ -62,7 +53,6 @@ namespace UnityEngine.Events
     public abstract class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) { AddCall(call); }
-        public void RemoveListener(UnityAction<T0> call) { RemoveCall(call); }
 
         public void Invoke(T0 arg0)
         {

@@ -43,7 +43,7 @@ namespace UnityEngine.UI
     /// to the next visible, interactable Selectable in creation order (stable when a script reorders
     /// siblings on select).
     /// </summary>
-    public class Selectable : UIBehaviour, IMoveHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
+    public class Selectable : UIBehaviour, IMoveHandler, IPointerEnterHandler, ISelectHandler, IDeselectHandler
     {
         private static long s_nextOrder;
 
@@ -92,7 +92,6 @@ namespace UnityEngine.UI
         public virtual void OnSelect(BaseEventData eventData) { }
         public virtual void OnDeselect(BaseEventData eventData) { }
         public virtual void OnPointerEnter(PointerEventData eventData) { }
-        public virtual void OnPointerExit(PointerEventData eventData) { }
 
         public virtual void OnMove(AxisEventData eventData)
         {
