@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Text;
+using System.Text.Json;
 
 namespace UnityEngine
 {
@@ -47,6 +48,38 @@ namespace UnityEngine
                     PlayerPrefs.Invalidate();
                     DisplayState.Invalidate();
                 }
+            }
+        }
+
+        /// <summary>A JSON file of the data folder, or fallback while it is missing or unreadable.</summary>
+        internal static T ReadDataFile<T>(string fileName, T fallback) where T : class
+        {
+            string path = Path.Combine(DataFolder, fileName);
+            try
+            {
+                if (File.Exists(path))
+                {
+                    return JsonSerializer.Deserialize<T>(File.ReadAllText(path)) ?? fallback;
+                }
+            }
+            catch (Exception e)
+            {
+                Debug.LogWarning("could not read " + path + ": " + e.Message);
+            }
+            return fallback;
+        }
+
+        internal static void WriteDataFile<T>(string fileName, T value)
+        {
+            string path = Path.Combine(DataFolder, fileName);
+            try
+            {
+                Directory.CreateDirectory(DataFolder);
+                File.WriteAllText(path, JsonSerializer.Serialize(value, new JsonSerializerOptions { WriteIndented = true }));
+            }
+            catch (Exception e)
+            {
+                Debug.LogWarning("could not write " + path + ": " + e.Message);
             }
         }
 

@@ -1,8 +1,6 @@
 // Stand-in for UnityEngine's PlayerPrefs (engine not present): kept in <EngineHost.DataFolder>/PlayerPrefs.json.
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Text.Json;
 
 namespace UnityEngine
 {
@@ -11,26 +9,13 @@ namespace UnityEngine
         // Values are stored with the type prefix "s:" (a string); a value without it reads as the default.
         static Dictionary<string, string> s_values;
 
-        static string FilePath { get { return Path.Combine(EngineHost.DataFolder, "PlayerPrefs.json"); } }
-
         static Dictionary<string, string> Values
         {
             get
             {
                 if (s_values == null)
                 {
-                    s_values = new Dictionary<string, string>();
-                    try
-                    {
-                        if (File.Exists(FilePath))
-                        {
-                            s_values = JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(FilePath)) ?? s_values;
-                        }
-                    }
-                    catch (Exception e)
-                    {
-                        Debug.LogWarning("PlayerPrefs: could not read " + FilePath + ": " + e.Message);
-                    }
+                    s_values = EngineHost.ReadDataFile("PlayerPrefs.json", new Dictionary<string, string>());
                 }
                 return s_values;
             }
@@ -61,15 +46,7 @@ namespace UnityEngine
         /// <summary>Writes the file (every setter also writes through).</summary>
         public static void Save()
         {
-            try
-            {
-                Directory.CreateDirectory(EngineHost.DataFolder);
-                File.WriteAllText(FilePath, JsonSerializer.Serialize(Values, new JsonSerializerOptions { WriteIndented = true }));
-            }
-            catch (Exception e)
-            {
-                Debug.LogWarning("PlayerPrefs: could not write " + FilePath + ": " + e.Message);
-            }
+            EngineHost.WriteDataFile("PlayerPrefs.json", Values);
         }
     }
 }

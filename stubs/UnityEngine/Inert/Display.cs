@@ -1,10 +1,6 @@
 // Stand-in for UnityEngine's Screen, Resolution, QualitySettings, Cursor, Gizmos and Font (engine not
 // present): no window or drawing. As the engine does, the screen mode and quality level are kept
 // between runs, in <EngineHost.DataFolder>/Display.json; the cursor is kept in memory.
-using System;
-using System.IO;
-using System.Text.Json;
-
 namespace UnityEngine
 {
     /// <summary>Public width/height/refreshRate properties, so Json.NET writes and reads it.</summary>
@@ -77,32 +73,19 @@ namespace UnityEngine
 
         static DisplayState s_current;
 
-        static string FilePath { get { return Path.Combine(EngineHost.DataFolder, "Display.json"); } }
-
         public static DisplayState Current
         {
             get
             {
                 if (s_current == null)
                 {
-                    s_current = new DisplayState();
-                    try
-                    {
-                        if (File.Exists(FilePath))
-                        {
-                            s_current = JsonSerializer.Deserialize<DisplayState>(File.ReadAllText(FilePath)) ?? s_current;
-                        }
-                    }
-                    catch (Exception e)
-                    {
-                        Debug.LogWarning("Display: could not read " + FilePath + ": " + e.Message);
-                    }
+                    s_current = EngineHost.ReadDataFile("Display.json", new DisplayState());
                 }
                 return s_current;
             }
         }
 
-        /// <summary>Forgets the loaded state (the data folder changed, or the host reset).</summary>
+        /// <summary>Forgets the loaded state (the data folder changed).</summary>
         public static void Invalidate()
         {
             s_current = null;
@@ -110,15 +93,7 @@ namespace UnityEngine
 
         public static void Save()
         {
-            try
-            {
-                Directory.CreateDirectory(EngineHost.DataFolder);
-                File.WriteAllText(FilePath, JsonSerializer.Serialize(Current));
-            }
-            catch (Exception e)
-            {
-                Debug.LogWarning("Display: could not write " + FilePath + ": " + e.Message);
-            }
+            EngineHost.WriteDataFile("Display.json", Current);
         }
     }
 

@@ -31,7 +31,6 @@ namespace UnityEngine
             s_triggerPairs.Clear();
             Physics.ResetSettings();
             Random.ResetState();
-            DisplayState.Invalidate();
             Cursor.ResetState();
         }
 

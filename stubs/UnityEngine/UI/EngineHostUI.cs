@@ -118,6 +118,7 @@ namespace UnityEngine
 
             Selectable selectable = go.GetComponent<Selectable>();
             Text text = go.GetComponent<Text>();
+            Image image = go.GetComponent<Image>();
             if (selectable != null && selectable.IsActive())
             {
                 AppendLine(sb, depth, go == selected, DescribeSelectable(selectable));
@@ -133,15 +134,15 @@ namespace UnityEngine
                     AppendLine(sb, depth, false, line.TrimEnd('\r'));
                 }
             }
-            else if (go.GetComponent<Image>() != null && go.GetComponent<Image>().FillSet)
+            else if (image != null && image.FillSet)
             {
                 // A bar: its name and how full the game has set it.
-                AppendLine(sb, depth, false, "<" + go.name + " " + Mathf.RoundToInt(go.GetComponent<Image>().fillAmount * 100.0f) + "%>");
+                AppendLine(sb, depth, false, "<" + go.name + " " + Mathf.RoundToInt(image.fillAmount * 100.0f) + "%>");
             }
-            else if (go.GetComponent<Image>() != null && go.GetComponent<Image>().sprite != null && go.GetComponent<Image>().sprite.name.Length > 0)
+            else if (image != null && image.sprite != null && image.sprite.name.Length > 0)
             {
                 // A named sprite stands for art the player would see (a logo, say).
-                AppendLine(sb, depth, false, "<" + go.GetComponent<Image>().sprite.name + ">");
+                AppendLine(sb, depth, false, "<" + image.sprite.name + ">");
             }
             for (int i = 0; i < node.childCount; i++)
             {
