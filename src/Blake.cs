@@ -860,6 +860,7 @@ public class Blake : PlayerCharacter
 		m_gravity = 20f;
 
 		RevertToDefaultHitState();
+		IsTeamAttacking = false;
 	}
 
 	#region Team Attack Shadow Clones

@@ -193,10 +193,9 @@ public class Deathstalker : HitboxGrimm
                 // The first wave holds a third of the total, rounded up. With 9 projectiles, each
                 // wave holds 3.
                 int projectilesInWave = Mathf.CeilToInt(abilityData.PrimaryProjectileCount / 3f); //first wave gets a third of the projectiles
-                // This picks the shot index at which the wave size drops by one. It uses the total
-                // and the first-wave size, so changing either one moves where the smaller wave
-                // starts.
-                int iterationsAtStartingOffset = abilityData.PrimaryProjectileCount % (projectilesInWave - 1) * projectilesInWave; //if the number of projectiles in the first wave doesnt divide the total evenly, make the last wave an exception
+                // This picks the shot index at which the wave size drops by one: the start of the
+                // third wave, or none (the total) when the first-wave size divides the total.
+                int iterationsAtStartingOffset = abilityData.PrimaryProjectileCount % projectilesInWave == 0 ? abilityData.PrimaryProjectileCount : 2 * projectilesInWave; //if the number of projectiles in the first wave doesnt divide the total evenly, make the last wave an exception
                 // This centres the fan on the stinger's forward direction at 7.5 degrees per step.
                 // With 3 per wave it starts at -7.5, giving shots at -7.5, 0 and 7.5 degrees.
                 float startingAngleOffset = -7.5f * (projectilesInWave - 1) / 2;
@@ -231,7 +230,7 @@ public class Deathstalker : HitboxGrimm
             },
             delegate ()
             {
-                float circularAngleOffset = 360 / abilityData.PrimaryProjectileCount;
+                float circularAngleOffset = 360f / abilityData.PrimaryProjectileCount;
 			
                 return delegate (int iteration, Rigidbody acidRigidbody)
                 {

@@ -70,9 +70,9 @@ public class EngagementManager
         }
         else
         {
-            // The idle state calls back here or into EnemySpotted, closing the loop until the AI
-            // dies.
-            ai.SwitchState(new RWBYAI.IdleState(ai, ReleaseAI, EnemySpotted));
+            // The idle state calls back here (once no longer waiting) or into EnemySpotted, closing
+            // the loop until the AI dies.
+            ai.SwitchState(new RWBYAI.IdleState(ai, (RWBYAI idleAI) => { m_unallocatedEnemies.Remove(idleAI); ReleaseAI(idleAI); }, EnemySpotted));
         }
     }
 

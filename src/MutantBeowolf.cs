@@ -241,7 +241,7 @@ public class MutantBeowolf : GrimmCharacter
             // crossfade.
             StopAndCrossFadeAnimation(m_vulnerableLoop, 0.1f);
             // Wait for the rest of the vulnerability
-            yield return new WaitForSeconds(m_vulnerableSeconds - hitAnimation.length - 0.1f);
+            yield return new WaitForSeconds(m_vulnerableSeconds - (hitAnimation.length - 0.1f));
         }
         else
         {

@@ -93,19 +93,18 @@ public class PatternAI : BaseCharacterController<GrimmCharacter>
             // Select which ability chain from which pattern to use at random
             if (m_base.Stats.HealthPercentage < m_equippedBehvaior.MinHealthPercentage && !m_inPatternTransition )
             {
+                // The lookup repeats the Awake query, so the pattern with the highest threshold
+                // still below current health wins. If no threshold is below current health the
+                // result is null.
+                m_equippedBehvaior = (from patternBehavior in m_patternBehaviors where patternBehavior.MinHealthPercentage < m_base.Stats.HealthPercentage orderby patternBehavior.MinHealthPercentage descending select patternBehavior).FirstOrDefault();
+                Debug.Assert(m_equippedBehvaior != null);
+
                 // Initiate pattern transition if the new pattern has a transition chain
                 if (m_equippedBehvaior.PatternTransitionChain.Abilities.Length > 0)
                 {
                     m_equippedAbilityChain = m_equippedBehvaior.PatternTransitionChain;
                     m_inPatternTransition = true;
                 }
-
-                // The lookup repeats the Awake query, so the pattern with the highest threshold
-                // still below current health wins, keeping the transition chain chosen above from
-                // the pattern being left. If no threshold is below current health the result is
-                // null.
-                m_equippedBehvaior = (from patternBehavior in m_patternBehaviors where patternBehavior.MinHealthPercentage < m_base.Stats.HealthPercentage orderby patternBehavior.MinHealthPercentage descending select patternBehavior).FirstOrDefault();
-                Debug.Assert(m_equippedBehvaior != null);
 
                 // Select which ability chain to use if not in a pattern transition
                 if ( !m_inPatternTransition )

@@ -210,7 +210,7 @@ public class PlayerController
                         }
 
                         //if we're reviving this player
-                        if (m_reviveTarget != null && interactIsPressed)
+                        if (m_reviveTarget == otherPlayerCharacter && interactIsPressed)
                         {
                             otherPlayerCharacter.ReviveIndicator.gameObject.SetActive(false);
 
@@ -430,8 +430,11 @@ public class PlayerController
     /// </summary>
     public void CleanUp()
     {
+        GameManager.Instance.event_OnEntityKilled -= OnEntityKilled;
         m_playerCharacter.event_OnHit -= OnHit;
         m_playerCharacter.event_OnDamageReceived -= OnDamageReceived;
+        m_playerCharacter.event_OnKilled -= OnKilled;
+        m_playerCharacter.event_OnNotEnoughAura -= OnNotEnoughAura;
 
         m_coroutineKeeper.Release();
 

@@ -79,12 +79,9 @@ public class Projectile : MonoBehaviour
 
     private void Update()
     {
-        // m_owner is dereferenced here before the null check below, so detonating projectiles need
-        // an owner set.
-        if (m_detonates && m_owner.IsDead)
+        if (m_detonates && m_owner != null && m_owner.IsDead)
         {
-            // Detonate can run both here and from the timer; if this object is not destroyed it
-            // may detonate every frame.
+            // Detonate can run either here or from the timer, once.
             Detonate();
         }
     
@@ -105,11 +102,13 @@ public class Projectile : MonoBehaviour
     private IEnumerator WaitAndDetonate()
     {
         yield return new WaitForSeconds(this.m_SecondsToDetonate);
-        this.Detonate();
+        if (m_detonates)
+            this.Detonate();
     }
     
     private void Detonate()
     {
+        m_detonates = false;
         // Radius scales with local X only, assuming uniform scale; e.g. radius 2 at scale 1.5
         // gives 3.
         BaseCharacter.DamageTargetsInRadius(transform.position, m_aoeCollider.radius * m_aoeCollider.transform.localScale.x, m_owner,

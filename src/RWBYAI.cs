@@ -63,7 +63,7 @@ public class RWBYAI : BaseCharacterController<GrimmCharacter>
   }
 
   /// <summary>
-  /// Stands still and reports the first enemy it finds.
+  /// Stands still and reports the first enemy it finds; releases the AI when it dies.
   /// </summary>
   public class IdleState : AIState
   {
@@ -76,7 +76,12 @@ public class RWBYAI : BaseCharacterController<GrimmCharacter>
 
     public override void Update()
     {
-      if (m_ai.m_base.IsDead || !m_ai.CanThink())
+      if (m_ai.m_base.IsDead)
+      {
+        Release();
+        return;
+      }
+      if (!m_ai.CanThink())
       {
         return;
       }

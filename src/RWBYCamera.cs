@@ -178,12 +178,18 @@ public class RWBYCamera : MonoBehaviour
       Debug.Assert(targetEntity != null);
       Debug.Assert(targetTransform != null);
 
-      // The old target's event is unhooked first, so a retarget does not leave jarring actions
-      // from the previous entity still moving the camera.
+      // The old target's events are unhooked first, so a retarget does not leave jarring actions
+      // or abilities from the previous entity still moving the camera.
       if (m_targetEntity != null)
       {
           m_targetEntity.event_OnJarringCameraAction -=
               OnJarringCameraAction;
+          PlayerCharacter oldPlayerCharacter = m_targetEntity as PlayerCharacter;
+          if (oldPlayerCharacter != null)
+          {
+              oldPlayerCharacter.event_OnAbilityActivated -=
+                  OnPlayerAbilityActivated;
+          }
       }
 
       m_targetEntity = targetEntity;
@@ -754,7 +760,7 @@ public class RWBYCamera : MonoBehaviour
       if (Physics.OverlapSphere(r.origin, m_sphereCastRadius, m_layerMask).Length > 0)
       {
           r.origin += dir * m_sphereCastRadius;
-          results = Physics.RaycastAll(r, zoomInDistance - m_sphereCastRadius, m_layerMask);
+          results = Physics.RaycastAll(r, zoomInDistance, m_layerMask);
       }
       else
       {
@@ -821,12 +827,12 @@ public class RWBYCamera : MonoBehaviour
       {
           // Starting at the complement of the current progress makes a reversal pick up where the
           // old blend stood. For example, 30% into stationary-to-explore, switching back starts
-          // the new blend at 70%. This applies to any new destination, not only a reversal.
+          // the new blend at 70%. Any other destination blends in from its start.
           m_currentTransition = new CameraTransition(
               GetTransitionData(cameraData),
               m_currentTransition.Data,
               cameraData,
-              1.0f - m_currentTransition.Percentage);
+              cameraData == m_currentTransition.Source ? 1.0f - m_currentTransition.Percentage : 0.0f);
       }
   }
 
@@ -1110,6 +1116,14 @@ public class RWBYCamera : MonoBehaviour
           m_endTime =
               Time.time + (1.0f - percentage) *
               m_transitionData.DurationSeconds;
+      }
+
+      public CameraData Source
+      {
+          get
+          {
+              return m_source;
+          }
       }
 
       /// <summary>

@@ -692,12 +692,12 @@ public class Ruby : PlayerCharacter
         if (targetEntity != null)
         {
             // With a target the shot aims at the centre of its collider bounds as seen from the
-            // primary muzzle.
-            rotation = Quaternion.LookRotation(targetEntity.GetComponent<Collider>().bounds.center - m_hardpoints.MuzzlePrimary.position);
+            // secondary muzzle, where it spawns.
+            rotation = Quaternion.LookRotation(targetEntity.GetComponent<Collider>().bounds.center - m_hardpoints.MuzzleSecondary.position);
         }
 
-        // The projectile spawns at the secondary muzzle while the aim and muzzle flash use the
-        // primary muzzle.
+        // The projectile spawns at the secondary muzzle while the muzzle flash uses the primary
+        // muzzle.
         Vector3 origin = m_hardpoints.MuzzleSecondary.position;
 
         Projectile newProjectile = Util.InstantiatePrefab<Projectile>(projectilePrefab, origin, rotation, null);
@@ -943,6 +943,7 @@ public class Ruby : PlayerCharacter
         yield return new WaitForSeconds(0.2f);
 
         RevertToDefaultHitState();
+        IsTeamAttacking = false;
     }
 
     /// <summary>

@@ -493,7 +493,7 @@ public class Weiss : PlayerCharacter {
 
   private IEnumerator BlastAir(AbilityData abilityData, BaseEntity target) {
     // The air version reuses the ground blast; BlastLand handles the airborne case itself.
-    yield return StartCoroutine(BlastLand(abilityData, target));
+    yield return m_abilityCoroutineKeeper.StartCoroutine(BlastLand(abilityData, target));
   }
 
   private IEnumerator LightDodgeAttack(AbilityData abilityData, BaseEntity target) {
@@ -712,6 +712,7 @@ public class Weiss : PlayerCharacter {
     }
 
     RevertToDefaultHitState();
+    IsTeamAttacking = false;
   }
 
   private IEnumerator Counter(AbilityData abilityData, BaseEntity target) {

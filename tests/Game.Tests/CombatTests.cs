@@ -121,6 +121,22 @@ public class CombatTests : GameTest
     }
 
     [Fact]
+    public void IdleEnemyKilledBeforeItTurnsOnItsAttackerLeavesTheFight()
+    {
+        BootToMainMenu();
+        FightLevel.Register(() => FightLevel.Enemy("Beowolf", new Vector3(-3.0f, 0.0f, 26.0f)));
+        PlayerCharacter friend = FightLevel.EnterOnlineWithFriend("Ruby", "Weiss");
+        Beowolf wolf = Object.FindObjectOfType<Beowolf>();
+        // The friend's client lands three strikes in one frame.
+        for (int i = 0; i < 3; ++i)
+        {
+            wolf.Damage_RPC(friend.photonView.viewID, "Hit_Critical", false);
+        }
+        Assert.True(wolf.IsDead);
+        RunUntil(() => wolf == null, 5f);
+    }
+
+    [Fact]
     public void SpecialIsRefusedWithoutAuraAndSpendsItWhenCharged()
     {
         BootToMainMenu();
@@ -142,6 +158,19 @@ public class CombatTests : GameTest
         EngineHost.RunSeconds(1.0f);
         Assert.Contains("Crescendo", abilities);
         Assert.Equal(0, Player.Stats.CurrentSpecial);
+    }
+
+    [Fact]
+    public void AirBlastCutShortByAKnockoutStrikesNothing()
+    {
+        Beowolf wolf = EnterWith<Beowolf>("Weiss", new Vector3(-3.0f, 0.0f, 1.5f));
+        Press(KeyCode.Space);
+        Press(KeyCode.Q);
+        Assert.Equal("Weiss_BlastAir", Player.CurrentAbility.ID);
+        // The player's knockout reaches this client before the blast goes off.
+        Player.Die(wolf.photonView.viewID, new int[0], "Hit_Enemy");
+        EngineHost.RunSeconds(0.5f);
+        Assert.Equal(1200, wolf.Stats.CurrentHealth);
     }
 
     [Fact]

@@ -127,23 +127,31 @@ public static class FightLevel
     }
 
     /// <summary>
-    /// Hosts an online game that a remote friend joins, then into the level as the character.
-    /// The friend's client is played by its messages' effect on the server: loaded, character
-    /// chosen and confirmed; the server then spawns the friend's character, which is returned.
+    /// Hosts an online game that remote friends join, then into the level as the character.
+    /// Each friend's client is played by its messages' effect on the server: loaded, character
+    /// chosen and confirmed; the server then spawns the friends' characters, which are returned.
     /// </summary>
-    public static PlayerCharacter EnterOnlineWithFriend(string characterID, string friendCharacterID)
+    public static PlayerCharacter[] EnterOnlineWithFriends(string characterID, params string[] friendCharacterIDs)
     {
         Click("在线游戏");
         RunUntil(() => ApplicationManager.Instance.State is GameState_Lobby);
-        PlayerData friend = ApplicationManager.Instance.Data.GetPlayerDataFromPhotonPlayer(PhotonHost.AddRemotePlayer("Friend"));
+        PlayerData[] friends = friendCharacterIDs.Select(id => ApplicationManager.Instance.Data.GetPlayerDataFromPhotonPlayer(PhotonHost.AddRemotePlayer("Friend"))).ToArray();
         Click("开始游戏");
         RunUntil(() => ApplicationManager.Instance.State is GameState_LevelIntro);
-        friend.LoadedAndReady = true;
-        friend.CharacterDefinitionID = friendCharacterID;
-        friend.CharacterDefinitionChoiceConfirmed = true;
+        for (int i = 0; i < friends.Length; ++i)
+        {
+            friends[i].LoadedAndReady = true;
+            friends[i].CharacterDefinitionID = friendCharacterIDs[i];
+            friends[i].CharacterDefinitionChoiceConfirmed = true;
+        }
         ChooseCharacter(characterID);
-        RunUntil(() => friend.GetPlayerCharacter() != null);
-        return friend.GetPlayerCharacter();
+        RunUntil(() => friends.All(friend => friend.GetPlayerCharacter() != null));
+        return friends.Select(friend => friend.GetPlayerCharacter()).ToArray();
+    }
+
+    public static PlayerCharacter EnterOnlineWithFriend(string characterID, string friendCharacterID)
+    {
+        return EnterOnlineWithFriends(characterID, friendCharacterID)[0];
     }
 
     /// <summary>

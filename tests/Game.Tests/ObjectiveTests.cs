@@ -89,6 +89,9 @@ public class ObjectiveTests : GameTest
 
         RunUntil(() => generator.IsDead, 30f);
         Assert.True(App.State is GameState_GameOver);
+        // A KO that reaches this client on the defeat screen is no longer the level's to handle.
+        PlayerCharacter player = GameManager.Instance.LocalPlayer;
+        player.Die(player.photonView.viewID, new int[0], "Hit_KillVolume");
         Assert.Equal("Level_01", Data.LastIncompleteLevelID);
         RunUntil(() => App.State is GameState_LevelIntro, 15f);
         Assert.Equal("Level_01", App.GetCurrentLevelDefinition().ID);

@@ -72,6 +72,16 @@ public class PlayTests : GameTest
     }
 
     [Fact]
+    public void WalkingSpeedIsTheSameWithTheCameraPitchedDown()
+    {
+        EnterOffline("Ruby");
+        Hold(KeyCode.K, 1.0f);
+        float z = Player.transform.position.z;
+        Hold(KeyCode.W, 1.0f);
+        Assert.True(Player.transform.position.z - z > 0.95f * Player.MovementSpeed);
+    }
+
+    [Fact]
     public void BossAttacksByItsPatternAndCanBeHurtOnlyWhileItsStingerIsStuck()
     {
         EnterOffline("Yang", () => FightLevel.Boss("Deathstalker", new Vector3(-3.0f, 0.0f, 3.0f)));
@@ -87,6 +97,32 @@ public class PlayTests : GameTest
         Press(KeyCode.F);
         EngineHost.RunSeconds(0.5f);
         Assert.True(boss.Stats.CurrentHealth < 8000);
+    }
+
+    [Fact]
+    public void BossAcidFanFliesInThreeEqualWavesEachFasterThanTheLast()
+    {
+        EnterOffline("Yang", () => FightLevel.Boss("Deathstalker", new Vector3(-3.0f, 0.0f, 15.0f)));
+        Deathstalker boss = UnityEngine.Object.FindObjectOfType<Deathstalker>();
+        AbilityData acid = GameManager.Instance.GameplayDatabase.AbilityDataDatabase.Find("Deathstalker_ShootAcid");
+        // Each volley's pattern (fan, ring or spray) is picked at random: fire until a fan comes.
+        for (int volley = 0; volley < 10; ++volley)
+        {
+            RunUntil(() => !boss.IsSpawning && !boss.InAction, 10f);
+            Projectile[] earlier = UnityEngine.Object.FindObjectsOfType<Projectile>();
+            boss.UseAbility(acid, Player);
+            EngineHost.RunSeconds(0.3f);
+            float[] speeds = UnityEngine.Object.FindObjectsOfType<Projectile>().Except(earlier)
+                .Select(shot => Vector3.Scale(shot.GetComponent<Rigidbody>().velocity, new Vector3(1.0f, 0.0f, 1.0f)).magnitude)
+                .Select(speed => Mathf.Round(speed * 10.0f) / 10.0f).OrderBy(speed => speed).ToArray();
+            if (speeds.Length == 6 && speeds.Distinct().Count() > 1 && speeds.All(speed => speed % 2.5f == 0.0f))
+            {
+                Assert.Equal(new[] { 5.0f, 5.0f, 7.5f, 7.5f, 10.0f, 10.0f }, speeds);
+                return;
+            }
+            EngineHost.RunSeconds(1.0f);
+        }
+        Assert.Fail("no fan in ten volleys");
     }
 
     [Fact]
@@ -162,6 +198,35 @@ public class PlayTests : GameTest
         Assert.Contains(PhotonHost.RemoteRpcs, rpc => rpc.MethodName == "RevivePlayer_RPC" && rpc.TargetPlayer == friend.photonView.owner);
         Assert.Equal(50, Player.Data.Experience);
         Assert.Equal(1, ApplicationManager.Instance.Profile.GetStat(Stat.Database.Stat_Revives_Total));
+    }
+
+    [Fact]
+    public void OnlyTheTeammateBeingRevivedGainsProgressAndIsMarkedRevived()
+    {
+        BootToMainMenu();
+        FightLevel.Register();
+        PlayerCharacter[] friends = FightLevel.EnterOnlineWithFriends("Ruby", "Weiss", "Blake");
+        // Up to the nearer teammate: both are within reach.
+        Hold(KeyCode.D, 0.3f);
+        foreach (PlayerCharacter friend in friends)
+        {
+            friend.Die(friend.photonView.viewID, new int[0], "Hit_KillVolume");
+        }
+        EngineHost.Step();
+
+        GameStart.RunCommand("hold E", TextWriter.Null);
+        EngineHost.RunSeconds(2.0f);
+        Assert.DoesNotContain(PhotonHost.RemoteRpcs, rpc => rpc.MethodName == "RevivePlayer_RPC");
+        EngineHost.RunSeconds(1.2f);
+        PhotonPlayer revived = PhotonHost.RemoteRpcs.Single(rpc => rpc.MethodName == "RevivePlayer_RPC").TargetPlayer;
+        // The revived teammate still reads as dead until its client answers; the other is next.
+        GameStart.RunCommand("release E", TextWriter.Null);
+        EngineHost.Step();
+        GameStart.RunCommand("hold E", TextWriter.Null);
+        EngineHost.RunSeconds(3.2f);
+        GameStart.RunCommand("release E", TextWriter.Null);
+        Assert.Equal(2, PhotonHost.RemoteRpcs.Count(rpc => rpc.MethodName == "RevivePlayer_RPC"));
+        Assert.NotEqual(revived, PhotonHost.RemoteRpcs.Last(rpc => rpc.MethodName == "RevivePlayer_RPC").TargetPlayer);
     }
 
     [Fact]
