@@ -9,7 +9,7 @@ public class GameMode : ApplicationMode
     private const int kUltimateAchievementEnemyKillCount = 10;
 
     private const int kAchievementWaveMVPCount = 5;
-    private const int kAchievementFlawlessWaveCount = 4;
+    private const int kAchievementFlawlessWaveCount = 5;
     private const int kAchievementArtifactCount = 10;
 
     private const float kAchievementUltimateEnemyKillWindowSeconds = 2.0f;

@@ -210,6 +210,22 @@ public class ObjectiveTests : GameTest
         Assert.Contains("ACH_FIRST_REVIVE", File.ReadAllText(Path.Combine(DataFolder, "cloud", "achievements.unlocked")));
     }
 
+    [Fact]
+    public void FiveTimeFlawlessWaveStatComesWithTheFifthFlawlessWaveOfAnEncounter()
+    {
+        // A volume 5 m ahead gives every player five flawless-wave awards in one encounter.
+        Play(() => ObjectiveLevels.Register("Level01", () =>
+        {
+            TriggeredAction[] awards = Enumerable.Range(0, 5).Select(i => (TriggeredAction)ObjectiveLevels.Add<AwardAction>("FlawlessWave" + i, "m_award", ObjectiveLevels.Award("Award_FlawlessWave"))).ToArray();
+            ObjectiveLevels.Volume<SimpleTriggerVolume>("AwardsVolume", new Vector3(0.0f, 0.0f, 5.0f), ObjectiveLevels.Chain(awards[0], awards.Skip(1).ToArray()));
+        }));
+        ObjectiveLevels.WalkTo(new Vector3(-3.0f, 0.0f, 5.0f));
+        EngineHost.Step();
+
+        Assert.Equal(5, Data.GetLocalPlayerData().FlawlessWavesThisEncounter);
+        Assert.Equal(1, App.Profile.GetStat(App.GameplayDatabase.StatDatabase.Stat_Five_Time_Flawless_Waves));
+    }
+
     // Rules the objectives rest on
 
     [Fact]
