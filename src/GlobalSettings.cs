@@ -1,3 +1,4 @@
+using System.Globalization;
 using Roost;
 
 /// <summary>
@@ -234,9 +235,9 @@ public static class GlobalSettings
 	{
 		string value = Config.FindGlobal(key);
 		float result;
-		// Parsed with the current culture, so a decimal comma or point depends on the machine's
-		// locale.
-		if(float.TryParse(value, out result))
+		// Parsed with the invariant culture, so the file's decimal point reads the same on every
+		// machine's locale.
+		if(float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out result))
 		{
 			return result;
 		}

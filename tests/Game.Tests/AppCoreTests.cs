@@ -1,3 +1,4 @@
+using System.Globalization;
 using Xunit;
 
 /// <summary>
@@ -14,6 +15,24 @@ public class AppCoreTests : GameTest
         Assert.False(GlobalSettings.DebugUI);
         Assert.Equal(-10.0f, GlobalSettings.CameraDistance);
         Assert.Equal("Player", OnlineManager.GetLocalUserDisplayName());
+    }
+
+    [Fact]
+    public void SettingsFileDecimalsReadTheSameOnADecimalCommaLocale()
+    {
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            BootToMainMenu();
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+
+        Assert.Equal(0.5f, GlobalSettings.MinMouseLookSensitivity);
+        Assert.Equal(-10.0f, GlobalSettings.CameraDistance);
     }
 
     [Fact]
