@@ -91,8 +91,8 @@ public class CharacterSelectionController : PanelController
             } );
 
             // Focus starts on the current character, or on the first entry when none is chosen
-            // yet. A null ID would throw on Equals before the null check.
-            if ( localPlayerData.CharacterDefinitionID.Equals( definition.ID ) || ( string.IsNullOrEmpty( localPlayerData.CharacterDefinitionID ) && i == 0) )
+            // yet (a null or empty ID).
+            if ( localPlayerData.CharacterDefinitionID == definition.ID || ( string.IsNullOrEmpty( localPlayerData.CharacterDefinitionID ) && i == 0) )
             {
                 m_selectionPanel.FirstSelected = entry.Button;
             }
