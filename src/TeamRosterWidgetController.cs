@@ -44,8 +44,8 @@ public class TeamRosterWidgetController : IShellUIWidgetController
 		PlayerData localPlayerData = ApplicationManager.Instance.Data.GetLocalPlayerData();
 		PlayerData[] playersForSlots = ApplicationManager.Instance.Data.Players;
 
-		// Slots beyond the player list get null player data, which the asserts flag and the later
-		// calls then dereference.
+		// Slots beyond the player list get null player data, which the asserts flag; such a slot
+		// shows as empty.
 		for(int playerEntryIndex = 0; playerEntryIndex < m_lobbyPlayerEntries.Length; ++playerEntryIndex)
 		{
 			PlayerData playerData = playerEntryIndex < playersForSlots.Length ? playersForSlots[playerEntryIndex] : null;
@@ -69,7 +69,7 @@ public class TeamRosterWidgetController : IShellUIWidgetController
 				lobbyPlayerEntry.CurrentPlayerHighlight.SetActive(playerData == localPlayerData);
 			}
 
-			PhotonPlayer photonPlayer = playerData.GetPhotonPlayer();
+			PhotonPlayer photonPlayer = playerData != null ? playerData.GetPhotonPlayer() : null;
 
 			if(lobbyPlayerEntry.ServerStatusImage != null)
 			{
@@ -80,7 +80,7 @@ public class TeamRosterWidgetController : IShellUIWidgetController
 
 			// Only bother showing the player if it is in the game (IE AI) or there is a human player connected
 			bool playerIsInUse = true;
-			if(m_hideUntilPlayerInGame && playerData.GetPlayerCharacter() == null)
+			if(m_hideUntilPlayerInGame && (playerData == null || playerData.GetPlayerCharacter() == null))
 			{
 				playerIsInUse = false;
 			}
