@@ -35,8 +35,7 @@ public class ChapterSelectionController : PanelController
 
 		if( m_campaignDefinition == null )
 		{
-			// Without a campaign no info widget is created, so UpdateController would then
-			// dereference a null widget.
+			// Without a campaign no info widget is created, and UpdateController leaves it out.
 			return;
 		}
 
@@ -105,7 +104,10 @@ public class ChapterSelectionController : PanelController
 
 		// The preview shows only while focus is on a chapter button, not the back button or
 		// nothing.
-		m_chapterInfoWidget.gameObject.SetActive( focusItemIsSelectionItem );
+		if( m_chapterInfoWidget != null )
+		{
+			m_chapterInfoWidget.gameObject.SetActive( focusItemIsSelectionItem );
+		}
 
 		if( Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.PlayerInput.MenuClose.WasPressed && m_onBack != null )
 		{
