@@ -127,7 +127,7 @@ public class ConnectionManager : Singleton_MonoBehaviour<ConnectionManager>
 
     #region Public Interface
     /// <summary>
-    /// How long create and join attempts wait for a connection before going ahead without one.
+    /// How long create and join attempts wait for a ready connection before going ahead without one.
     /// </summary>
     public const float kNetworkConnectionTimeoutSeconds = 15f;
 
@@ -746,13 +746,13 @@ public class ConnectionManager : Singleton_MonoBehaviour<ConnectionManager>
     }
 
     /// <summary>
-    /// Checks Connected every frame for up to kNetworkConnectionTimeoutSeconds (15 s). A timeout
+    /// Checks Ready every frame for up to kNetworkConnectionTimeoutSeconds (15 s). A timeout
     /// only logs, so callers check Connected themselves afterwards.
     /// </summary>
     private IEnumerator WaitForConnectionReadiness()
     {
         Timer connectionTimeout = new Timer(kNetworkConnectionTimeoutSeconds);
-        while (!Connected && !connectionTimeout.HasElapsed)
+        while (!Ready && !connectionTimeout.HasElapsed)
         {
             yield return new WaitForEndOfFrame();
         }
