@@ -41,14 +41,13 @@ public class ProgressionCurve : ScriptableObject
 	{
 		int level = GetLevel(totalExperience);
 		int currentThreshold = level > 0 ? ExperiencePerLevel[level - 1] : 0;
-		// At max level the last threshold is reused, so neededXP is 0 and the returned fraction
-		// divides by zero.
+		// At max level the last threshold is reused, so neededXP is 0 and the fraction is full.
 		int nextThreshold = level < ExperiencePerLevel.Length ? ExperiencePerLevel[level] : ExperiencePerLevel[ExperiencePerLevel.Length - 1];
 		
 		currentXP = totalExperience - currentThreshold;
 		neededXP = nextThreshold - currentThreshold;
 		
-		return (currentXP * 1.0f) / (neededXP * 1.0f);
+		return neededXP > 0 ? (currentXP * 1.0f) / (neededXP * 1.0f) : 1.0f;
 	}
 	
 	public int GetTotalSkillPointsForExperience(int experience)
