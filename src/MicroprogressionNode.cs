@@ -231,7 +231,6 @@ public class MicroprogressionNode : Selectable
                 m_unequippedIconOff.gameObject.SetActive(true);
                 m_unequippedBackgroundOff.gameObject.SetActive(true);
                 m_lock.SetActive(true);
-                m_lockChallengeLabel.gameObject.SetActive(true);
                 break;
             case NodeState.Unavailable:
                 m_unavailableBackground.gameObject.SetActive(true);
