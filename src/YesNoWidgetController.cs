@@ -146,18 +146,18 @@ public class YesNoWidgetController : IShellUIWidgetController
 
 	void CleanUp_Internal()
 	{
-		// Safe to call repeatedly; the previous panel is shown again every time.
+		// Safe to call repeatedly; the previous panel is shown again only when a prompt was open.
 		if(m_yesNoPrompt != null)
 		{
 			// Properly destroy the Game Object for the confirmation prompt
 			Debug.Assert(m_yesNoPrompt != null);
 			Object.Destroy(m_yesNoPrompt.gameObject);
 			m_yesNoPrompt = null;
-		}
 
-		if(m_previousPanel != null)
-		{
-			m_previousPanel.Show();
+			if(m_previousPanel != null)
+			{
+				m_previousPanel.Show();
+			}
 		}
 	}
 }
