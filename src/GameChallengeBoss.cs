@@ -32,6 +32,8 @@ public class GameChallengeBoss : GameChallenge {
 	}
 
 	public override void CleanUp() {
+		m_bossChallengeAction.BossSpawner.event_EntitySpawned -= OnBossSpawned;
+
 		GameData data = GameManager.Instance.GameData;
 		Debug.Assert(data != null);
 		data.ShowObjectiveBarUI = false;
