@@ -49,10 +49,10 @@ public class GameChallengeWaves : GameChallenge
         if (m_waveChallengeAction.ShowProgressBar)
         {
             // Finished waves plus this wave's kill share, scaled per wave. With 4 waves, index 1,
-            // and 5 of 10 killed: 0.25 + 0.5 / 4 = 0.375.
+            // and 5 of 10 killed: 0.25 + 0.5 / 4 = 0.375. A wave with no enemies adds no share.
             float progress = 
                 m_currentWave * 1.0f / (m_waveChallengeAction.Waves.Length * 1.0f) +
-                m_enemiesDefeatedInWave * 1.0f / (m_totalEnemiesInWave * 1.0f) / m_waveChallengeAction.Waves.Length;
+                m_enemiesDefeatedInWave * 1.0f / (Mathf.Max(m_totalEnemiesInWave, 1) * 1.0f) / m_waveChallengeAction.Waves.Length;
 
             Data.ShowObjectiveBarUI = true;
             Data.ObjectiveBarHealth = progress;
