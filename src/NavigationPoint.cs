@@ -15,10 +15,10 @@ public class NavigationPoint : Photon.MonoBehaviour
     /// </summary>
     bool[] m_perPlayerVisibility = new bool[4];
     /// <summary>
-    /// Starts true to match the children being hidden in Start; the first Update then hides or
-    /// shows them for the local player.
+    /// Starts false to match the children being hidden in Start; the first Update then shows them
+    /// if the point is already visible for the local player.
     /// </summary>
-    bool m_previousVisibility = true;
+    bool m_previousVisibility = false;
     Collider m_collider;
 
     HashSet<PlayerCharacter> m_playersContainedInsideNavPoint = new HashSet<PlayerCharacter>();

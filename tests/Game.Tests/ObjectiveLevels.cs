@@ -135,6 +135,20 @@ public static class ObjectiveLevels
         return encounter;
     }
 
+    /// <summary>
+    /// The action that runs a navigation system of one point: a 4 m volume at position, under
+    /// parent, with a marker child.
+    /// </summary>
+    public static NavigationPointAction Navigate(Vector3 position, Component parent)
+    {
+        BoxCollider pointVolume = Under(AddAt<BoxCollider>("NavigationPoint", position), parent);
+        pointVolume.size = new Vector3(4.0f, 4.0f, 4.0f);
+        pointVolume.gameObject.AddComponent<PhotonView>();
+        NavigationPoint point = pointVolume.gameObject.AddComponent<NavigationPoint>();
+        Under(Point("Marker", pointVolume.transform.position), point);
+        return Add<NavigationPointAction>("Navigate", "m_navigationPointSystem", Add<NavigationPointSystem>("Navigation", "m_navigationPoints", new[] { point }));
+    }
+
     public static AwardDefinition Award(string id)
     {
         return Database.AwardDefinitionDatabase.Find(id);
@@ -232,12 +246,7 @@ public static class ObjectiveLevels
     {
         Register(sceneName, () =>
         {
-            BoxCollider pointVolume = AddAt<BoxCollider>("NavigationPoint", new Vector3(-3.0f, 0.0f, 20.0f));
-            pointVolume.size = new Vector3(4.0f, 4.0f, 4.0f);
-            pointVolume.gameObject.AddComponent<PhotonView>();
-            NavigationPoint point = pointVolume.gameObject.AddComponent<NavigationPoint>();
-            Under(Point("Marker", pointVolume.transform.position), point);
-            NavigationPointSystem navigation = Add<NavigationPointSystem>("Navigation", "m_navigationPoints", new[] { point });
+            NavigationPointAction navigate = Navigate(new Vector3(-3.0f, 0.0f, 20.0f), s_levelRoot);
 
             NetworkedSwitch barrier = AddAt<NetworkedSwitch>("Barrier", new Vector3(0.0f, 0.0f, 45.0f), "m_initialSwitchState", true);
             barrier.gameObject.AddComponent<PhotonView>();
@@ -269,7 +278,7 @@ public static class ObjectiveLevels
 
             SetObjectiveAction killObjective = Add<SetObjectiveAction>("Objective2", "m_message", "消灭狼群");
             SimpleTriggerVolume navigationVolume = Volume<SimpleTriggerVolume>("NavigationVolume", new Vector3(0.0f, 0.0f, 5.0f), Chain(
-                Add<NavigationPointAction>("Navigate", "m_navigationPointSystem", navigation),
+                navigate,
                 Add<CheckpointAction>("Checkpoint", "m_index", 1),
                 killObjective));
             LevelData.SpawnPoints checkpoint = s_levelRoot.GetComponent<LevelData>().GetCheckpointData(1);

@@ -49,6 +49,24 @@ public class ObjectiveTests : GameTest
     }
 
     [Fact]
+    public void NavigationPointSwitchedOnAsItsNavigationStartsShowsItsMarker()
+    {
+        Play(() => ObjectiveLevels.Register("Level01", () =>
+        {
+            NetworkedSwitch route = ObjectiveLevels.Add<NetworkedSwitch>("Route");
+            route.gameObject.AddComponent<PhotonView>();
+            ObjectiveLevels.Volume<SimpleTriggerVolume>("RouteVolume", new Vector3(0.0f, 0.0f, 5.0f), ObjectiveLevels.Chain(
+                ObjectiveLevels.Add<SwitchAction>("ShowRoute", "m_switches", new[] { route }),
+                ObjectiveLevels.Navigate(new Vector3(-3.0f, 0.0f, 20.0f), route)));
+        }));
+        GameObject marker = LevelObject("Route/NavigationPoint/Marker");
+
+        ObjectiveLevels.WalkTo(new Vector3(-3.0f, 0.0f, 5.0f));
+        EngineHost.RunFrames(2);
+        Assert.True(marker.activeInHierarchy);
+    }
+
+    [Fact]
     public void WavesStartWhenEveryPlayerIsInAndEndWithTheLastWave()
     {
         Play(() => ObjectiveLevels.Waves("Level01"));
