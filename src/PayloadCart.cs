@@ -54,8 +54,8 @@ public class PayloadCart : BaseEntity
 
         // Speed comes from position change, so it tracks any mover of the cart, not only physics.
         Vector3 _move = transform.position - m_previousLocation;
-        // Under 90 degrees from forward counts as forward; zero movement also gives an angle of 90
-        // and so reads as backward.
+        // Under 90 degrees from forward counts as forward; zero movement gives an angle of 0 and so
+        // also reads as forward, which keeps the wheels' direction while their speed dies down.
         var _direction = Vector3.Angle(_move, transform.forward) < 90f ? 1f : -1f;
         var _distance = _move.magnitude / Time.deltaTime;
         // Averaging the last 10 per-frame speeds smooths wheel spin against jittery frame times.
@@ -77,12 +77,12 @@ public class PayloadCart : BaseEntity
         // plays the stationary sound.
         if (m_movingAudio != null)
         {
-            m_movingAudio.enabled = _direction > 0;
+            m_movingAudio.enabled = _direction > 0 && _move != Vector3.zero;
         }
 
         if (m_stationaryAudio != null)
         {
-            m_stationaryAudio.enabled = _direction <= 0;
+            m_stationaryAudio.enabled = _direction <= 0 || _move == Vector3.zero;
         }
     }
 }

@@ -35,9 +35,8 @@ public class Rotate : MonoBehaviour
 
         if (m_rotateUp)
         {
-            // Rotate defaults to local space, so passing transform.right turns the axis again by
-            // the current rotation rather than spinning on a plain local axis.
-            transform.Rotate(transform.right * m_rotationAmount * Time.deltaTime);
+            // Rotate defaults to local space, so this spins on the object's own X axis.
+            transform.Rotate(Vector3.right * m_rotationAmount * Time.deltaTime);
         }
         if (m_rotateSide)
         {
@@ -48,7 +47,7 @@ public class Rotate : MonoBehaviour
         }
         if (m_rotateAngle)
         {
-            transform.Rotate(transform.up * m_rotationAmount * Time.deltaTime);
+            transform.Rotate(Vector3.up * m_rotationAmount * Time.deltaTime);
         }
         if (m_rotateAlt)
         {

@@ -40,7 +40,8 @@ public static class ObjectiveContent
     }
 
     /// <summary>
-    /// The payload cart: an entity that players deposit fuel into through its interact point.
+    /// The payload cart: an entity that players deposit fuel into through its interact point, with
+    /// a sound for moving and one for standing, and two wheels that spin as it rolls.
     /// </summary>
     public static PayloadCart CreatePayloadCartPrefab()
     {
@@ -52,9 +53,29 @@ public static class ObjectiveContent
             root.AddComponent<BoxCollider>().size = new Vector3(2.0f, 1.5f, 3.0f);
             PayloadCart cart = root.AddComponent<PayloadCart>();
             GameContent.SetField(cart, "m_activatableObject", CreateActivatableObject("Deposit", root.transform, "放入燃料"));
+            GameContent.SetField(cart, "m_movingAudio", Views.NewPoint("MovingAudio", root.transform, Vector3.zero).gameObject.AddComponent<AudioSource>());
+            GameContent.SetField(cart, "m_stationaryAudio", Views.NewPoint("StationaryAudio", root.transform, Vector3.zero).gameObject.AddComponent<AudioSource>());
+            GameContent.SetField(cart, "m_wheels", new[] { CreateWheel("Wheel", root.transform, false), CreateWheel("SideWheel", root.transform, true) });
             PhotonHost.RegisterPrefab(root);
             return cart;
         }
+    }
+
+    /// <summary>
+    /// A cart wheel that spins on its own X axis or, modelled lying on its side, on its own up axis.
+    /// </summary>
+    static Rotate CreateWheel(string name, Transform cart, bool lyingOnItsSide)
+    {
+        Transform wheel = Views.NewPoint(name, cart, new Vector3(0.0f, 0.5f, 0.0f));
+        wheel.gameObject.AddComponent<MeshRenderer>();
+        Rotate rotate = wheel.gameObject.AddComponent<Rotate>();
+        if (lyingOnItsSide)
+        {
+            wheel.localRotation = Quaternion.Euler(0.0f, 0.0f, 90.0f);
+            GameContent.SetField(rotate, "m_rotateUp", false);
+            GameContent.SetField(rotate, "m_rotateAngle", true);
+        }
+        return rotate;
     }
 
     /// <summary>

@@ -391,9 +391,9 @@ public static class ObjectiveLevels
     }
 
     /// <summary>
-    /// Payload started by a volume 3 m ahead: a cart on a track from 8 m to 28 m ahead, fuel at
-    /// a point beside the start, and a 30 s defeat timer from the first track point; victory 2 s
-    /// after delivery.
+    /// Payload started by a volume 3 m ahead: a cart on a track from 8 m ahead, 10 m on and then
+    /// 10 m to the right, fuel at a point beside the start, and a 30 s defeat timer from the first
+    /// track point; victory 2 s after delivery.
     /// </summary>
     public static void Payload(string sceneName)
     {
@@ -408,7 +408,7 @@ public static class ObjectiveLevels
             PayloadTrackPoint[] track = new PayloadTrackPoint[3];
             for (int i = 0; i < track.Length; ++i)
             {
-                track[i] = AddAt<PayloadTrackPoint>("TrackPoint" + i, new Vector3(0.0f, 0.0f, 8.0f + i * 10.0f));
+                track[i] = AddAt<PayloadTrackPoint>("TrackPoint" + i, new Vector3(i == 2 ? 10.0f : 0.0f, 0.0f, i == 0 ? 8.0f : 18.0f));
                 track[i].FuelSpawnPoints = new[] { fuel };
                 track[i].FuelSpawnInterval = 1.0f;
             }

@@ -133,6 +133,10 @@ public class ObjectiveTests : GameTest
         RunUntil(() => VisibleUI().Contains("拾取燃料"), 2f);
         Assert.Contains("燃料：EMPTY", VisibleUI());
         Assert.Contains("爆炸倒计时", VisibleUI());
+        PayloadCart cart = GameManager.Instance.Entities.OfType<PayloadCart>().Single();
+        AudioSource moving = cart.transform.Find("MovingAudio").GetComponent<AudioSource>();
+        Assert.False(moving.enabled);
+        Assert.True(cart.transform.Find("StationaryAudio").GetComponent<AudioSource>().enabled);
 
         ObjectiveLevels.WalkTo(new Vector3(-6.0f, 0.0f, 8.0f));
         Press(KeyCode.E);
@@ -142,6 +146,11 @@ public class ObjectiveTests : GameTest
         Press(KeyCode.E);
         Assert.Equal(0, Data.GetLocalPlayerData().FuelCount);
 
+        // Past the turn, each wheel still spins on its own axle, across the cart.
+        RunUntil(() => cart.transform.position.x > 5.0f, 6f);
+        Assert.True(moving.enabled);
+        Assert.True(Vector3.Angle(cart.transform.right, cart.transform.Find("Wheel").right) < 1.0f);
+        Assert.True(Vector3.Angle(-cart.transform.right, cart.transform.Find("SideWheel").up) < 1.0f);
         RunUntil(() => VisibleUI().Contains("货车已送达"), 8f);
         Assert.DoesNotContain("进度", VisibleUI());
         RunUntil(() => App.State is GameState_GameOver, 3f);
