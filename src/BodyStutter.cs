@@ -28,6 +28,8 @@ public class BodyStutter : MonoBehaviour
             yield return new WaitForEndOfFrame();
             stutterTimer += Time.deltaTime;
         }
+
+        transform.localScale = new Vector3(1f, 1f, transform.localScale.z);
     }
     #endregion
 

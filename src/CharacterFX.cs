@@ -315,7 +315,7 @@ public class CharacterFX : EntityComponent<BaseEntity>
 		Timer timer = new Timer(kCharacterVoiceFadeTimeSeconds);
 		while (!timer.HasElapsed)
 		{
-			audioSource.volume = (originalVolume * timer.Progress01);
+			audioSource.volume = (originalVolume * (1.0f - timer.Progress01));
 			yield return null;
 		}
 

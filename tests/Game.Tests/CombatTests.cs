@@ -35,6 +35,18 @@ public class CombatTests : GameTest
         Press(KeyCode.F);
         RunUntil(() => wolf.Stats.CurrentHealth < 1200, 1f);
         Assert.True(wolf.IsAlive);
+        // The hit's stutter is over: the body is back to its full size.
+        EngineHost.RunSeconds(0.2f);
+        Assert.Equal(Vector3.one, wolf.GetComponent<CharacterFX>().BodyParts.root.localScale);
+
+        // The next hit's voice replaces the first's, which fades out.
+        AudioSource[] voices = wolf.GetComponentsInChildren<AudioSource>();
+        Press(KeyCode.F);
+        RunUntil(() => wolf.Stats.CurrentHealth < 700, 1f);
+        float[] volumes = voices.Select(voice => voice.volume).ToArray();
+        EngineHost.RunFrames(3);
+        Assert.All(Enumerable.Range(0, voices.Length), i => Assert.True(voices[i].volume <= volumes[i]));
+        Assert.Contains(voices, voice => voice.volume < 1.0f);
 
         for (int i = 0; i < 10 && wolf.IsAlive; ++i)
         {
