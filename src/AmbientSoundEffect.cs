@@ -26,9 +26,9 @@ public class AmbientSoundEffect : MonoBehaviour
         // Works in fractions of the original volume so fade rates are independent of the clip's
         // own volume.
         var currentVolume = m_ambientAudioSource.volume / m_originalAmbientAudioSourceVolume;
-        // The fade value is multiplied straight by deltaTime, so it acts as a rate per second: a
-        // value of 0.5 takes 2 seconds for a full fade.
-        var delta = (Time.deltaTime * (m_fadingIn ? m_soundEffect.AmbientFadeInTimeSeconds : m_soundEffect.AmbientFadeOutTimeSeconds)) * (m_fadingIn ? 1.0f : -1.0f);
+        // The fade value is a time in seconds, so deltaTime over it is this frame's share of a
+        // full fade: a value of 2 takes 2 seconds for a full fade.
+        var delta = (Time.deltaTime / (m_fadingIn ? m_soundEffect.AmbientFadeInTimeSeconds : m_soundEffect.AmbientFadeOutTimeSeconds)) * (m_fadingIn ? 1.0f : -1.0f);
 
         m_ambientAudioSource.volume = Mathf.Clamp01(currentVolume + delta) * m_originalAmbientAudioSourceVolume;
 

@@ -49,7 +49,7 @@ public class SoundEffect : DatabaseScriptableObject
     }
 
     /// <summary>
-    /// Spawns one instance for the effect and one for each reachable secondary, breadth first.
+    /// Spawns one instance for the effect and one for each reachable secondary, depth first.
     /// Returns the effect's own instance, or null for a null effect.
     /// </summary>
     public static AudioSource Create3DAudioInstance(SoundEffect soundEffect, Vector3 position, Transform parent = null)
@@ -62,16 +62,16 @@ public class SoundEffect : DatabaseScriptableObject
 
         AudioSource firstSource = null;
 
-        //push soundEffect and its secondaries onto our effect queue
-        Queue<SoundEffect> thingsToPlay = new Queue<SoundEffect>();
-        thingsToPlay.Enqueue(soundEffect);
+        //push soundEffect and its secondaries onto our effect stack: depth first, as the chain of parents below needs
+        Stack<SoundEffect> thingsToPlay = new Stack<SoundEffect>();
+        thingsToPlay.Push(soundEffect);
 
 
         //determine how many levels of recursion we need, and ensure that we don't have any cycles in our graph of secondary sound
         Stack<SoundEffect> stackOfSounds = new Stack<SoundEffect>();
         while (thingsToPlay.Count > 0)
         {
-            SoundEffect currentEffect = thingsToPlay.Dequeue();
+            SoundEffect currentEffect = thingsToPlay.Pop();
             Debug.Assert(currentEffect != null);
             // Unwinds the stack to the nearest effect that lists currentEffect as a secondary,
             // leaving the chain of parents for the cycle check below.
@@ -94,7 +94,7 @@ public class SoundEffect : DatabaseScriptableObject
                     continue;
                 }
 
-                thingsToPlay.Enqueue(secondary);
+                thingsToPlay.Push(secondary);
             }
 
             AudioSource audioSourcePrefab = currentEffect.AudioSourcePrefab;

@@ -112,6 +112,39 @@ public class PlayTests : GameTest
     }
 
     [Fact]
+    public void AmbientSoundFadesInOverItsFadeTimeAndPlaysEachSecondaryAlongItsChain()
+    {
+        // X plays Y and Z, Y plays W, W plays X again, Z plays V.
+        SoundEffect[] sounds = Enumerable.Range(0, 5).Select(i => ScriptableObject.CreateInstance<SoundEffect>()).ToArray();
+        sounds[0].Secondary3DSoundEffects = new[] { sounds[1], sounds[2] };
+        sounds[1].Secondary3DSoundEffects = new[] { sounds[3] };
+        sounds[3].Secondary3DSoundEffects = new[] { sounds[0] };
+        sounds[2].Secondary3DSoundEffects = new[] { sounds[4] };
+        sounds[0].AmbientFadeInTimeSeconds = 2.0f;
+        using (EngineHost.PrefabScope())
+        {
+            sounds[0].AudioSourcePrefab = new GameObject("AmbientSource").AddComponent<AudioSource>();
+        }
+        AmbientSoundEffect ambient = null;
+        EnterOffline("Ruby", () =>
+        {
+            BoxCollider box = new GameObject("Ambient").AddComponent<BoxCollider>();
+            box.transform.position = new Vector3(0.0f, 0.0f, 4.0f);
+            box.size = new Vector3(10.0f, 4.0f, 4.0f);
+            box.isTrigger = true;
+            ambient = box.gameObject.AddComponent<AmbientSoundEffect>();
+            GameContent.SetField(ambient, "m_soundEffect", sounds[0]);
+        });
+
+        GameStart.RunCommand("hold W", TextWriter.Null);
+        RunUntil(() => ambient.transform.childCount > 0, 2f);
+        GameStart.RunCommand("release W", TextWriter.Null);
+        Assert.Equal(5, ambient.GetComponentsInChildren<AudioSource>().Length);
+        EngineHost.RunSeconds(1.0f);
+        Assert.InRange(ambient.transform.GetChild(0).GetComponent<AudioSource>().volume, 0.4f, 0.6f);
+    }
+
+    [Fact]
     public void HealthPickupIsLeftWhileUnhurtAndHealsOnceHurt()
     {
         EnterOffline("Ruby", () => FightLevel.Pickup(EntityViews.Prefabs.HealthPickup, new Vector3(-3.0f, 0.0f, 3.0f)));
