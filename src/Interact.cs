@@ -25,7 +25,7 @@ public class Interact : MonoBehaviour
     /// </summary>
     public void GetInteract(Transform sender)
     {
-        sender.GetComponent<PhotonView>().RPC(m_functionToCall, PhotonTargets.All);
+        GetComponent<PhotonView>().RPC(m_functionToCall, PhotonTargets.All);
     }
     
     /// <summary>
