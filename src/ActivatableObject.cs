@@ -52,7 +52,6 @@ public class ActivatableObject : Photon.MonoBehaviour
         if (m_activated)
         {
             m_activated = false;
-            m_isPlayerInside = false;
         }
     }
 

@@ -57,6 +57,14 @@ public class ComplexRelay : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// Stops the run, so the next enable's run is the only one.
+    /// </summary>
+    void OnDisable()
+    {
+        StopAllCoroutines();
+    }
+
     IEnumerator Execute_Coroutine()
     {
         Roost.Debug.Assert(ConnectionManager.Instance.IsServer);

@@ -11,8 +11,8 @@ public class LightFade : MonoBehaviour
 	{
 		var light = GetComponent<Light>();
 		Roost.Debug.Assert(light != null);
-		// Fades from whatever intensity the light has at start down to zero; the final frame may
-		// stop short of exactly zero.
+		// Fades from whatever intensity the light has at start down to zero, and ends at exactly
+		// zero.
 		var startIntensity = light.intensity;
 
 		var fadeTimer = new Timer(m_fadeTimeSeconds);
@@ -21,5 +21,6 @@ public class LightFade : MonoBehaviour
 			light.intensity = Mathf.Lerp(startIntensity, 0, fadeTimer.Progress01);
 			yield return new WaitForEndOfFrame();
 		}
+		light.intensity = 0;
 	}
 }

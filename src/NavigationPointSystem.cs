@@ -68,7 +68,10 @@ public class NavigationPointSystem : MonoBehaviour
                     Roost.Debug.Assert(m_navigationPoints.Length > 0);
                     m_playerProgress[playerData.PlayerIndex] = 0;
                     // initial state
-                    m_navigationPoints[0].SetPlayerVisibility(playerData, true);
+                    if (m_navigationPoints.Length > 0)
+                    {
+                        m_navigationPoints[0].SetPlayerVisibility(playerData, true);
+                    }
                 } // if
             } // foreach
 

@@ -30,7 +30,11 @@ public class RandomMusicTrackAction : TriggeredAction
 
     private MusicTrack GetRandomMusicTrack()
     {
-        // An empty entry list throws here; a null entry is skipped by the caller.
+        // An empty entry list gives null, which the caller skips like a null entry.
+        if (m_randomMusicTrack.MusicEntries.Count() == 0)
+        {
+            return null;
+        }
         return m_randomMusicTrack.MusicEntries[
             UnityEngine.Random.Range(0, m_randomMusicTrack.MusicEntries.Count())];
     }

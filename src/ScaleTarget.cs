@@ -11,9 +11,8 @@ public class ScaleTarget : MonoBehaviour
 	{
 		if (m_target)
 		{
-			// The heading aims at the target's transform position, while the length below uses its
-			// Center(), so the two can differ when the center is offset.
-			Vector3 up = m_target.transform.position - transform.position;
+			// The heading aims at the target's Center(), the same point the length below reaches.
+			Vector3 up = m_target.Center() - transform.position;
 			Quaternion heading = Quaternion.LookRotation(up);
 			
 			float distance = Vector3.Distance(transform.position, m_target.Center());

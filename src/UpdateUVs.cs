@@ -20,6 +20,10 @@ public class UpdateUVs : MonoBehaviour
 				// A temporary primitive lends its shared cube mesh and is destroyed straight
 				// after.
 				GameObject cubePrimitive = GameObject.CreatePrimitive (PrimitiveType.Cube);
+				// A scaled copy made below is this object's own, so it goes with its filter.
+				if (GetComponent<MeshFilter> ().sharedMesh.name == "Cube Instance") {
+					DestroyImmediate (GetComponent<MeshFilter> ().sharedMesh);
+				}
 				DestroyImmediate (GetComponent<MeshFilter> ());
 				gameObject.AddComponent<MeshFilter> ();
 				GetComponent<MeshFilter> ().sharedMesh = cubePrimitive.GetComponent<MeshFilter> ().sharedMesh;
