@@ -135,6 +135,20 @@ public static class ObjectiveLevels
         return encounter;
     }
 
+    /// <summary>
+    /// The action that runs a navigation system of one point: a 4 m volume at position, under
+    /// parent, with a marker child.
+    /// </summary>
+    public static NavigationPointAction Navigate(Vector3 position, Component parent)
+    {
+        BoxCollider pointVolume = Under(AddAt<BoxCollider>("NavigationPoint", position), parent);
+        pointVolume.size = new Vector3(4.0f, 4.0f, 4.0f);
+        pointVolume.gameObject.AddComponent<PhotonView>();
+        NavigationPoint point = pointVolume.gameObject.AddComponent<NavigationPoint>();
+        Under(Point("Marker", pointVolume.transform.position), point);
+        return Add<NavigationPointAction>("Navigate", "m_navigationPointSystem", Add<NavigationPointSystem>("Navigation", "m_navigationPoints", new[] { point }));
+    }
+
     public static AwardDefinition Award(string id)
     {
         return Database.AwardDefinitionDatabase.Find(id);
@@ -232,12 +246,7 @@ public static class ObjectiveLevels
     {
         Register(sceneName, () =>
         {
-            BoxCollider pointVolume = AddAt<BoxCollider>("NavigationPoint", new Vector3(-3.0f, 0.0f, 20.0f));
-            pointVolume.size = new Vector3(4.0f, 4.0f, 4.0f);
-            pointVolume.gameObject.AddComponent<PhotonView>();
-            NavigationPoint point = pointVolume.gameObject.AddComponent<NavigationPoint>();
-            Under(Point("Marker", pointVolume.transform.position), point);
-            NavigationPointSystem navigation = Add<NavigationPointSystem>("Navigation", "m_navigationPoints", new[] { point });
+            NavigationPointAction navigate = Navigate(new Vector3(-3.0f, 0.0f, 20.0f), s_levelRoot);
 
             NetworkedSwitch barrier = AddAt<NetworkedSwitch>("Barrier", new Vector3(0.0f, 0.0f, 45.0f), "m_initialSwitchState", true);
             barrier.gameObject.AddComponent<PhotonView>();
@@ -269,7 +278,7 @@ public static class ObjectiveLevels
 
             SetObjectiveAction killObjective = Add<SetObjectiveAction>("Objective2", "m_message", "消灭狼群");
             SimpleTriggerVolume navigationVolume = Volume<SimpleTriggerVolume>("NavigationVolume", new Vector3(0.0f, 0.0f, 5.0f), Chain(
-                Add<NavigationPointAction>("Navigate", "m_navigationPointSystem", navigation),
+                navigate,
                 Add<CheckpointAction>("Checkpoint", "m_index", 1),
                 killObjective));
             LevelData.SpawnPoints checkpoint = s_levelRoot.GetComponent<LevelData>().GetCheckpointData(1);
@@ -382,9 +391,9 @@ public static class ObjectiveLevels
     }
 
     /// <summary>
-    /// Payload started by a volume 3 m ahead: a cart on a track from 8 m to 28 m ahead, fuel at
-    /// a point beside the start, and a 30 s defeat timer from the first track point; victory 2 s
-    /// after delivery.
+    /// Payload started by a volume 3 m ahead: a cart on a track from 8 m ahead, 10 m on and then
+    /// 10 m to the right, fuel at a point beside the start, and a 30 s defeat timer from the first
+    /// track point; victory 2 s after delivery.
     /// </summary>
     public static void Payload(string sceneName)
     {
@@ -399,7 +408,7 @@ public static class ObjectiveLevels
             PayloadTrackPoint[] track = new PayloadTrackPoint[3];
             for (int i = 0; i < track.Length; ++i)
             {
-                track[i] = AddAt<PayloadTrackPoint>("TrackPoint" + i, new Vector3(0.0f, 0.0f, 8.0f + i * 10.0f));
+                track[i] = AddAt<PayloadTrackPoint>("TrackPoint" + i, new Vector3(i == 2 ? 10.0f : 0.0f, 0.0f, i == 0 ? 8.0f : 18.0f));
                 track[i].FuelSpawnPoints = new[] { fuel };
                 track[i].FuelSpawnInterval = 1.0f;
             }

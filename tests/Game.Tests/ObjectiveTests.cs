@@ -49,6 +49,24 @@ public class ObjectiveTests : GameTest
     }
 
     [Fact]
+    public void NavigationPointSwitchedOnAsItsNavigationStartsShowsItsMarker()
+    {
+        Play(() => ObjectiveLevels.Register("Level01", () =>
+        {
+            NetworkedSwitch route = ObjectiveLevels.Add<NetworkedSwitch>("Route");
+            route.gameObject.AddComponent<PhotonView>();
+            ObjectiveLevels.Volume<SimpleTriggerVolume>("RouteVolume", new Vector3(0.0f, 0.0f, 5.0f), ObjectiveLevels.Chain(
+                ObjectiveLevels.Add<SwitchAction>("ShowRoute", "m_switches", new[] { route }),
+                ObjectiveLevels.Navigate(new Vector3(-3.0f, 0.0f, 20.0f), route)));
+        }));
+        GameObject marker = LevelObject("Route/NavigationPoint/Marker");
+
+        ObjectiveLevels.WalkTo(new Vector3(-3.0f, 0.0f, 5.0f));
+        EngineHost.RunFrames(2);
+        Assert.True(marker.activeInHierarchy);
+    }
+
+    [Fact]
     public void WavesStartWhenEveryPlayerIsInAndEndWithTheLastWave()
     {
         Play(() => ObjectiveLevels.Waves("Level01"));
@@ -118,6 +136,10 @@ public class ObjectiveTests : GameTest
         RunUntil(() => VisibleUI().Contains("拾取燃料"), 2f);
         Assert.Contains("燃料：EMPTY", VisibleUI());
         Assert.Contains("爆炸倒计时", VisibleUI());
+        PayloadCart cart = GameManager.Instance.Entities.OfType<PayloadCart>().Single();
+        AudioSource moving = cart.transform.Find("MovingAudio").GetComponent<AudioSource>();
+        Assert.False(moving.enabled);
+        Assert.True(cart.transform.Find("StationaryAudio").GetComponent<AudioSource>().enabled);
 
         ObjectiveLevels.WalkTo(new Vector3(-6.0f, 0.0f, 8.0f));
         Press(KeyCode.E);
@@ -127,6 +149,11 @@ public class ObjectiveTests : GameTest
         Press(KeyCode.E);
         Assert.Equal(0, Data.GetLocalPlayerData().FuelCount);
 
+        // Past the turn, each wheel still spins on its own axle, across the cart.
+        RunUntil(() => cart.transform.position.x > 5.0f, 6f);
+        Assert.True(moving.enabled);
+        Assert.True(Vector3.Angle(cart.transform.right, cart.transform.Find("Wheel").right) < 1.0f);
+        Assert.True(Vector3.Angle(-cart.transform.right, cart.transform.Find("SideWheel").up) < 1.0f);
         RunUntil(() => VisibleUI().Contains("货车已送达"), 8f);
         Assert.DoesNotContain("进度", VisibleUI());
         RunUntil(() => App.State is GameState_GameOver, 3f);
