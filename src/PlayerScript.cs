@@ -113,11 +113,11 @@ public class PlayerScript : BaseCharacterController<PlayerCharacter>
 				// If our cameras are pointing at the same angle as us, then we use this for our orientation
 				Vector3 camForward = Camera.main.transform.TransformDirection(Vector3.forward);
 				camForward.y = 0;
-				camForward = camForward.normalized;
+				camForward.Normalize();
 
 				Vector3 camRight = Camera.main.transform.TransformDirection(Vector3.right);
 				camRight.y = 0;
-				camRight = camRight.normalized;
+				camRight.Normalize();
 
 				m_moveDirection = new Vector3(moveX, 0, moveY);
 				// Blocks movement and turning while the character is in an action or being hit,

@@ -828,6 +828,7 @@ public class Yang : PlayerCharacter
         yield return new WaitForSeconds(.65f);
         ForceLand();
         RevertToDefaultHitState();
+        IsTeamAttacking = false;
     }
 
 
