@@ -397,7 +397,7 @@ public class Blake : PlayerCharacter
 		// FullChargeTimeSeconds and MaxChargeTimeSeconds. The callback spawns the charge particles
 		// parented to the body root, so they follow the hero.
 		yield return m_abilityCoroutineKeeper.StartCoroutine(ChargeAbility(
-			Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.PlayerInput.Heavy, 
+			ApplicationManager.Instance.PlayerInput.Heavy, 
 			abilityData.FullChargeTimeSeconds, 
 			abilityData.MaxChargeTimeSeconds, 
 			() =>
@@ -519,7 +519,7 @@ public class Blake : PlayerCharacter
 		
 		FXManager.Instance.LandDust(transform);
 		CheckHit(abilityData.PrimaryAttack);
-		Roost.Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.Shake(transform.position, Roost.Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
+		GameManager.Instance.PlayerCamera.Shake(transform.position, GameManager.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
 	}
 
 	/// <summary>
@@ -552,7 +552,7 @@ public class Blake : PlayerCharacter
 		);
 		CheckHit(abilityData.PrimaryAttack);
 		Push(PushState.Forward, 20f, float.MaxValue);
-		Roost.Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.Shake(transform.position, Roost.Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
+		GameManager.Instance.PlayerCamera.Shake(transform.position, GameManager.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
 
 		yield return new UnityEngine.WaitForSeconds(0.2f);
 
@@ -568,7 +568,7 @@ public class Blake : PlayerCharacter
 		CheckHit(abilityData.PrimaryAttack);
 		Push(PushState.Forward, -20f, float.MaxValue);
 		ScalePush(-20f, 0f, 0.15f);
-		Roost.Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.Shake(transform.position, Roost.Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
+		GameManager.Instance.PlayerCamera.Shake(transform.position, GameManager.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
 	}
 
 	/// <summary>
@@ -638,7 +638,7 @@ public class Blake : PlayerCharacter
 				explosionPosition, 
 				abilityData.SecondaryEffect.transform.rotation
 			);
-			Roost.Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.Shake(explosionPosition, Roost.Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
+			GameManager.Instance.PlayerCamera.Shake(explosionPosition, GameManager.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
 		}
 	}
 

@@ -259,7 +259,7 @@ public class Weiss : PlayerCharacter {
 
     // Waits while the Heavy input is held. The callback runs only when full charge is reached, so
     // chargeEffect stays null on an early release and is null-checked below.
-    yield return m_abilityCoroutineKeeper.StartCoroutine(ChargeAbility(Singleton_MonoBehaviour<ApplicationManager>.Instance.PlayerInput.Heavy, abilityData.FullChargeTimeSeconds, abilityData.MaxChargeTimeSeconds, () => {
+    yield return m_abilityCoroutineKeeper.StartCoroutine(ChargeAbility(ApplicationManager.Instance.PlayerInput.Heavy, abilityData.FullChargeTimeSeconds, abilityData.MaxChargeTimeSeconds, () => {
       chargeEffect = Util.InstantiatePrefabAsChild(abilityData.PrimaryEffect, m_characterFX.BodyParts.hands[1]).GetComponent<ParticleSystem>();
       Debug.Assert(chargeEffect != null);
 
@@ -291,7 +291,7 @@ public class Weiss : PlayerCharacter {
 
       StopPush();
 
-      Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.Shake(transform.position, Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
+      GameManager.Instance.PlayerCamera.Shake(transform.position, GameManager.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
 
       Vector3 glyphSpawnPoint = m_hardpoints.FrontAndCenter.position + (transform.forward * 0.5f);
 
@@ -380,7 +380,7 @@ public class Weiss : PlayerCharacter {
     Util.InstantiatePrefab(abilityData.TertiaryEffect, transform.position, Quaternion.Euler(-90f, 0f, 0f));
 
     yield return new WaitForSeconds(0.25f);
-    Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.Shake(transform.position, Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
+    GameManager.Instance.PlayerCamera.Shake(transform.position, GameManager.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
 
     // One effect and one hit check per projectile, 0.05s apart, so PrimaryProjectileCount also
     // sets how many hits land; each effect gets a random offset of up to ±0.5 on x and y.
@@ -414,7 +414,7 @@ public class Weiss : PlayerCharacter {
     m_characterFX.CharSourceSound(abilityData.PrimaryCharacterSoundEffect);
     Util.InstantiatePrefab(abilityData.SecondaryEffect, m_hardpoints.BottomPoint.position, Quaternion.Euler(transform.eulerAngles + new Vector3(-90f, 0f, 0f)));
     Util.InstantiatePrefab(abilityData.TertiaryEffect, m_hardpoints.BottomPoint.position, transform.rotation);
-    Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.Shake(transform.position, Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
+    GameManager.Instance.PlayerCamera.Shake(transform.position, GameManager.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
     // Launches upward at 35 decaying to 1 over 0.15s; gravity is zeroed so the character hangs at
     // the top.
     Push(PushState.Up, 35f, float.MaxValue);
@@ -445,7 +445,7 @@ public class Weiss : PlayerCharacter {
     }
 
     m_characterFX.CharSourceSound(abilityData.PrimaryCharacterSoundEffect);
-    Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.Shake(transform.position, Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
+    GameManager.Instance.PlayerCamera.Shake(transform.position, GameManager.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
 
     // Spikes start two units ahead and step one unit forward each; every spike is snapped to
     // terrain below or above its point. Example: with 3 projectiles they sit at 2, 3 and 4 units
@@ -456,7 +456,7 @@ public class Weiss : PlayerCharacter {
 
     for (int i = 0; i < abilityData.PrimaryProjectileCount; ++i) {
       // Random yaw of 0 to 180 degrees and scale of 0.8 to 1.2 vary the look of each spike.
-      Projectile iceSpike = Util.InstantiatePrefab(abilityData.PrimaryProjectile, Util.GetClosestVerticalCollisionPoint(spikeOrigin + spikeDirection * 1f * i, 1 << Singleton_MonoBehaviour<GameManager>.Instance.Layers.TerrainLayer), Quaternion.Euler(spikeRotation + new Vector3(0f, UnityEngine.Random.Range(0, 180), 0f)));
+      Projectile iceSpike = Util.InstantiatePrefab(abilityData.PrimaryProjectile, Util.GetClosestVerticalCollisionPoint(spikeOrigin + spikeDirection * 1f * i, 1 << GameManager.Instance.Layers.TerrainLayer), Quaternion.Euler(spikeRotation + new Vector3(0f, UnityEngine.Random.Range(0, 180), 0f)));
       iceSpike.SetOwner(this);
       iceSpike.transform.localScale *= UnityEngine.Random.Range(0.8f, 1.2f);
 
@@ -634,7 +634,7 @@ public class Weiss : PlayerCharacter {
     if (reachedTarget && grimmTarget != null) {
       // Phased layer during the finisher sequence; it goes back to the player layer only on this
       // branch, after the final wait.
-      gameObject.layer = Singleton_MonoBehaviour<GameManager>.Instance.Layers.PhasedLayer;
+      gameObject.layer = GameManager.Instance.Layers.PhasedLayer;
       grimmTarget.Damage(this, abilityData.SecondaryAttack);
 
       StopAndCrossFadeAnimation(abilityData.WindupAnimation, 0.05f);
@@ -694,7 +694,7 @@ public class Weiss : PlayerCharacter {
       }
 
       Util.InstantiatePrefab(abilityData.PrimaryEffect, transform.position + transform.forward, transform.rotation);
-      Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.Shake(transform.position, Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
+      GameManager.Instance.PlayerCamera.Shake(transform.position, GameManager.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
       SoundEffect.Create3DAudioInstance(abilityData.PrimarySoundEffect, transform.position, transform);
 
       if (abilityData.TertiaryAttack != null) {
@@ -708,7 +708,7 @@ public class Weiss : PlayerCharacter {
       }
 
       yield return new WaitForSeconds(0.5f);
-      gameObject.layer = Singleton_MonoBehaviour<GameManager>.Instance.Layers.PlayerLayer;
+      gameObject.layer = GameManager.Instance.Layers.PlayerLayer;
     }
 
     RevertToDefaultHitState();
@@ -824,11 +824,11 @@ public class Weiss : PlayerCharacter {
   private void CreateBeam(Transform beamSpawnPoint, Projectile beamToSpawn, BaseEntity beamTarget) {
     Projectile beamProjectile = Util.InstantiatePrefab(beamToSpawn, beamSpawnPoint.position, beamSpawnPoint.rotation);
     beamProjectile.SetOwner(this);
-    var beamProjComp = beamProjectile.GetComponent<OrbitalFollow>();
-    Debug.Assert(beamProjComp != null);
+    var orbitalFollow = beamProjectile.GetComponent<OrbitalFollow>();
+    Debug.Assert(orbitalFollow != null);
 
     if (beamTarget != null) {
-      beamProjComp.SetTarget(beamTarget);
+      orbitalFollow.SetTarget(beamTarget);
     }
   }
 }

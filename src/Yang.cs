@@ -364,7 +364,7 @@ public class Yang : PlayerCharacter
 
         // Blocks until ChargeAbility finishes. The delegate creates the charge glow, so
         // chargeEffect stays null unless that callback ran.
-        yield return m_abilityCoroutineKeeper.StartCoroutine(ChargeAbility(Singleton_MonoBehaviour<ApplicationManager>.Instance.PlayerInput.Heavy, abilityData.FullChargeTimeSeconds, abilityData.MaxChargeTimeSeconds, delegate ()
+        yield return m_abilityCoroutineKeeper.StartCoroutine(ChargeAbility(ApplicationManager.Instance.PlayerInput.Heavy, abilityData.FullChargeTimeSeconds, abilityData.MaxChargeTimeSeconds, delegate ()
         {
             //START EFFECT
             chargeEffect = Util.InstantiatePrefabAsChild<Transform>(abilityData.ChargeEffectPrefab, m_characterFX.BodyParts.hands[1]).GetComponent<ParticleSystem>();
@@ -420,7 +420,7 @@ public class Yang : PlayerCharacter
             // Stopped right after the hit check, so the fire trail only covers the lunge.
             fireFist.Stop();
 
-            Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.Shake(transform.position, Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
+            GameManager.Instance.PlayerCamera.Shake(transform.position, GameManager.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
             StopPush();
         }
         else
@@ -447,7 +447,7 @@ public class Yang : PlayerCharacter
 
             FXManager.Instance.LandDust(transform);
             FXManager.Instance.InverseDashDust(transform, 1);
-            Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.Shake(transform.position, Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
+            GameManager.Instance.PlayerCamera.Shake(transform.position, GameManager.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
         }
     }
     /// <summary>
@@ -470,7 +470,7 @@ public class Yang : PlayerCharacter
 
         yield return new WaitForSeconds(.1f);
 
-        Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.Shake(transform.position, Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
+        GameManager.Instance.PlayerCamera.Shake(transform.position, GameManager.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
 
         CreateSwipe(abilityData.PrimaryEffect, GetBodyPoint(BodyPoint.Center), Quaternion.Euler(0, 0, 90));
 
@@ -539,7 +539,7 @@ public class Yang : PlayerCharacter
         FXManager.Instance.DashDust(transform, 1);
 
         ShootFX(HardPoints.MuzzleSecondary);
-        Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.Shake(transform.position, Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
+        GameManager.Instance.PlayerCamera.Shake(transform.position, GameManager.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
     }
     /// <summary>
     /// Rising flurry: after 0.2s the character launches upward with gravity zeroed, then trades
@@ -590,7 +590,7 @@ public class Yang : PlayerCharacter
         CreateSwipe(m_baseEffects.HeavySwipeEffect, GetBodyPoint(BodyPoint.Center), Quaternion.Euler(-5, 15, -80)).SetParent(null);
 
 
-        Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.Shake(transform.position, Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
+        GameManager.Instance.PlayerCamera.Shake(transform.position, GameManager.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
         CheckHit(abilityData.PrimaryAttack);
 
         ShootFX(HardPoints.MuzzleSecondary);
@@ -601,14 +601,14 @@ public class Yang : PlayerCharacter
         yield return new WaitForSeconds(.05f);
         CreateSwipe(m_baseEffects.HeavySwipeEffect, GetBodyPoint(BodyPoint.Center), Quaternion.Euler(-5, 15, -80)).SetParent(null);
 
-        Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.Shake(transform.position, Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
+        GameManager.Instance.PlayerCamera.Shake(transform.position, GameManager.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
         CheckHit(abilityData.PrimaryAttack);
 
         ShootFX(HardPoints.MuzzleSecondary);
         yield return new WaitForSeconds(.05f);
 
         CreateSwipe(m_baseEffects.HeavySwipeEffect, GetBodyPoint(BodyPoint.Center), Quaternion.Euler(5, 160, 240)).SetParent(null);
-        Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.Shake(transform.position, Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
+        GameManager.Instance.PlayerCamera.Shake(transform.position, GameManager.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
         CheckHit(abilityData.PrimaryAttack);
 
         ShootFX(HardPoints.MuzzleSecondary);
@@ -670,7 +670,7 @@ public class Yang : PlayerCharacter
 
         CheckHit(abilityData.PrimaryAttack);
 
-        Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.Shake(transform.position, Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultMedium);
+        GameManager.Instance.PlayerCamera.Shake(transform.position, GameManager.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultMedium);
     }
 
     /// <summary>
@@ -800,7 +800,7 @@ public class Yang : PlayerCharacter
         yield return new WaitForSeconds(.55f);
         Push(PushState.Forward, 1, float.MaxValue);
 
-        Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.Shake(transform.position, Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultMedium);
+        GameManager.Instance.PlayerCamera.Shake(transform.position, GameManager.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultMedium);
         Util.InstantiatePrefab<Transform>(abilityData.PrimaryEffect, GetBodyPoint(BodyPoint.Front) + transform.up, transform.rotation, null);
 
         // Checked again because the target may have been destroyed during the 0.55s wait.
@@ -921,10 +921,10 @@ public class Yang : PlayerCharacter
             Util.InstantiatePrefab<Transform>(abilityData.PrimaryEffect, GetBodyPoint(BodyPoint.Front), transform.rotation, null);
             Util.InstantiatePrefab<Transform>(abilityData.SecondaryEffect, GetBodyPoint(BodyPoint.Front), transform.rotation, null);
 
-            Projectile missle = Util.InstantiatePrefab<Projectile>(abilityData.PrimaryProjectile, primaryMuzzle ? m_hardpoints.MuzzlePrimary.position : m_hardpoints.MuzzleSecondary.position, transform.rotation, null);
-            missle.SetOwner(this);
+            Projectile missile = Util.InstantiatePrefab<Projectile>(abilityData.PrimaryProjectile, primaryMuzzle ? m_hardpoints.MuzzlePrimary.position : m_hardpoints.MuzzleSecondary.position, transform.rotation, null);
+            missile.SetOwner(this);
 
-            OrbitalFollow orbitalFollow = missle.GetComponent<OrbitalFollow>();
+            OrbitalFollow orbitalFollow = missile.GetComponent<OrbitalFollow>();
             Debug.Assert(orbitalFollow != null);
 
             // Without a target the OrbitalFollow keeps no target, and the missile flies where it
@@ -1007,13 +1007,12 @@ public class Yang : PlayerCharacter
 
         CheckHit(abilityData.PrimaryAttack);
 
-        Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.Shake(transform.position, abilityData.FullChargeTimeSeconds > 0 ? Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultMedium : Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
+        GameManager.Instance.PlayerCamera.Shake(transform.position, abilityData.FullChargeTimeSeconds > 0 ? GameManager.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultMedium : GameManager.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
 
         // The glow may already be destroyed if the ability effects were cleared during the fall.
         if (newQuakeChargeGlow != null)
         {
-            ParticleSystem[] particleSystems = newQuakeChargeGlow.GetComponentsInChildren<ParticleSystem>();
-            foreach(ParticleSystem particles in particleSystems)
+            foreach(ParticleSystem particles in newQuakeChargeGlow.GetComponentsInChildren<ParticleSystem>())
             {
                 particles.Stop();
             }
