@@ -161,7 +161,7 @@ public class RWBYCamera : MonoBehaviour
           m_stationaryCameraData,
           m_stationaryCameraData,
           0.0f);
-      Compiler.Unused(!(m_currentTransition == null));
+      Compiler.Unused(m_currentTransition != null);
   }
 
   public void Reset()
@@ -362,7 +362,7 @@ public class RWBYCamera : MonoBehaviour
                   TransitionState(m_minorCombatCameraData);
               }
               else if (playerVelocity.magnitude >=
-                  (GameManager.Instance.LocalPlayer.WalkSpeed))
+                  GameManager.Instance.LocalPlayer.WalkSpeed)
               {
                   TransitionState(m_exploreCameraData);
               }
@@ -401,7 +401,7 @@ public class RWBYCamera : MonoBehaviour
       {
           float sensitivityConstant = 30.0f;
 
-          float m_invertValue =
+          float invertValue =
               ApplicationManager.Instance.Profile.Settings.InvertCamera
               ?
               -1.0f
@@ -423,7 +423,7 @@ public class RWBYCamera : MonoBehaviour
                   sensitivityConstant);
               deltaPitch += (ApplicationManager.Instance.PlayerInput
                   .MouseCamera.Y * -sensitivity *
-                  sensitivityConstant * m_invertValue);
+                  sensitivityConstant * invertValue);
           }
 
           if (ApplicationManager.Instance.PlayerInput
@@ -440,7 +440,7 @@ public class RWBYCamera : MonoBehaviour
               deltaPitch +=
                   ApplicationManager.Instance.PlayerInput.AnalogCamera.Y *
                   -sensitivity * sensitivityConstant *
-                  m_invertValue;
+                  invertValue;
           }
 
           // Under lock-on, manual pitch input is ignored and only yaw input is kept.
@@ -590,7 +590,7 @@ public class RWBYCamera : MonoBehaviour
                           // When player is in an animation, dampen auto look
                           float dampingMultiplier =
                               GameManager.Instance.LocalPlayer.InAction ?
-                              (0.5f) : ((1.0f));
+                              0.5f : 1.0f;
 
                           float desiredForce =
                               Mathf.Sign(
@@ -941,12 +941,12 @@ public class RWBYCamera : MonoBehaviour
   }
 
   protected Vector3 GetRepulsingForce(
-      IEnumerable<BaseEntity> baseEntity)
+      IEnumerable<BaseEntity> baseEntities)
   {
-      Debug.Assert(!(baseEntity == null));
+      Debug.Assert(baseEntities != null);
       Vector3 force = Vector3.zero;
 
-      foreach (BaseEntity entity in baseEntity)
+      foreach (BaseEntity entity in baseEntities)
       {
           Vector3 dir = m_targetEntity.transform.position -
               entity.transform.position;
@@ -1101,9 +1101,9 @@ public class RWBYCamera : MonoBehaviour
           CameraData destination,
           float percentage)
       {
-          Debug.Assert(!(transitionData == null));
-          Debug.Assert(!(source == null));
-          Debug.Assert(!(destination == null));
+          Debug.Assert(transitionData != null);
+          Debug.Assert(source != null);
+          Debug.Assert(destination != null);
           m_transitionData = transitionData;
           m_source = source;
           m_destination = destination;
