@@ -101,15 +101,15 @@ public class AutotargetData : ScriptableObject
         foreach (BaseEntity target in filteredTargets)
         {
             Debug.Assert(target != null);
-            float value = 0.0f;
-            if(autotargetData.EvaluateTarget(target, attacker, forward, isDirectionIndicated, bias, out value))
+            float score = 0.0f;
+            if(autotargetData.EvaluateTarget(target, attacker, forward, isDirectionIndicated, bias, out score))
             {
                 // Among candidates that pass, the highest score wins; when scores tie, the earlier
                 // candidate is kept.
-                if(value > selectedTargetScore)
+                if(score > selectedTargetScore)
                 {
                     selectedTarget = target;
-                    selectedTargetScore = value;
+                    selectedTargetScore = score;
                 }
             }
         }

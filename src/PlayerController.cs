@@ -68,9 +68,9 @@ public class PlayerController
         m_hudPanel.Ability.gameObject.SetActive(false);
 
         {
-            UIManager uiInstane = UIManager.Instance;
-            m_shieldRechargingSFX = uiInstane.CreateSFXHandle(uiInstane.UISounds.ShieldRechargeLoop);
-            m_shieldDepletedSFX = uiInstane.CreateSFXHandle(uiInstane.UISounds.ShieldDepletedLoop);
+            UIManager uiManager = UIManager.Instance;
+            m_shieldRechargingSFX = uiManager.CreateSFXHandle(uiManager.UISounds.ShieldRechargeLoop);
+            m_shieldDepletedSFX = uiManager.CreateSFXHandle(uiManager.UISounds.ShieldDepletedLoop);
         }
 
         m_playerCharacter.Stats.event_shieldDepeleted += () =>

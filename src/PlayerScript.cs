@@ -75,9 +75,7 @@ public class PlayerScript : BaseCharacterController<PlayerCharacter>
             camRight.y = 0;
             camRight.Normalize();
 
-            Vector3 directionVector = (camForward * moveY + camRight * moveX).normalized;
-
-			return directionVector;
+			return (camForward * moveY + camRight * moveX).normalized;
 		}
 		
 		return base.GetDesiredDirection();
