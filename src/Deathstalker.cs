@@ -393,7 +393,7 @@ public class Deathstalker : HitboxGrimm
             //move rocks along the dig path!
             if (transform.position == startPosition || Vector3.Distance(transform.position, lastRockPosition) >= 4f)
             {
-                Projectile rockProjectile = Roost.Util.InstantiatePrefab<Projectile>(abilityData.PrimaryProjectile, transform.position, Quaternion.Euler(new Vector3(-90f, (float)Random.Range(0, 360), 0f)));
+                Projectile rockProjectile = Roost.Util.InstantiatePrefab<Projectile>(abilityData.PrimaryProjectile, transform.position, Quaternion.Euler(new Vector3(-90f, Random.Range(0, 360), 0f)));
                 rockProjectile.SetOwner(this);
                 FXManager.Instance.SmashDust(transform);
                 lastRockPosition = transform.position;

@@ -16,7 +16,7 @@ public class Ursa : GrimmCharacter
 		// The 0.7 s delay lines the dust, shake and landing up with the spawn animation. The whole
 		// spawn runs about 2.2 s before the animation is blended out.
 		yield return new WaitForSeconds(0.7f);
-		Util.InstantiatePrefab<ParticleSystem>(Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.FXDatabase.DustSpike, base.transform.position, Quaternion.Euler(-90f, 0f, 0f), (Transform)null);
+		Util.InstantiatePrefab<ParticleSystem>(Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.FXDatabase.DustSpike, base.transform.position, Quaternion.Euler(-90f, 0f, 0f), null);
 		Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.Shake(base.transform.position, Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
 		FXManager.Instance.LandDust(base.transform);
 		yield return new WaitForSeconds(1.5f);
@@ -25,20 +25,20 @@ public class Ursa : GrimmCharacter
 
 	private IEnumerator GroundPound(AbilityData abilityData, BaseEntity target)
 	{
-		Debug.Assert((Object)abilityData != (Object)null);
-		Debug.Assert((Object)abilityData.PrimaryAnimation != (Object)null);
-		Debug.Assert((Object)abilityData.PrimaryEffect != (Object)null);
-		Debug.Assert((Object)abilityData.PrimaryProjectile != (Object)null);
-		Debug.Assert((Object)abilityData.PrimaryAttack != (Object)null);
-		Debug.Assert((Object)abilityData.PrimaryCharacterSoundEffect != (Object)null);
-		Debug.Assert((Object)abilityData.PrimarySoundEffect != (Object)null);
+		Debug.Assert(abilityData != null);
+		Debug.Assert(abilityData.PrimaryAnimation != null);
+		Debug.Assert(abilityData.PrimaryEffect != null);
+		Debug.Assert(abilityData.PrimaryProjectile != null);
+		Debug.Assert(abilityData.PrimaryAttack != null);
+		Debug.Assert(abilityData.PrimaryCharacterSoundEffect != null);
+		Debug.Assert(abilityData.PrimarySoundEffect != null);
 		IsWindingUpUnstoppableAttack = true;
 		StopAndCrossFadeAnimation(abilityData.PrimaryAnimation, 0.15f);
 		m_characterFX.CharSourceSound(abilityData.PrimaryCharacterSoundEffect);
 		yield return new WaitForSeconds(0.8f);
 		// The target is sampled only after the 0.8 s wind-up, so the pillar lands where the target
 		// stands at that moment. With no target, it lands 6 units straight ahead.
-		Vector3 targetPosition = (!((Object)target != (Object)null)) ? (base.transform.position + base.transform.forward * 6f) : target.transform.position;
+		Vector3 targetPosition = target == null ? (base.transform.position + base.transform.forward * 6f) : target.transform.position;
 		// The pillar spawns 1 unit below the sampled height, so it rises up out of the ground.
 		targetPosition.y -= 1f;
 		m_followLock = false;
@@ -49,7 +49,7 @@ public class Ursa : GrimmCharacter
 		// This 0.25 s gap between the pound effect and the pillar lets a target that is moving
 		// sidestep it.
 		yield return new WaitForSeconds(0.25f);
-		Projectile newGroundPillar = Util.InstantiatePrefab(abilityData.PrimaryProjectile, targetPosition, abilityData.PrimaryProjectile.transform.rotation, (Transform)null);
+		Projectile newGroundPillar = Util.InstantiatePrefab(abilityData.PrimaryProjectile, targetPosition, abilityData.PrimaryProjectile.transform.rotation, null);
 		// Owner is set right after spawn so pillar hits are credited to this Ursa.
 		newGroundPillar.SetOwner(this);
 		Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.Shake(targetPosition, Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
@@ -58,13 +58,13 @@ public class Ursa : GrimmCharacter
 
 	private IEnumerator SuperPound(AbilityData abilityData, BaseEntity target)
 	{
-		Debug.Assert((Object)abilityData != (Object)null);
-		Debug.Assert((Object)abilityData.PrimaryAnimation != (Object)null);
-		Debug.Assert((Object)abilityData.PrimaryEffect != (Object)null);
-		Debug.Assert((Object)abilityData.PrimaryProjectile != (Object)null);
-		Debug.Assert((Object)abilityData.PrimaryAttack != (Object)null);
-		Debug.Assert((Object)abilityData.PrimaryCharacterSoundEffect != (Object)null);
-		Debug.Assert((Object)abilityData.PrimarySoundEffect != (Object)null);
+		Debug.Assert(abilityData != null);
+		Debug.Assert(abilityData.PrimaryAnimation != null);
+		Debug.Assert(abilityData.PrimaryEffect != null);
+		Debug.Assert(abilityData.PrimaryProjectile != null);
+		Debug.Assert(abilityData.PrimaryAttack != null);
+		Debug.Assert(abilityData.PrimaryCharacterSoundEffect != null);
+		Debug.Assert(abilityData.PrimarySoundEffect != null);
 		IsWindingUpUnstoppableAttack = true;
 		StopAndCrossFadeAnimation(abilityData.PrimaryAnimation, 0.15f);
 		m_characterFX.CharSourceSound(abilityData.PrimaryCharacterSoundEffect);
@@ -97,15 +97,14 @@ public class Ursa : GrimmCharacter
 		// and 36 pillars in all.
 		for (int i = 0; i < 6; i++)
 		{
-			Vector3[] array = directions;
-			foreach (Vector3 vector in array)
+			foreach (Vector3 direction in directions)
 			{
 				// Ring i sits 3 + 2*i units out, so i = 0 gives 3 and i = 5 gives 13. The
 				// diagonals are normalized, so every spoke in a ring is the same distance away.
-				Vector3 pillarPosition = base.transform.position + vector * (float)i * 2f + vector * 3f;
+				Vector3 pillarPosition = base.transform.position + direction * i * 2f + direction * 3f;
 				// Same 1 unit drop as the single pound, so ring pillars also emerge from below.
 				pillarPosition.y -= 1f;
-				Projectile newGroundPillar = Util.InstantiatePrefab(groundPillar, pillarPosition, groundPillar.transform.rotation, (Transform)null);
+				Projectile newGroundPillar = Util.InstantiatePrefab(groundPillar, pillarPosition, groundPillar.transform.rotation, null);
 				newGroundPillar.SetOwner(this);
 			}
 			yield return new WaitForSeconds(0.35f);
@@ -114,11 +113,11 @@ public class Ursa : GrimmCharacter
 
 	private IEnumerator Swipe(AbilityData abilityData, BaseEntity target)
 	{
-		Debug.Assert((Object)abilityData != (Object)null);
-		Debug.Assert((Object)abilityData.PrimaryAnimation != (Object)null);
-		Debug.Assert((Object)abilityData.PrimaryAttack != (Object)null);
-		Debug.Assert((Object)abilityData.PrimaryCharacterSoundEffect != (Object)null);
-		Debug.Assert((Object)abilityData.PrimarySoundEffect != (Object)null);
+		Debug.Assert(abilityData != null);
+		Debug.Assert(abilityData.PrimaryAnimation != null);
+		Debug.Assert(abilityData.PrimaryAttack != null);
+		Debug.Assert(abilityData.PrimaryCharacterSoundEffect != null);
+		Debug.Assert(abilityData.PrimarySoundEffect != null);
 		IsWindingUpUnstoppableAttack = true;
 		StopAndCrossFadeAnimation(abilityData.PrimaryAnimation, 0.15f);
 		m_characterFX.CharSourceSound(abilityData.PrimaryCharacterSoundEffect);
@@ -138,12 +137,12 @@ public class Ursa : GrimmCharacter
 
 	private IEnumerator Recover(AbilityData abilityData, BaseEntity target)
 	{
-		Debug.Assert((Object)abilityData != (Object)null);
-		Debug.Assert((Object)abilityData.PrimaryAttack != (Object)null);
-		Debug.Assert((Object)abilityData.PrimaryAnimation != (Object)null);
-		Debug.Assert((Object)abilityData.PrimaryEffect != (Object)null);
-		Debug.Assert((Object)abilityData.PrimaryCharacterSoundEffect != (Object)null);
-		Debug.Assert((Object)abilityData.PrimarySoundEffect != (Object)null);
+		Debug.Assert(abilityData != null);
+		Debug.Assert(abilityData.PrimaryAttack != null);
+		Debug.Assert(abilityData.PrimaryAnimation != null);
+		Debug.Assert(abilityData.PrimaryEffect != null);
+		Debug.Assert(abilityData.PrimaryCharacterSoundEffect != null);
+		Debug.Assert(abilityData.PrimarySoundEffect != null);
 		// Immunity is set before the 1 s wind-up, so the whole charge-up cannot be interrupted by
 		// hits.
 		SetCurrentHitState(HitState.Immune);
