@@ -32,7 +32,7 @@ public class PatternAI : BaseCharacterController<GrimmCharacter>
 
 
     // Cached
-    private PatternBehavior          m_equippedBehvaior;
+    private PatternBehavior          m_equippedBehavior;
     private AbilityChain             m_equippedAbilityChain;
     private Timer                    m_abilityTimer;
     private Timer                    m_fallbackTimer;
@@ -54,11 +54,11 @@ public class PatternAI : BaseCharacterController<GrimmCharacter>
         base.Awake();
 
         // Select which pattern to use
-        m_equippedBehvaior = (from patternBehavior in m_patternBehaviors where patternBehavior.MinHealthPercentage < m_base.Stats.HealthPercentage orderby patternBehavior.MinHealthPercentage descending select patternBehavior).FirstOrDefault();
-        Debug.Assert(m_equippedBehvaior != null);
+        m_equippedBehavior = (from patternBehavior in m_patternBehaviors where patternBehavior.MinHealthPercentage < m_base.Stats.HealthPercentage orderby patternBehavior.MinHealthPercentage descending select patternBehavior).FirstOrDefault();
+        Debug.Assert(m_equippedBehavior != null);
 
         // Select which ability chain from the pattern to use
-        m_equippedAbilityChain = m_equippedBehvaior.AttackChains[ Random.Range( 0, m_equippedBehvaior.AttackChains.Length ) ];
+        m_equippedAbilityChain = m_equippedBehavior.AttackChains[ Random.Range( 0, m_equippedBehavior.AttackChains.Length ) ];
         Debug.Assert(m_equippedAbilityChain != null);
 
         m_chainCounter    = 0;
@@ -76,13 +76,13 @@ public class PatternAI : BaseCharacterController<GrimmCharacter>
             // When an ability is initiated by this AI, create the cooldown timers
             if ( m_abilityInitiated )
             {
-                Debug.Assert(m_equippedBehvaior != null);
+                Debug.Assert(m_equippedBehavior != null);
                 Debug.Assert(m_equippedAbilityChain != null);
 
                 // Timers restart after every ability this AI uses, so the cooldown runs from the
                 // last use.
                 m_abilityTimer = new Timer(m_equippedAbilityChain.AbilityCooldown);
-                m_fallbackTimer = new Timer(m_equippedBehvaior.FallbackTime);
+                m_fallbackTimer = new Timer(m_equippedBehavior.FallbackTime);
 
                 // No longer waiting to initiate an ability
                 m_abilityInitiated = false;
@@ -91,30 +91,30 @@ public class PatternAI : BaseCharacterController<GrimmCharacter>
             
 
             // Select which ability chain from which pattern to use at random
-            if (m_base.Stats.HealthPercentage < m_equippedBehvaior.MinHealthPercentage && !m_inPatternTransition )
+            if (m_base.Stats.HealthPercentage < m_equippedBehavior.MinHealthPercentage && !m_inPatternTransition )
             {
                 // The lookup repeats the Awake query, so the pattern with the highest threshold
                 // still below current health wins. If no threshold is below current health the
                 // result is null.
-                m_equippedBehvaior = (from patternBehavior in m_patternBehaviors where patternBehavior.MinHealthPercentage < m_base.Stats.HealthPercentage orderby patternBehavior.MinHealthPercentage descending select patternBehavior).FirstOrDefault();
-                Debug.Assert(m_equippedBehvaior != null);
+                m_equippedBehavior = (from patternBehavior in m_patternBehaviors where patternBehavior.MinHealthPercentage < m_base.Stats.HealthPercentage orderby patternBehavior.MinHealthPercentage descending select patternBehavior).FirstOrDefault();
+                Debug.Assert(m_equippedBehavior != null);
 
                 // Initiate pattern transition if the new pattern has a transition chain
-                if (m_equippedBehvaior.PatternTransitionChain.Abilities.Length > 0)
+                if (m_equippedBehavior.PatternTransitionChain.Abilities.Length > 0)
                 {
-                    m_equippedAbilityChain = m_equippedBehvaior.PatternTransitionChain;
+                    m_equippedAbilityChain = m_equippedBehavior.PatternTransitionChain;
                     m_inPatternTransition = true;
                 }
 
                 // Select which ability chain to use if not in a pattern transition
                 if ( !m_inPatternTransition )
                 {
-                    m_equippedAbilityChain = m_equippedBehvaior.AttackChains[Random.Range(0, m_equippedBehvaior.AttackChains.Length)];
+                    m_equippedAbilityChain = m_equippedBehavior.AttackChains[Random.Range(0, m_equippedBehavior.AttackChains.Length)];
                     Debug.Assert(m_equippedAbilityChain != null);
                 }
 
                 m_chainCounter    = 0;
-                m_fallbackTimer   = new Timer(m_equippedBehvaior.FallbackTime);
+                m_fallbackTimer   = new Timer(m_equippedBehavior.FallbackTime);
                 m_abilityTimer    = new Timer(m_equippedAbilityChain.AbilityCooldown);
             }
 
@@ -174,10 +174,10 @@ public class PatternAI : BaseCharacterController<GrimmCharacter>
         m_abilityInitiated = true;
         
         // Teleports don't use a target position, so derive the selectable move points
-        PatternMoveAbilityData info = abilityData as PatternMoveAbilityData;
-        if (info != null)
+        PatternMoveAbilityData moveAbilityData = abilityData as PatternMoveAbilityData;
+        if (moveAbilityData != null)
         {
-            m_base.UseAbility(abilityData, null, GetNextMovePositions(info.NumberOfMoves));
+            m_base.UseAbility(abilityData, null, GetNextMovePositions(moveAbilityData.NumberOfMoves));
         }
         else
         {
@@ -188,14 +188,14 @@ public class PatternAI : BaseCharacterController<GrimmCharacter>
     private void ResetAbilityChain()
     {
         // Reset the chain ( player escaped )
-        m_equippedAbilityChain = m_equippedBehvaior.AttackChains[Random.Range(0, m_equippedBehvaior.AttackChains.Length)];
+        m_equippedAbilityChain = m_equippedBehavior.AttackChains[Random.Range(0, m_equippedBehavior.AttackChains.Length)];
         Debug.Assert(m_equippedAbilityChain != null);
         
         m_chainCounter = 0;
 
-        if (m_equippedBehvaior.ResetChainAbility != null && !m_inPatternTransition)
+        if (m_equippedBehavior.ResetChainAbility != null && !m_inPatternTransition)
         {
-            UseAbility(m_equippedBehvaior.ResetChainAbility);
+            UseAbility(m_equippedBehavior.ResetChainAbility);
         }
 
         // The transition flag clears only when the transition chain finishes or is abandoned.
@@ -231,7 +231,7 @@ public class PatternAI : BaseCharacterController<GrimmCharacter>
 
 
         // For the first teleport move, a cast is made towards every selectable position to derive the positions with the most players along the way.
-        int leastSurroundingEntities = 0;
+        int mostSurroundingEntities = 0;
         // Points held in the cache are excluded, so a teleport never lands on the last two
         // positions used, nor on the starting point enqueued by SetMovePoints.
         List<Transform> potentialMovePoints = (from movePoint in m_movePoints where ! m_moveCache.Contains( movePoint.position ) select movePoint).ToList();
@@ -245,16 +245,16 @@ public class PatternAI : BaseCharacterController<GrimmCharacter>
             // player in the way.
             int entitiesNear = Physics.SphereCastAll(new Ray(transform.position, potentialPoint.position - transform.position), m_moveCastRadius, (potentialPoint.position - transform.position).magnitude, (1 << Singleton_MonoBehaviour<GameManager>.Instance.Layers.PlayerLayer)).Length;
 
-            // Despite the variable name, this keeps the points with the most players along the
+            // This keeps the points with the most players along the
             // path. Starting at zero means paths that hit no players all tie and are all kept.
-            if (entitiesNear > leastSurroundingEntities)
+            if (entitiesNear > mostSurroundingEntities)
             {
                 potentialPoints.Clear();
-                leastSurroundingEntities = entitiesNear;
+                mostSurroundingEntities = entitiesNear;
                 potentialPoints.Add(potentialPoint);
             }
 
-            else if (entitiesNear == leastSurroundingEntities)
+            else if (entitiesNear == mostSurroundingEntities)
             {
                 potentialPoints.Add(potentialPoint);
             }
