@@ -119,7 +119,7 @@ public abstract class Android : GrimmCharacter
 
         Util.InstantiatePrefab(m_deathBurstEffect, GetBodyPoint(BodyPoint.Top), transform.rotation);
 
-        // Matches m_deathFadeTime, so the dissolve has finished when the sequence ends.
-        yield return new WaitForSeconds(1.5f);
+        // Waits out the fade, so the dissolve has finished when the sequence ends.
+        yield return new WaitForSeconds(m_deathFadeTime);
     }
 }

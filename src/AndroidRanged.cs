@@ -198,7 +198,7 @@ public class AndroidRanged : Android
                 // from directly behind.
                 float angleBetweenJumps = 360f / m_possibleJumpDirections;
 
-                Vector3 townwardMostBestFacingDirection = -transform.forward;
+                Vector3 farthestHitDirection = -transform.forward;
                 List<Vector3> equalOptions = new List<Vector3>();
 
                 // Starts at 1 because direction 0 (straight back) was already cast above.
@@ -213,7 +213,7 @@ public class AndroidRanged : Android
                         if (thisHitDistance > hitDistance)
                         {
                             hitDistance = thisHitDistance;
-                            townwardMostBestFacingDirection = castDirection;
+                            farthestHitDirection = castDirection;
                         }
                     }
                     else
@@ -232,7 +232,7 @@ public class AndroidRanged : Android
                 {
                     // With every direction blocked, takes the one whose obstacle is farthest, or
                     // straight back if none is farther.
-                    outboundTargets[0] = townwardMostBestFacingDirection;
+                    outboundTargets[0] = farthestHitDirection;
                 }
             }
             else
