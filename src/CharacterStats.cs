@@ -60,7 +60,7 @@ public class CharacterStats : MonoBehaviour
 
   public delegate void StatEventDelegate();
 
-  public event StatEventDelegate event_shieldDepeleted;
+  public event StatEventDelegate event_shieldDepleted;
   public event StatEventDelegate event_shieldRechargeBegin;
   public event StatEventDelegate event_shieldRechargeComplete;
 
@@ -74,7 +74,7 @@ public class CharacterStats : MonoBehaviour
   public float CurrentHealth { get { return m_stats.curHealth; } }
   public float HealthPercentage { get { return m_stats.maxHealth > 0 ? Mathf.Clamp01((float)m_stats.curHealth / m_stats.maxHealth) : 0.0f; } }
   public float ShieldPercentage { get { return m_stats.maxShield > 0 ? Mathf.Clamp01(m_stats.curShield / m_stats.maxShield) : 0.0f; } }
-  public bool ShieldDepeleted { get { return m_shieldDepleted; } }
+  public bool ShieldDepleted { get { return m_shieldDepleted; } }
   public bool ShieldRecharging { get { return m_shieldRecharging; } }
   public int CurrentSpecial { get { return m_stats.curSpecial; } }
   public int MaxSpecial { get { return m_stats.maxSpecial; } }
@@ -140,9 +140,9 @@ public class CharacterStats : MonoBehaviour
       if (m_stats.curShield <= 0.0f)
       {
         m_shieldDepleted = true;
-        if (event_shieldDepeleted != null)
+        if (event_shieldDepleted != null)
         {
-          event_shieldDepeleted();
+          event_shieldDepleted();
         }
       }
       return false;

@@ -463,7 +463,7 @@ public class GameMode : ApplicationMode
             awardedPlayer.GetPlayerCharacter() == null)
             return;
 
-        if (awardedPlayer.GetPlayerCharacter().Stats.ShieldDepeleted)
+        if (awardedPlayer.GetPlayerCharacter().Stats.ShieldDepleted)
             Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.AddStatForClient(awardedPlayer, Stat.Database.Stat_Total_Depleted_Aura_Mutant_Beowolf_Kills, 1);
     }
 

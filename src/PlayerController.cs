@@ -73,7 +73,7 @@ public class PlayerController
             m_shieldDepletedSFX = uiInstane.CreateSFXHandle(uiInstane.UISounds.ShieldDepletedLoop);
         }
 
-        m_playerCharacter.Stats.event_shieldDepeleted += () =>
+        m_playerCharacter.Stats.event_shieldDepleted += () =>
         {
             if (m_playerCharacter.IsDead == false)
             {
@@ -136,10 +136,10 @@ public class PlayerController
             // 0.2 s, so the bar is hidden half of each 0.4 s cycle. Only the bar at ShieldBarIndex
             // is ever shown.
             m_hudPanel.PlayerShieldbars[i].gameObject.SetActive(
-                (!m_playerCharacter.Stats.ShieldDepeleted || ((int)(Time.time * 5) % 2) != 0) && i == m_playerCharacter.Stats.m_stats.ShieldBarIndex);
+                (!m_playerCharacter.Stats.ShieldDepleted || ((int)(Time.time * 5) % 2) != 0) && i == m_playerCharacter.Stats.m_stats.ShieldBarIndex);
         }
 
-        m_shieldDepletedSFX.IsPlaying = m_playerCharacter.IsAlive && m_playerCharacter.Stats.ShieldDepeleted;
+        m_shieldDepletedSFX.IsPlaying = m_playerCharacter.IsAlive && m_playerCharacter.Stats.ShieldDepleted;
         m_shieldRechargingSFX.IsPlaying = m_playerCharacter.IsAlive && m_playerCharacter.Stats.ShieldRecharging;
 
         for (int i = 0; i < m_hudPanel.SpecialBars.Length; ++i)
@@ -322,7 +322,7 @@ public class PlayerController
             m_hudPanel.ReviveLabel.text = "正在复活…";
         }
 
-        m_hudPanel.LowHealthVignette.gameObject.SetActive(m_playerCharacter.Stats.HealthPercentage <= LowHealthThreshold || m_playerCharacter.Stats.ShieldDepeleted);
+        m_hudPanel.LowHealthVignette.gameObject.SetActive(m_playerCharacter.Stats.HealthPercentage <= LowHealthThreshold || m_playerCharacter.Stats.ShieldDepleted);
         m_hudPanel.Hitchain.SetActive(m_hitCount > 0);
 
         // Hits are buffered per frame by OnHit and applied here once, so the milestone and special
@@ -650,7 +650,7 @@ public class PlayerController
             AddSpecial(m_playerCharacter.Stats.m_stats.specialProgressForHitStreak);
         }
 
-        if (m_playerCharacter.Stats.ShieldDepeleted)
+        if (m_playerCharacter.Stats.ShieldDepleted)
         {
             ApplicationManager.Instance.Profile.IncrementStat(m_playerCharacter.PlayableCharacterDefinition.Stat_Kills_ShieldDepleted);
         }
