@@ -219,7 +219,7 @@ public class Boarbatusk : GrimmCharacter
             // Start and end points are both Center(), so this sweeps a 0.75 radius sphere 1 unit
             // forward against terrain only.
             if (Physics.CapsuleCast(Center(), Center(), 0.75f, transform.forward, 1.0f,
-                1 << Singleton_MonoBehaviour<GameManager>.Instance.Layers.TerrainLayer))
+                1 << GameManager.Instance.Layers.TerrainLayer))
             {
                 FXManager.Instance.SpawnEffect(abilityData.TertiaryEffect, Center(), transform.rotation);
                 break;

@@ -67,8 +67,8 @@ public class BombCreep : Creep
             chargeEnergy.Stop();
         }
 
-        Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.Shake(transform.position,
-            Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultLarge);
+        GameManager.Instance.PlayerCamera.Shake(transform.position,
+            GameManager.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultLarge);
 
         Util.InstantiatePrefab(m_explodeAbility.TertiaryEffect, transform.position, transform.rotation);
         // The explosion hit is checked once, at the moment of the blast effect.

@@ -48,9 +48,9 @@ public class Deathstalker : HitboxGrimm
         StopAndCrossFadeAnimation(m_digAbility.SecondaryAnimation, 0.2f);
         yield return new WaitForSeconds(0.05f);
         Roost.Util.InstantiatePrefab(m_digAbility.PrimaryEffect, transform.position, Quaternion.Euler(-90f, 0f, 0f));
-        Roost.Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.Shake(transform.position, Roost.Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultMedium);
+        GameManager.Instance.PlayerCamera.Shake(transform.position, GameManager.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultMedium);
         yield return new WaitForSeconds(0.40f);
-        Roost.Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.Shake(transform.position, Roost.Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultLarge);
+        GameManager.Instance.PlayerCamera.Shake(transform.position, GameManager.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultLarge);
         Roost.Util.InstantiatePrefab(m_digAbility.PrimaryEffect, transform.position, Quaternion.Euler(-90f, 0f, 0f));
         yield return new WaitForSeconds(0.2f);
         StopAndCrossFadeAnimation(m_spawnAnimation, 0.2f);
@@ -93,7 +93,7 @@ public class Deathstalker : HitboxGrimm
         m_damageWhileVulnerable = 0f;
         Roost.Util.InstantiatePrefab(abilityData.PrimaryEffect, transform.position + transform.up * 5f, HittableColliders[0].transform.rotation);
         Roost.Util.InstantiatePrefab(abilityData.SecondaryEffect, m_stingerRocks.transform.position, Quaternion.Euler(-90f, 0f, 0f));
-        Roost.Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.Shake(transform.position, Roost.Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultLarge);
+        GameManager.Instance.PlayerCamera.Shake(transform.position, GameManager.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultLarge);
         m_stingerRocks.SetActive(true);
 
         //End Ability on timeout
@@ -162,7 +162,7 @@ public class Deathstalker : HitboxGrimm
         m_characterFX.CharSourceSound(abilityData.PrimaryCharacterSoundEffect);
         SoundEffect.Create3DAudioInstance(abilityData.PrimarySoundEffect, transform.position);
         Roost.Util.InstantiatePrefab(abilityData.PrimaryEffect, transform.position, transform.rotation);
-        Roost.Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.Shake(transform.position, Roost.Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultLarge);
+        GameManager.Instance.PlayerCamera.Shake(transform.position, GameManager.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultLarge);
         CheckHit(abilityData.PrimaryAttack);
     }
 
@@ -298,7 +298,7 @@ public class Deathstalker : HitboxGrimm
 
         //start the dig!
         Roost.Util.InstantiatePrefab(abilityData.PrimaryEffect, transform.position, Quaternion.Euler(-90f, 0f, 0f));
-        Roost.Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.Shake(transform.position, Roost.Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultMedium);
+        GameManager.Instance.PlayerCamera.Shake(transform.position, GameManager.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultMedium);
         SoundEffect.Create3DAudioInstance(abilityData.LoopStartSoundEffect, transform.position);
         m_characterFX.CharSourceSound(abilityData.PrimaryCharacterSoundEffect);
         yield return new WaitForSeconds(0.25f);
@@ -312,8 +312,8 @@ public class Deathstalker : HitboxGrimm
         m_tailEffectsParent.gameObject.SetActive(false);
         // While underground the body and knockback volume sit on the phased layer. They go back to
         // the enemy layer only at the very end of Dig, after the final smash.
-        gameObject.layer = Roost.Singleton_MonoBehaviour<GameManager>.Instance.Layers.PhasedLayer;
-        m_knockbackVolume.gameObject.layer = Roost.Singleton_MonoBehaviour<GameManager>.Instance.Layers.PhasedLayer;
+        gameObject.layer = GameManager.Instance.Layers.PhasedLayer;
+        m_knockbackVolume.gameObject.layer = GameManager.Instance.Layers.PhasedLayer;
 
         //move to the first target
         yield return m_abilityCoroutineKeeper.StartCoroutine(DigToPosition(abilityData, startPosition, movePositions[0]));
@@ -348,13 +348,13 @@ public class Deathstalker : HitboxGrimm
 
         yield return new WaitForSeconds(0.4f);
 
-        Roost.Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.Shake(transform.position, Roost.Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultLarge);
+        GameManager.Instance.PlayerCamera.Shake(transform.position, GameManager.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultLarge);
         Roost.Util.InstantiatePrefab(abilityData.PrimaryEffect, transform.position, Quaternion.Euler(-90f, 0f, 0f));
 
         yield return new WaitForSeconds(0.2f);
 
-        gameObject.layer = Roost.Singleton_MonoBehaviour<GameManager>.Instance.Layers.EnemyLayer;
-        m_knockbackVolume.gameObject.layer = Roost.Singleton_MonoBehaviour<GameManager>.Instance.Layers.EnemyLayer;
+        gameObject.layer = GameManager.Instance.Layers.EnemyLayer;
+        m_knockbackVolume.gameObject.layer = GameManager.Instance.Layers.EnemyLayer;
     }
 
     IEnumerator SpawnMinions(AbilityData abilityData, BaseEntity target)
@@ -367,7 +367,7 @@ public class Deathstalker : HitboxGrimm
 
         StopAndCrossFadeAnimation(abilityData.PrimaryAnimation, 0.2f);
         yield return new WaitForSeconds(0.6f);
-        Roost.Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.Shake(transform.position, Roost.Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultLarge);
+        GameManager.Instance.PlayerCamera.Shake(transform.position, GameManager.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultLarge);
         CheckHit(abilityData.PrimaryAttack);
 
         // The shared encounter's primary encounter is overwritten on each cast before it is
@@ -440,7 +440,7 @@ public class Deathstalker : HitboxGrimm
         //pop out of the stinger
         StopAndCrossFadeAnimation(abilityData.PrimaryAnimation, 0.2f);
         yield return new WaitForSeconds(.6f);
-        Roost.Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.Shake(transform.position, Roost.Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultMedium);
+        GameManager.Instance.PlayerCamera.Shake(transform.position, GameManager.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultMedium);
         Roost.Util.InstantiatePrefab(abilityData.SecondaryEffect, m_stingerRocks.transform.position, Quaternion.Euler(-90f, 0f, 0f));
         m_stingerRocks.SetActive(false);
         SoundEffect.Create3DAudioInstance(abilityData.PrimarySoundEffect, HittableColliders[0].transform.position);

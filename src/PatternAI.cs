@@ -71,7 +71,7 @@ public class PatternAI : BaseCharacterController<GrimmCharacter>
     // Update
     private void Update()
     {
-        if ( Singleton_MonoBehaviour<GameManager>.Instance.AllowEntityControl && m_base.IsControlledLocally && !m_base.IsDead && !m_base.IsHit && !m_base.InAction)
+        if ( GameManager.Instance.AllowEntityControl && m_base.IsControlledLocally && !m_base.IsDead && !m_base.IsHit && !m_base.InAction)
         {
             // When an ability is initiated by this AI, create the cooldown timers
             if ( m_abilityInitiated )
@@ -121,7 +121,7 @@ public class PatternAI : BaseCharacterController<GrimmCharacter>
             //
             // Targeting
             //
-            m_target = ( from target in Singleton_MonoBehaviour<GameManager>.Instance.Entities where m_base.IsHostileTowards ( target ) orderby Vector3.Distance ( transform.position, target.transform.position ) select target ).FirstOrDefault();
+            m_target = ( from target in GameManager.Instance.Entities where m_base.IsHostileTowards ( target ) orderby Vector3.Distance ( transform.position, target.transform.position ) select target ).FirstOrDefault();
             if (m_target != null)
             {
                 // Always turn towards the target
@@ -243,7 +243,7 @@ public class PatternAI : BaseCharacterController<GrimmCharacter>
             // The count is of player-layer colliders swept along the whole path to the point, not
             // around the point itself. A point three players stand between beats one with a single
             // player in the way.
-            int entitiesNear = Physics.SphereCastAll(new Ray(transform.position, potentialPoint.position - transform.position), m_moveCastRadius, (potentialPoint.position - transform.position).magnitude, (1 << Singleton_MonoBehaviour<GameManager>.Instance.Layers.PlayerLayer)).Length;
+            int entitiesNear = Physics.SphereCastAll(new Ray(transform.position, potentialPoint.position - transform.position), m_moveCastRadius, (potentialPoint.position - transform.position).magnitude, (1 << GameManager.Instance.Layers.PlayerLayer)).Length;
 
             // This keeps the points with the most players along the
             // path. Starting at zero means paths that hit no players all tie and are all kept.

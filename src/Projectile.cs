@@ -151,7 +151,7 @@ public class Projectile : MonoBehaviour
         	}
             // Only the terrain layer counts as environment; every other matching layer counts as a
             // character hit.
-            Impact(hit.gameObject.layer == Singleton_MonoBehaviour<GameManager>.Instance.Layers.TerrainLayer ? ImpactType.Environment : ImpactType.Character, hitBlocked);
+            Impact(hit.gameObject.layer == GameManager.Instance.Layers.TerrainLayer ? ImpactType.Environment : ImpactType.Character, hitBlocked);
         }
     }
     

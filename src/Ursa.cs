@@ -16,8 +16,8 @@ public class Ursa : GrimmCharacter
 		// The 0.7 s delay lines the dust, shake and landing up with the spawn animation. The whole
 		// spawn runs about 2.2 s before the animation is blended out.
 		yield return new WaitForSeconds(0.7f);
-		Util.InstantiatePrefab<ParticleSystem>(Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.FXDatabase.DustSpike, base.transform.position, Quaternion.Euler(-90f, 0f, 0f), null);
-		Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.Shake(base.transform.position, Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
+		Util.InstantiatePrefab<ParticleSystem>(GameManager.Instance.GameplayDatabase.FXDatabase.DustSpike, base.transform.position, Quaternion.Euler(-90f, 0f, 0f), null);
+		GameManager.Instance.PlayerCamera.Shake(base.transform.position, GameManager.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
 		FXManager.Instance.LandDust(base.transform);
 		yield return new WaitForSeconds(1.5f);
 		BlendAnimation(m_spawnAnimation, 0f, 0.15f);
@@ -44,7 +44,7 @@ public class Ursa : GrimmCharacter
 		m_followLock = false;
 		IsWindingUpUnstoppableAttack = false;
 		FXManager.Instance.SpawnEffect(abilityData.PrimaryEffect, base.transform.position, abilityData.PrimaryEffect.rotation);
-		Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.Shake(base.transform.position, Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultLarge);
+		GameManager.Instance.PlayerCamera.Shake(base.transform.position, GameManager.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultLarge);
 		SoundEffect.Create3DAudioInstance(abilityData.PrimarySoundEffect, base.transform.position, base.transform);
 		// This 0.25 s gap between the pound effect and the pillar lets a target that is moving
 		// sidestep it.
@@ -52,7 +52,7 @@ public class Ursa : GrimmCharacter
 		Projectile newGroundPillar = Util.InstantiatePrefab(abilityData.PrimaryProjectile, targetPosition, abilityData.PrimaryProjectile.transform.rotation, null);
 		// Owner is set right after spawn so pillar hits are credited to this Ursa.
 		newGroundPillar.SetOwner(this);
-		Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.Shake(targetPosition, Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
+		GameManager.Instance.PlayerCamera.Shake(targetPosition, GameManager.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
 		Damage(this, abilityData.PrimaryAttack);
 	}
 
@@ -71,7 +71,7 @@ public class Ursa : GrimmCharacter
 		yield return new WaitForSeconds(0.8f);
 		IsWindingUpUnstoppableAttack = false;
 		FXManager.Instance.SpawnEffect(abilityData.PrimaryEffect, base.transform.position, abilityData.PrimaryEffect.rotation);
-		Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.Shake(base.transform.position, Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultLarge);
+		GameManager.Instance.PlayerCamera.Shake(base.transform.position, GameManager.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultLarge);
 		SoundEffect.Create3DAudioInstance(abilityData.PrimarySoundEffect, base.transform.position, base.transform);
 		// Pillars run in their own coroutine so the rings keep spreading after SuperPound has
 		// finished its 0.25 s tail.
@@ -152,7 +152,7 @@ public class Ursa : GrimmCharacter
 		IsWindingUpUnstoppableAttack = false;
 		yield return new WaitForSeconds(1f);
 		FXManager.Instance.SpawnEffect(abilityData.PrimaryEffect, base.transform.position, base.transform.rotation);
-		Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.Shake(base.transform.position, Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultMedium);
+		GameManager.Instance.PlayerCamera.Shake(base.transform.position, GameManager.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultMedium);
 		CheckHit(abilityData.PrimaryAttack);
 		SoundEffect.Create3DAudioInstance(abilityData.PrimarySoundEffect, base.transform.position, base.transform);
 		yield return new WaitForSeconds(0.5f);
