@@ -16,8 +16,8 @@ public class Ursa : GrimmCharacter
 		// The 0.7 s delay lines the dust, shake and landing up with the spawn animation. The whole
 		// spawn runs about 2.2 s before the animation is blended out.
 		yield return new WaitForSeconds(0.7f);
-		Util.InstantiatePrefab<ParticleSystem>(Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.FXDatabase.DustSpike, base.transform.position, Quaternion.Euler(-90f, 0f, 0f), (Transform)null);
-		Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.Shake(base.transform.position, Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
+		Util.InstantiatePrefab<ParticleSystem>(GameManager.Instance.GameplayDatabase.FXDatabase.DustSpike, base.transform.position, Quaternion.Euler(-90f, 0f, 0f), null);
+		GameManager.Instance.PlayerCamera.Shake(base.transform.position, GameManager.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
 		FXManager.Instance.LandDust(base.transform);
 		yield return new WaitForSeconds(1.5f);
 		BlendAnimation(m_spawnAnimation, 0f, 0.15f);
@@ -25,53 +25,53 @@ public class Ursa : GrimmCharacter
 
 	private IEnumerator GroundPound(AbilityData abilityData, BaseEntity target)
 	{
-		Debug.Assert((Object)abilityData != (Object)null);
-		Debug.Assert((Object)abilityData.PrimaryAnimation != (Object)null);
-		Debug.Assert((Object)abilityData.PrimaryEffect != (Object)null);
-		Debug.Assert((Object)abilityData.PrimaryProjectile != (Object)null);
-		Debug.Assert((Object)abilityData.PrimaryAttack != (Object)null);
-		Debug.Assert((Object)abilityData.PrimaryCharacterSoundEffect != (Object)null);
-		Debug.Assert((Object)abilityData.PrimarySoundEffect != (Object)null);
+		Debug.Assert(abilityData != null);
+		Debug.Assert(abilityData.PrimaryAnimation != null);
+		Debug.Assert(abilityData.PrimaryEffect != null);
+		Debug.Assert(abilityData.PrimaryProjectile != null);
+		Debug.Assert(abilityData.PrimaryAttack != null);
+		Debug.Assert(abilityData.PrimaryCharacterSoundEffect != null);
+		Debug.Assert(abilityData.PrimarySoundEffect != null);
 		IsWindingUpUnstoppableAttack = true;
 		StopAndCrossFadeAnimation(abilityData.PrimaryAnimation, 0.15f);
 		m_characterFX.CharSourceSound(abilityData.PrimaryCharacterSoundEffect);
 		yield return new WaitForSeconds(0.8f);
 		// The target is sampled only after the 0.8 s wind-up, so the pillar lands where the target
 		// stands at that moment. With no target, it lands 6 units straight ahead.
-		Vector3 targetPosition = (!((Object)target != (Object)null)) ? (base.transform.position + base.transform.forward * 6f) : target.transform.position;
+		Vector3 targetPosition = target == null ? (base.transform.position + base.transform.forward * 6f) : target.transform.position;
 		// The pillar spawns 1 unit below the sampled height, so it rises up out of the ground.
 		targetPosition.y -= 1f;
 		m_followLock = false;
 		IsWindingUpUnstoppableAttack = false;
 		FXManager.Instance.SpawnEffect(abilityData.PrimaryEffect, base.transform.position, abilityData.PrimaryEffect.rotation);
-		Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.Shake(base.transform.position, Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultLarge);
+		GameManager.Instance.PlayerCamera.Shake(base.transform.position, GameManager.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultLarge);
 		SoundEffect.Create3DAudioInstance(abilityData.PrimarySoundEffect, base.transform.position, base.transform);
 		// This 0.25 s gap between the pound effect and the pillar lets a target that is moving
 		// sidestep it.
 		yield return new WaitForSeconds(0.25f);
-		Projectile newGroundPillar = Util.InstantiatePrefab(abilityData.PrimaryProjectile, targetPosition, abilityData.PrimaryProjectile.transform.rotation, (Transform)null);
+		Projectile newGroundPillar = Util.InstantiatePrefab(abilityData.PrimaryProjectile, targetPosition, abilityData.PrimaryProjectile.transform.rotation, null);
 		// Owner is set right after spawn so pillar hits are credited to this Ursa.
 		newGroundPillar.SetOwner(this);
-		Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.Shake(targetPosition, Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
+		GameManager.Instance.PlayerCamera.Shake(targetPosition, GameManager.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultSmall);
 		Damage(this, abilityData.PrimaryAttack);
 	}
 
 	private IEnumerator SuperPound(AbilityData abilityData, BaseEntity target)
 	{
-		Debug.Assert((Object)abilityData != (Object)null);
-		Debug.Assert((Object)abilityData.PrimaryAnimation != (Object)null);
-		Debug.Assert((Object)abilityData.PrimaryEffect != (Object)null);
-		Debug.Assert((Object)abilityData.PrimaryProjectile != (Object)null);
-		Debug.Assert((Object)abilityData.PrimaryAttack != (Object)null);
-		Debug.Assert((Object)abilityData.PrimaryCharacterSoundEffect != (Object)null);
-		Debug.Assert((Object)abilityData.PrimarySoundEffect != (Object)null);
+		Debug.Assert(abilityData != null);
+		Debug.Assert(abilityData.PrimaryAnimation != null);
+		Debug.Assert(abilityData.PrimaryEffect != null);
+		Debug.Assert(abilityData.PrimaryProjectile != null);
+		Debug.Assert(abilityData.PrimaryAttack != null);
+		Debug.Assert(abilityData.PrimaryCharacterSoundEffect != null);
+		Debug.Assert(abilityData.PrimarySoundEffect != null);
 		IsWindingUpUnstoppableAttack = true;
 		StopAndCrossFadeAnimation(abilityData.PrimaryAnimation, 0.15f);
 		m_characterFX.CharSourceSound(abilityData.PrimaryCharacterSoundEffect);
 		yield return new WaitForSeconds(0.8f);
 		IsWindingUpUnstoppableAttack = false;
 		FXManager.Instance.SpawnEffect(abilityData.PrimaryEffect, base.transform.position, abilityData.PrimaryEffect.rotation);
-		Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.Shake(base.transform.position, Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultLarge);
+		GameManager.Instance.PlayerCamera.Shake(base.transform.position, GameManager.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultLarge);
 		SoundEffect.Create3DAudioInstance(abilityData.PrimarySoundEffect, base.transform.position, base.transform);
 		// Pillars run in their own coroutine so the rings keep spreading after SuperPound has
 		// finished its 0.25 s tail.
@@ -97,15 +97,14 @@ public class Ursa : GrimmCharacter
 		// and 36 pillars in all.
 		for (int i = 0; i < 6; i++)
 		{
-			Vector3[] array = directions;
-			foreach (Vector3 vector in array)
+			foreach (Vector3 direction in directions)
 			{
 				// Ring i sits 3 + 2*i units out, so i = 0 gives 3 and i = 5 gives 13. The
 				// diagonals are normalized, so every spoke in a ring is the same distance away.
-				Vector3 pillarPosition = base.transform.position + vector * (float)i * 2f + vector * 3f;
+				Vector3 pillarPosition = base.transform.position + direction * i * 2f + direction * 3f;
 				// Same 1 unit drop as the single pound, so ring pillars also emerge from below.
 				pillarPosition.y -= 1f;
-				Projectile newGroundPillar = Util.InstantiatePrefab(groundPillar, pillarPosition, groundPillar.transform.rotation, (Transform)null);
+				Projectile newGroundPillar = Util.InstantiatePrefab(groundPillar, pillarPosition, groundPillar.transform.rotation, null);
 				newGroundPillar.SetOwner(this);
 			}
 			yield return new WaitForSeconds(0.35f);
@@ -114,11 +113,11 @@ public class Ursa : GrimmCharacter
 
 	private IEnumerator Swipe(AbilityData abilityData, BaseEntity target)
 	{
-		Debug.Assert((Object)abilityData != (Object)null);
-		Debug.Assert((Object)abilityData.PrimaryAnimation != (Object)null);
-		Debug.Assert((Object)abilityData.PrimaryAttack != (Object)null);
-		Debug.Assert((Object)abilityData.PrimaryCharacterSoundEffect != (Object)null);
-		Debug.Assert((Object)abilityData.PrimarySoundEffect != (Object)null);
+		Debug.Assert(abilityData != null);
+		Debug.Assert(abilityData.PrimaryAnimation != null);
+		Debug.Assert(abilityData.PrimaryAttack != null);
+		Debug.Assert(abilityData.PrimaryCharacterSoundEffect != null);
+		Debug.Assert(abilityData.PrimarySoundEffect != null);
 		IsWindingUpUnstoppableAttack = true;
 		StopAndCrossFadeAnimation(abilityData.PrimaryAnimation, 0.15f);
 		m_characterFX.CharSourceSound(abilityData.PrimaryCharacterSoundEffect);
@@ -138,12 +137,12 @@ public class Ursa : GrimmCharacter
 
 	private IEnumerator Recover(AbilityData abilityData, BaseEntity target)
 	{
-		Debug.Assert((Object)abilityData != (Object)null);
-		Debug.Assert((Object)abilityData.PrimaryAttack != (Object)null);
-		Debug.Assert((Object)abilityData.PrimaryAnimation != (Object)null);
-		Debug.Assert((Object)abilityData.PrimaryEffect != (Object)null);
-		Debug.Assert((Object)abilityData.PrimaryCharacterSoundEffect != (Object)null);
-		Debug.Assert((Object)abilityData.PrimarySoundEffect != (Object)null);
+		Debug.Assert(abilityData != null);
+		Debug.Assert(abilityData.PrimaryAttack != null);
+		Debug.Assert(abilityData.PrimaryAnimation != null);
+		Debug.Assert(abilityData.PrimaryEffect != null);
+		Debug.Assert(abilityData.PrimaryCharacterSoundEffect != null);
+		Debug.Assert(abilityData.PrimarySoundEffect != null);
 		// Immunity is set before the 1 s wind-up, so the whole charge-up cannot be interrupted by
 		// hits.
 		SetCurrentHitState(HitState.Immune);
@@ -153,7 +152,7 @@ public class Ursa : GrimmCharacter
 		IsWindingUpUnstoppableAttack = false;
 		yield return new WaitForSeconds(1f);
 		FXManager.Instance.SpawnEffect(abilityData.PrimaryEffect, base.transform.position, base.transform.rotation);
-		Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.Shake(base.transform.position, Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultMedium);
+		GameManager.Instance.PlayerCamera.Shake(base.transform.position, GameManager.Instance.GameplayDatabase.CameraShakeDefinitionDatabase.DefaultMedium);
 		CheckHit(abilityData.PrimaryAttack);
 		SoundEffect.Create3DAudioInstance(abilityData.PrimarySoundEffect, base.transform.position, base.transform);
 		yield return new WaitForSeconds(0.5f);
