@@ -21,11 +21,11 @@ public class EnemyKillQueue
 		{
 		}
 
-		public Entry(Timer timer, HitInfo hitInfo, EnemyDefinition enemyDefintion)
+		public Entry(Timer timer, HitInfo hitInfo, EnemyDefinition enemyDefinition)
 		{
 			this.Timer = timer;
 			this.HitInfo = hitInfo;
-			this.EnemyDefinition = enemyDefintion;
+			this.EnemyDefinition = enemyDefinition;
 		}
 
 		public Entry(float timeSeconds, HitInfo hitInfo, EnemyDefinition enemyDefinition)

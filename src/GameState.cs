@@ -28,7 +28,7 @@ public abstract class GameState
     
     public virtual void ShowTitleMessage( string title, string subtitle ) { }
     public virtual void PlaySoundEffect( SoundEffect soundEffect ) { }
-    public virtual void ShowCharacterMessage( CharacterMessageDefinition charcterMessageDefinition, bool interrupt, bool optional, int speakingPlayerPhotonID = -1/* we don't always know who it's from */ ) { }
+    public virtual void ShowCharacterMessage( CharacterMessageDefinition characterMessageDefinition, bool interrupt, bool optional, int speakingPlayerPhotonID = -1/* we don't always know who it's from */ ) { }
     public virtual void ShowTopAlertMessage( AlertMessage alertMessage ) { }
     public virtual void OnEndOfWave( int waveNumber, bool finalWave ) { }
     public virtual void LevelUp( int numLevels ) { }

@@ -41,7 +41,7 @@ public class GameState_Main : GameState
 	private CharacterMessageDefinition			m_currentCharacterMessageDefinition;							// A character message currently being displayed.
 	private int									m_currentSpeakingPlayerPhotonID									= -1;		// Who is currently speaking the character message.
 	private CharacterMessage					m_currentCharacterMessage;										// A character message currently being displayed.
-	private Text								m_currentCharacterMessageSubitle;								// The subtitle of the character message currently being displayed.
+	private Text								m_currentCharacterMessageSubtitle;								// The subtitle of the character message currently being displayed.
 	private UIManager.SFXHandle					m_currentCharacterMessageSFX;									// The voiceover sfx for the character message currently being displayed.
 
 	private Queue<AwardDefinition>				m_awardFeedQueue					= new Queue<AwardDefinition>();	// The queue of awards to display in the award feed.
@@ -300,8 +300,8 @@ public class GameState_Main : GameState
 		// Check to see if we should display subitles.
 		if (ApplicationManager.Instance.Profile.Settings.Subtitles)
 		{
-			m_currentCharacterMessageSubitle = UIManager.Instance.CreateWidget<Text>(UIManager.Instance.PanelPrefabs.SubtitleMessage, m_hudPanel.SubtitleMessageTransform);
-			m_currentCharacterMessageSubitle.text = m_currentCharacterMessageDefinition.Message;
+			m_currentCharacterMessageSubtitle = UIManager.Instance.CreateWidget<Text>(UIManager.Instance.PanelPrefabs.SubtitleMessage, m_hudPanel.SubtitleMessageTransform);
+			m_currentCharacterMessageSubtitle.text = m_currentCharacterMessageDefinition.Message;
 		}
 
 		// Play any voiceover that accompanies this message.
@@ -347,10 +347,10 @@ public class GameState_Main : GameState
 			m_currentCharacterMessage = null;
 		}
 
-		if (m_currentCharacterMessageSubitle != null)
+		if (m_currentCharacterMessageSubtitle != null)
 		{
-			Object.Destroy(m_currentCharacterMessageSubitle.gameObject);
-			m_currentCharacterMessageSubitle = null;
+			Object.Destroy(m_currentCharacterMessageSubtitle.gameObject);
+			m_currentCharacterMessageSubtitle = null;
 		}
 
 		if (m_currentCharacterMessageSFX != null)
@@ -361,7 +361,7 @@ public class GameState_Main : GameState
 
 		Debug.Assert(m_currentCharacterMessageDefinition == null);
 		Debug.Assert(m_currentCharacterMessage == null);
-		Debug.Assert(m_currentCharacterMessageSubitle == null);
+		Debug.Assert(m_currentCharacterMessageSubtitle == null);
 		Debug.Assert(m_currentCharacterMessageSFX == null);
 	}
 

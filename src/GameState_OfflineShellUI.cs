@@ -38,7 +38,7 @@ public abstract class GameState_OfflineShellUI : GameState
 		base.OnEndState(nextGameState);
 	}
 
-	private IEnumerator RunStateWapper()
+	private IEnumerator RunStateWrapper()
 	{
 		yield return m_coroutineKeeper.StartCoroutine(RunState());
 	}
