@@ -164,13 +164,13 @@ public class MicroprogressionController
 					Roost.Debug.Assert( column != null );
 
 					// Eligibility covers cost, ownership, prerequisites, exclusions and
-					// challenges. challengePresent is true only when every required achievement is
+					// challenges. challengesMet is true only when every required achievement is
 					// unlocked.
 					bool eligible = IsPlayerEligibleForUpgrade( upgrade );
-					bool challengePresent = DoesPlayerMeetChallengeRequirements( upgrade );
+					bool challengesMet = DoesPlayerMeetChallengeRequirements( upgrade );
 					// SkillInfo and ChallengeInfoWidgets are shown alternately at the same column
 					// footer position.
-					m_panel.SkillInfo.gameObject.SetActive( challengePresent );
+					m_panel.SkillInfo.gameObject.SetActive( challengesMet );
 					m_panel.SkillInfo.position = column.FooterTransform.position;
 
 					m_panel.SkillNameLabel.text = upgrade.Name;
@@ -178,13 +178,13 @@ public class MicroprogressionController
 					m_panel.SkillCostLabel.text = string.Format( "消耗: {0}", upgrade.SkillPointCost.ToString() );
 					m_panel.AcquireSkill.SetActive( eligible );
 
-					m_panel.ChallengeInfoWidgets.gameObject.SetActive( !challengePresent );
+					m_panel.ChallengeInfoWidgets.gameObject.SetActive( !challengesMet );
 					m_panel.ChallengeInfoWidgets.position = column.FooterTransform.position;
 
 					// If a challenge still remains to be completed, show it in the panel
-					if( !challengePresent )
+					if( !challengesMet )
 					{
-						// Non-null here because challengePresent was false.
+						// Non-null here because challengesMet was false.
 						Achievement unaccomplishedAchievement = GetFirstUnaccomplishedAchievement( upgrade );
 						m_panel.ChallengeTitle.text = unaccomplishedAchievement.Name;
 						m_panel.ChallengeDescription.text = unaccomplishedAchievement.Description;
