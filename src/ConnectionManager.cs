@@ -424,8 +424,8 @@ public class ConnectionManager : Singleton_MonoBehaviour<ConnectionManager>
         
         Hashtable customPlayerProperties = new Hashtable();
         Debug.Assert(customPlayerProperties != null);
-        Config.Set(customPlayerProperties, "PlayerName", displayName);
-        Config.Set(customPlayerProperties, "PrestigeLevel", ApplicationManager.Instance.Profile.GetPrestigeLevel());
+        Config.Set(customPlayerProperties, PlayerData.kDisplayNameKey, displayName);
+        Config.Set(customPlayerProperties, PlayerData.kPrestigeLevelKey, ApplicationManager.Instance.Profile.GetPrestigeLevel());
         PhotonNetwork.player.SetCustomProperties(customPlayerProperties);
     }
 

@@ -260,7 +260,7 @@ public class GameMode : ApplicationMode
     /// </summary>
     private void ValidateFullTeamAchievement()
     {
-        if (Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.Data.ActivePlayerCount < 4)
+        if (Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.Data.ActivePlayerCount < GameData.maxPlayers)
             return;
 
         System.Collections.Hashtable characterTable = new System.Collections.Hashtable();
@@ -275,7 +275,7 @@ public class GameMode : ApplicationMode
             characterTable.Add(validPlayer.CharacterDefinitionID, null);
         }
         
-        if(characterTable.Count == 4)
+        if(characterTable.Count == GameData.maxPlayers)
         {
             didGetFullTeamAchievement = true;
         }
@@ -395,7 +395,7 @@ public class GameMode : ApplicationMode
 
     private void ValidateFourPlayerHighScoreAchievement()
     {
-        if (Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.Data.ActivePlayerCount < 4)
+        if (Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.Data.ActivePlayerCount < GameData.maxPlayers)
             return;
 
         List<PlayerData> playerDataWithHighestScore = new List<PlayerData>();
@@ -517,7 +517,7 @@ public class GameMode : ApplicationMode
 
     private void ValidatePayloadDeliveryAchievement(GameChallenge currentChallenge)
     {
-        if (Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.Data.ActivePlayerCount < 4 || currentChallenge == null)
+        if (Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.Data.ActivePlayerCount < GameData.maxPlayers || currentChallenge == null)
             return;
 
         GameChallengePayload gameChallengePayload = currentChallenge as GameChallengePayload;

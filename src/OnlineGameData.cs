@@ -15,19 +15,19 @@ public class OnlineGameData
         this.ID = kInvalidID;
         this.LobbyName = string.Empty;
         this.RoomName = string.Empty;        
-        this.Players = new List<OnlineUserData>(4);
+        this.Players = new List<OnlineUserData>(GameData.maxPlayers);
     }
     public OnlineGameData(object inID, string inLobbyName, string inRoomName, OnlineUserData[] inPlayers)
     {
         this.ID = inID;
         this.LobbyName = inLobbyName;
         this.RoomName = inRoomName;
-        this.Players = new List<OnlineUserData>(4);
+        this.Players = new List<OnlineUserData>(GameData.maxPlayers);
         if (inPlayers != null)
         {
             // At most four players are kept; extra entries in the array are dropped, and a null
             // array gives an empty list.
-            for (int i = 0; i < 4 && i < inPlayers.Length; ++i)
+            for (int i = 0; i < GameData.maxPlayers && i < inPlayers.Length; ++i)
             {
                 this.Players.Add(inPlayers[i]);
             }
