@@ -32,9 +32,9 @@ public class PlayerProfile
                                                  // Upgrade IDs that the database cannot find are
                                                  // ignored. A single known upgrade with a positive
                                                  // skill point cost makes the character eligible.
-                                                 var result = Singleton_MonoBehaviour<ApplicationManager>.Instance.
+                                                 var upgrade = Singleton_MonoBehaviour<ApplicationManager>.Instance.
                                                      GameplayDatabase.CharacterUpgradeDatabase.Find(upgradeID);
-                                                 return (result != null && result.SkillPointCost > 0);
+                                                 return (upgrade != null && upgrade.SkillPointCost > 0);
                                              });
         }
     }
@@ -484,7 +484,7 @@ public class PlayerProfile
         int progress = Mathf.Min(Singleton_MonoBehaviour<ApplicationManager>.Instance.Profile.GetStat(achievement.RequiredStatType), achievement.RequiredStatQuantity);
         // For example, a stat of 3 against a requirement of 4 gives "3/4 (75%)". Progress is
         // capped at the requirement, so it never exceeds 100%.
-        float progressPercentage = (float)Mathf.Min(((float)progress / (float)achievement.RequiredStatQuantity) * 1.0f * 100.0f, 100.0f);
+        float progressPercentage = Mathf.Min(((float)progress / achievement.RequiredStatQuantity) * 1.0f * 100.0f, 100.0f);
         return string.Format("进度: {0}/{1} ({2:##0}%)", progress, achievement.RequiredStatQuantity, progressPercentage);
     }
 
