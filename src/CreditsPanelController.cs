@@ -46,12 +46,12 @@ public class CreditsPanelController : PanelController
 		// Create the credits widget
 		bool alwaysPlayMusic = true;
 		bool playEasterEgg = false;
-		IShellUIWidgetController shellUIWIdgetController = new CreditsWidgetController( Roost.Singleton_MonoBehaviour<UIManager>.Instance.CreateWidget<CreditsWidget>( Roost.Singleton_MonoBehaviour<UIManager>.Instance.PanelPrefabs.Credits, m_rtxEndPanel.transform ), alwaysPlayMusic, playEasterEgg );
-		Roost.Debug.Assert( shellUIWIdgetController != null );
-		AddShellUIWidget( shellUIWIdgetController );
+		IShellUIWidgetController creditsWidgetController = new CreditsWidgetController( Roost.Singleton_MonoBehaviour<UIManager>.Instance.CreateWidget<CreditsWidget>( Roost.Singleton_MonoBehaviour<UIManager>.Instance.PanelPrefabs.Credits, m_rtxEndPanel.transform ), alwaysPlayMusic, playEasterEgg );
+		Roost.Debug.Assert( creditsWidgetController != null );
+		AddShellUIWidget( creditsWidgetController );
 
 		// Despawn credits and disable panel on delegation
-		while( shellUIWIdgetController.IsActive() )
+		while( creditsWidgetController.IsActive() )
 		{
 			// Leaving early exits the coroutine at once; the credits widget is not removed here.
 			if( Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.PlayerInput.MenuClose.WasPressed && m_onBack != null )

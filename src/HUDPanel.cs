@@ -65,7 +65,7 @@ public class HUDPanel : Panel
 	[Header( "Low-health/Dying" )]
 	public Image DamagedVignette;
 	public Image LowHealthVignette;
-	public GameObject KOdMessaage;
+	public GameObject KOdMessage;
 	public Text RespawnCountdown;
 
 	[Header( "MiniMap" )]

@@ -95,8 +95,8 @@ public class InGameMenuPanelController : PanelController
 			}
 		};
 
-		YesNoWidgetController quitYesNoWindgetController = new YesNoWidgetController( quitSelectionItem.Button, m_inGameMenuPanel, yesNoWidgetData );
-		AddShellUIWidget( quitYesNoWindgetController );
+		YesNoWidgetController quitYesNoWidgetController = new YesNoWidgetController( quitSelectionItem.Button, m_inGameMenuPanel, yesNoWidgetData );
+		AddShellUIWidget( quitYesNoWidgetController );
 		quitSelectionItem.Button.SetDescription( "离开游戏并返回主菜单。" );
 
 		// Disable quit button on demo builds

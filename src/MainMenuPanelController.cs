@@ -82,7 +82,7 @@ public class MainMenuPanelController : PanelController
 
 	private void OnSessionFailed()
 	{
-		RemoveShellUIWIdget(m_connectingPrompt);
+		RemoveShellUIWidget(m_connectingPrompt);
 		m_connectingPrompt = null;
 
 		YesNoWidgetController.Data failedData = new YesNoWidgetController.Data

@@ -119,7 +119,7 @@ public class PanelController
 		m_shellUIWidgets.Add(shellUIWidget);
 	}
 
-	public void RemoveShellUIWIdget(IShellUIWidgetController shellUIWidget)
+	public void RemoveShellUIWidget(IShellUIWidgetController shellUIWidget)
 	{
 		if(shellUIWidget != null)
 		{

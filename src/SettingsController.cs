@@ -214,7 +214,7 @@ public class SettingsController : PanelController
                         if (confirmationPanelController != null)
                         {
                             confirmationPanelController.CleanUp();
-                            RemoveShellUIWIdget(confirmationPanelController);
+                            RemoveShellUIWidget(confirmationPanelController);
                         }
                     };
 
