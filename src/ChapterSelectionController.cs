@@ -18,11 +18,11 @@ public class ChapterSelectionController : PanelController
 
 	// Constructors
 
-	public ChapterSelectionController( CampaignDefinition campaignDefinition, GenericSelectionPanel characterSelectionPanel, UnityAction onBack, UnityAction<LevelDefinition> onChoice )
-		: base( characterSelectionPanel )
+	public ChapterSelectionController( CampaignDefinition campaignDefinition, GenericSelectionPanel selectionPanel, UnityAction onBack, UnityAction<LevelDefinition> onChoice )
+		: base( selectionPanel )
 	{
 		this.m_campaignDefinition = campaignDefinition;
-		this.m_selectionPanel = characterSelectionPanel;
+		this.m_selectionPanel = selectionPanel;
 		this.m_onBack = onBack;
 		this.m_onChoice = onChoice;
 	}
@@ -47,9 +47,9 @@ public class ChapterSelectionController : PanelController
 		m_selectionPanel.TitleLabel.text = "章节";
 
 		// Create chapter selections
-		for( int characterDefinitionIndex = 0; characterDefinitionIndex < m_campaignDefinition.Levels.Length; ++characterDefinitionIndex )
+		for( int levelIndex = 0; levelIndex < m_campaignDefinition.Levels.Length; ++levelIndex )
 		{
-			LevelDefinition levelDefinition = m_campaignDefinition.Levels[characterDefinitionIndex];
+			LevelDefinition levelDefinition = m_campaignDefinition.Levels[levelIndex];
 
 			// Locked levels are skipped unless the global unlock flag is set, so items can be
 			// fewer than levels.

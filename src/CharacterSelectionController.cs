@@ -35,9 +35,9 @@ public class CharacterSelectionController : PanelController
         TeamRosterWidget teamRosterWidget = UIManager.Instance.CreateWidget<TeamRosterWidget>( UIManager.Instance.PanelPrefabs.CharacterSelectionTeamRoster, m_selectionPanel.transform );
         Debug.Assert( teamRosterWidget != null );
 
-        bool highlightLocalPlayer = true;
-        bool showReady = false;
-        AddShellUIWidget( new TeamRosterWidgetController( teamRosterWidget.PlayerEntries, true, highlightLocalPlayer, showReady ) );
+        bool hideLocalPlayer = true;
+        bool hideUntilPlayerInGame = false;
+        AddShellUIWidget( new TeamRosterWidgetController( teamRosterWidget.PlayerEntries, true, hideLocalPlayer, hideUntilPlayerInGame ) );
 
         CharacterSelectionWidget characterSelectionWidget = UIManager.Instance.CreateWidget<CharacterSelectionWidget>( UIManager.Instance.PanelPrefabs.CharacterSelection, m_selectionPanel.transform );
         Debug.Assert( characterSelectionWidget != null );

@@ -40,13 +40,13 @@ public class LevelIntroPanelController : PanelController
 		}
 
 		{
-			GenericSelectionItem shellUIButton = m_levelIntroPanel.AllocateGenericSelectionItem();
-			Debug.Assert(shellUIButton != null);
-			shellUIButton.Label.text = "选择人物";
-			shellUIButton.Button.SetDescription("选择你的人物。");
+			GenericSelectionItem item = m_levelIntroPanel.AllocateGenericSelectionItem();
+			Debug.Assert(item != null);
+			item.Label.text = "选择人物";
+			item.Button.SetDescription("选择你的人物。");
 			AddShellUIWidget(
 				new SubPanelWidgetController<string>(
-					shellUIButton.Button, m_levelIntroPanel, ApplicationManager.Instance.SelectCharacterDefinition,
+					item.Button, m_levelIntroPanel, ApplicationManager.Instance.SelectCharacterDefinition,
 					(UnityEngine.Events.UnityAction onBack, UnityEngine.Events.UnityAction<string> onChoice) =>
 					{
 						UnityEngine.Events.UnityAction<string> onCharacterSelected = (characterID) =>
@@ -69,9 +69,9 @@ public class LevelIntroPanelController : PanelController
 		}
 
 		{
-			GenericSelectionItem shellUIButton = m_levelIntroPanel.AllocateGenericSelectionItem();
-			shellUIButton.Label.text = "退还技能点";
-			shellUIButton.Button.SetDescription("为当前人物移除已购买的能力并归还所有技能点。");
+			GenericSelectionItem item = m_levelIntroPanel.AllocateGenericSelectionItem();
+			item.Label.text = "退还技能点";
+			item.Button.SetDescription("为当前人物移除已购买的能力并归还所有技能点。");
 
 			YesNoWidgetController.Data data = new YesNoWidgetController.Data();
 			data.TitleLabel = "确定吗？";
@@ -80,16 +80,16 @@ public class LevelIntroPanelController : PanelController
 			data.SecondaryChoiceLabel = "否";
 			// The refund runs only after the yes confirmation.
 			data.OnPrimaryChoice = ApplicationManager.Instance.RefundSelectedCharacterSkillPoints;
-			AddShellUIWidget(new YesNoWidgetController(shellUIButton.Button, m_levelIntroPanel, data));
-			m_refundSkillsButton = shellUIButton;
+			AddShellUIWidget(new YesNoWidgetController(item.Button, m_levelIntroPanel, data));
+			m_refundSkillsButton = item;
 		}
 
 		{
-			GenericSelectionItem shellUIButton = m_levelIntroPanel.AllocateGenericSelectionItem();
-			Debug.Assert(shellUIButton != null);
-			shellUIButton.Label.text = "开始游戏";
-			shellUIButton.Button.onClick.AddListener(ApplicationManager.Instance.ConfirmCharacterDefinitionSelection);
-			m_playButton = shellUIButton;
+			GenericSelectionItem item = m_levelIntroPanel.AllocateGenericSelectionItem();
+			Debug.Assert(item != null);
+			item.Label.text = "开始游戏";
+			item.Button.onClick.AddListener(ApplicationManager.Instance.ConfirmCharacterDefinitionSelection);
+			m_playButton = item;
 
 			// We want to place focus on the play button only if the player already has their character selected.
 			PlayerData localPlayerData = ApplicationManager.Instance.Data.GetLocalPlayerData();

@@ -82,11 +82,11 @@ public class MinimapController
 		if( target.ShowOrientation )
 		{
 			float targetYaw = target.transform.eulerAngles.y;
-			float playerYaw = Roost.Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.transform.eulerAngles.y;
+			float cameraYaw = Roost.Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.transform.eulerAngles.y;
 			Vector3 newBlipEulerAngles = blip.transform.eulerAngles;
 			// Rotating by the difference of yaws turns the icon relative to the camera; for a
 			// camera yaw of 90 and a target yaw of 30, z becomes 60.
-			newBlipEulerAngles.z = playerYaw - targetYaw;
+			newBlipEulerAngles.z = cameraYaw - targetYaw;
 			blip.transform.eulerAngles = newBlipEulerAngles;
 		}
 

@@ -121,7 +121,7 @@ public class PreGameLobbyController : PanelController {
 			// The character choice goes to ApplicationManager.SelectCharacterDefinition through
 			// onChoice, which the wrapper below still invokes first.
 			AddShellUIWidget(new SubPanelWidgetController<string>(item.Button, m_lobbyPanel, ApplicationManager.Instance.SelectCharacterDefinition, (onBack, onChoice) => {
-				UnityEngine.Events.UnityAction<string> onChoice2 = (characterID) => {
+				UnityEngine.Events.UnityAction<string> onCharacterSelected = (characterID) => {
 					if (onChoice != null) {
 						onChoice.Invoke(characterID);
 					}
@@ -135,7 +135,7 @@ public class PreGameLobbyController : PanelController {
 					}
 				};
 				GenericSelectionPanel panel = UIManager.Instance.CreatePanel<GenericSelectionPanel>(UIManager.Instance.PanelPrefabs.GenericSelectionPanel);
-				return new CharacterSelectionController(panel, onBack, onChoice2);
+				return new CharacterSelectionController(panel, onBack, onCharacterSelected);
 			}));
 			// The character button is given first focus because every player sees it, whether host
 			// or client.

@@ -23,10 +23,10 @@ public class ScoreboardController : PanelController
     {
         base.Initialize();
 
-        bool showRoster = true;
-        bool highlightLocalPlayer = false;
-        bool showReady = true;
-        AddShellUIWidget( new TeamRosterWidgetController( m_scoreboardOverlay.PlayerEntries, showRoster, highlightLocalPlayer, showReady ) );
+        bool hideEmptySlots = true;
+        bool hideLocalPlayer = false;
+        bool hideUntilPlayerInGame = true;
+        AddShellUIWidget( new TeamRosterWidgetController( m_scoreboardOverlay.PlayerEntries, hideEmptySlots, hideLocalPlayer, hideUntilPlayerInGame ) );
 
         // Teamwork and assists columns are hidden for offline play, in the header and in every
         // row.

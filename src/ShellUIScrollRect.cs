@@ -23,30 +23,30 @@ public class ShellUIScrollRect : ScrollRect
 
 	public void Update ()
 	{
-		GameObject go = null;
+		GameObject selectedObject = null;
 		if (EventSystem.current != null) {
-			go = EventSystem.current.currentSelectedGameObject;
+			selectedObject = EventSystem.current.currentSelectedGameObject;
 		}
 
 		// Check the current selection, and if something is selected, make sure it's visible
 
-		if ((go != null) && (go.transform.IsChildOf (transform))) {
+		if ((selectedObject != null) && (selectedObject.transform.IsChildOf (transform))) {
 			// Is the selected item visible
 			if ((m_timer == null) || (!m_timer.HasElapsed)) {
-				RectTransform contentRectTransform = GetComponent<RectTransform> ();
-				RectTransform rectTransform = go.GetComponent<RectTransform> ();
+				RectTransform viewportRectTransform = GetComponent<RectTransform> ();
+				RectTransform selectedRectTransform = selectedObject.GetComponent<RectTransform> ();
 
-				Vector3 deltaPos = contentRectTransform.localPosition - rectTransform.localPosition;
+				Vector3 deltaPos = viewportRectTransform.localPosition - selectedRectTransform.localPosition;
 
 				// Scrollable range is content height minus viewport height; 1000 of content in a
 				// 400 view gives 600.
-				float contentDeltaTop = content.rect.height - contentRectTransform.rect.height;
+				float contentDeltaTop = content.rect.height - viewportRectTransform.rect.height;
 
 				float distanceFromTop = content.rect.height - deltaPos.y;
 				float currentPosition = normalizedPosition.y * contentDeltaTop;
 
-				float currentBottom = currentPosition + contentRectTransform.rect.height;
-				float tgtBottom = currentPosition + rectTransform.rect.height;
+				float currentBottom = currentPosition + viewportRectTransform.rect.height;
+				float tgtBottom = currentPosition + selectedRectTransform.rect.height;
 
 				// At 2000 the lerp factor is above 1 for any normal frame time, so the position
 				// jumps straight to the target.
@@ -75,8 +75,8 @@ public class ShellUIScrollRect : ScrollRect
 		}
 
 		// A new selection, including clearing it, restarts the 0.1 second window.
-		if (m_previouslySelectedGameObject != go) {
-			m_previouslySelectedGameObject = go;
+		if (m_previouslySelectedGameObject != selectedObject) {
+			m_previouslySelectedGameObject = selectedObject;
 			m_timer = new Timer (0.1f);
 		}
 	}
