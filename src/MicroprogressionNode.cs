@@ -80,7 +80,7 @@ public class MicroprogressionNode : Selectable
     // Member Variables
 
     private CharacterUpgrade m_characterUpgrade;
-    private NodeState m_nodeState = NodeState.Unavailable;
+    private NodeState m_nodeState = kDefaultNodeState;
     private Action m_onSelected;
     private Transform m_originalParent;
 

@@ -285,7 +285,7 @@ public class SettingsController : PanelController
 
                 System.Action updateQualitySettingsText = () =>
                 {
-                    m_settingsPanel.QualityLabel.text = string.Format("质量: {0}", qualitySettingNames[currentQualitySettingIndex].ToString().ToUpper());
+                    m_settingsPanel.QualityLabel.text = string.Format("质量: {0}", qualitySettingNames[currentQualitySettingIndex].ToUpper());
                 };
 
                 m_settingsPanel.QualityButton.onClick.AddListener(() =>

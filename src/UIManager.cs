@@ -191,7 +191,7 @@ public class UIManager : Singleton_MonoBehaviour<UIManager>
         Debug.Assert(m_panelTransform != null);
         Debug.Assert(panelPrefab != null);
 
-        GameObject go = GameObject.Instantiate(panelPrefab.gameObject) as GameObject;
+        GameObject go = GameObject.Instantiate(panelPrefab.gameObject);
         go.transform.SetParent(m_panelTransform, false);
 
         T instance = go.GetComponent<T>();
@@ -207,7 +207,7 @@ public class UIManager : Singleton_MonoBehaviour<UIManager>
         Debug.Assert(parent != null);
         Debug.Assert(widgetPrefab != null);
 
-        GameObject go = GameObject.Instantiate(widgetPrefab.gameObject) as GameObject;
+        GameObject go = GameObject.Instantiate(widgetPrefab.gameObject);
         go.transform.SetParent(parent, false);
 
         T instance = go.GetComponent<T>();
