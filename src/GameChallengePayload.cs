@@ -23,7 +23,7 @@ public class GameChallengePayload : GameChallenge
         Roost.Debug.Assert(m_payloadCart != null);
 
         // The cart calls ConsumeFuel with the delivering player's index.
-        m_payloadCart.InitializePayloadCard(ConsumeFuel);
+        m_payloadCart.InitializePayloadCart(ConsumeFuel);
     }
 
     /// <summary>
@@ -226,9 +226,9 @@ public class GameChallengePayload : GameChallenge
     /// Prefers points that never had fuel (LastFuelTime == 0), picked at random. Otherwise it takes
     /// the point empty the longest. Returns null when every point holds fuel or is null.
     /// </summary>
-    private PayloadFuelPoint GetPayloadFuelPoint(PayloadFuelPoint[] payloadFuelPoint)
+    private PayloadFuelPoint GetPayloadFuelPoint(PayloadFuelPoint[] fuelPoints)
     {
-        var candidatesWithNoFuel = payloadFuelPoint.Where(point => point != null && !point.HasFuel);
+        var candidatesWithNoFuel = fuelPoints.Where(point => point != null && !point.HasFuel);
 
         // pick a spawn point that has never had fuel
         PayloadFuelPoint[] neverGivenFuel = candidatesWithNoFuel.Where(point => point.LastFuelTime == 0).ToArray();

@@ -143,16 +143,16 @@ public class PayloadFuelPoint : Photon.MonoBehaviour
 
       // A local player who is missing or has no data counts as carrying nothing, so the pickup
       // stays offered.
-      bool hasFuel = false;
+      bool localPlayerHasFuel = false;
       if (GameManager.Instance.LocalPlayer != null && GameManager.Instance.LocalPlayer.Data != null)
       {
-         hasFuel = GameManager.Instance.LocalPlayer.Data.FuelCount > 0;
+         localPlayerHasFuel = GameManager.Instance.LocalPlayer.Data.FuelCount > 0;
       }
 
       // The pickup is hidden from a local player already carrying fuel, so one player cannot hold
       // two packs at once through this point. Unlike the two null checks above,
       // m_activatableObject is assumed assigned here.
-      m_activatableObject.gameObject.SetActive(m_hasFuel && !hasFuel);
+      m_activatableObject.gameObject.SetActive(m_hasFuel && !localPlayerHasFuel);
    }
 
    /// <summary>

@@ -21,7 +21,7 @@ public class PayloadCart : BaseEntity
     private Vector3 m_previousLocation = Vector3.zero;
     private Queue<float> m_speeds = new Queue<float>();
 
-    public void InitializePayloadCard(System.Action<int> onFuelDeposited)
+    public void InitializePayloadCart(System.Action<int> onFuelDeposited)
     {
         if (m_activatableObject != null)
         {
@@ -57,9 +57,9 @@ public class PayloadCart : BaseEntity
         // Under 90 degrees from forward counts as forward; zero movement gives an angle of 0 and so
         // also reads as forward, which keeps the wheels' direction while their speed dies down.
         var _direction = Vector3.Angle(_move, transform.forward) < 90f ? 1f : -1f;
-        var _distance = _move.magnitude / Time.deltaTime;
+        var _frameSpeed = _move.magnitude / Time.deltaTime;
         // Averaging the last 10 per-frame speeds smooths wheel spin against jittery frame times.
-        m_speeds.Enqueue(_distance);
+        m_speeds.Enqueue(_frameSpeed);
         if (m_speeds.Count > 10)
         {
             m_speeds.Dequeue();

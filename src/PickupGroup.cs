@@ -24,16 +24,16 @@ public class PickupGroup : TriggeredAction
 		{
 			return;
 		}
-		List<EntityPickupSpawner> list = new List<EntityPickupSpawner>(base.GetComponentsInChildren<EntityPickupSpawner>());
+		List<EntityPickupSpawner> spawners = new List<EntityPickupSpawner>(base.GetComponentsInChildren<EntityPickupSpawner>());
 		// Each entry goes to a separate spawner chosen at random; extra entries or extra spawners
 		// stay unused.
-		int num = Mathf.Min(list.Count, m_pickups.Length);
-		for (int i = 0; i < num; i++)
+		int assignedCount = Mathf.Min(spawners.Count, m_pickups.Length);
+		for (int i = 0; i < assignedCount; i++)
 		{
-			int index = UnityEngine.Random.Range(0, list.Count);
-			list[index].OverridePrefab(m_pickups[i].PickupPrefab, m_pickups[i].ActivatableObjects);
+			int index = UnityEngine.Random.Range(0, spawners.Count);
+			spawners[index].OverridePrefab(m_pickups[i].PickupPrefab, m_pickups[i].ActivatableObjects);
 			// Removing the used spawner keeps two entries from landing on the same spawner.
-			list.RemoveAt(index);
+			spawners.RemoveAt(index);
 		}
 		Activate(null);
 	}

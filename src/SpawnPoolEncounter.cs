@@ -326,10 +326,10 @@ public abstract class SpawnPoolEncounter : EncounterBase
             };
 
             float reservationTime = kReservationTime;
-            var result = findClosestSpawnPoint();
+            var chosenSpawnPoint = findClosestSpawnPoint();
 
             // if we get to a point where everything else is on cooldown, then reduce cooldown quickly
-            if (result == null)
+            if (chosenSpawnPoint == null)
             {
 				var keys = m_spawnPointUsage.Keys.ToArray();
                 for (int i = 0; i < keys.Length; ++i)
@@ -339,22 +339,22 @@ public abstract class SpawnPoolEncounter : EncounterBase
                     m_spawnPointUsage[keys[i]] -= kReservationTime * 0.5f;
                 }
 
-                result = findClosestSpawnPoint();
+                chosenSpawnPoint = findClosestSpawnPoint();
             }
 
-            if (result == null)
+            if (chosenSpawnPoint == null)
             {
                 // Last resort: a random child, even if it is reserved.
-                result = availableSpawns[Random.Range(0, availableSpawns.Length)];
+                chosenSpawnPoint = availableSpawns[Random.Range(0, availableSpawns.Length)];
             }
 
-            if (result != null)
+            if (chosenSpawnPoint != null)
             {
                 // Also reserves the randomly chosen point.
-                m_spawnPointUsage[result] = Time.time + reservationTime;
+                m_spawnPointUsage[chosenSpawnPoint] = Time.time + reservationTime;
             }
 
-            return result;
+            return chosenSpawnPoint;
         }
         else
         {

@@ -39,10 +39,10 @@ public class TimedSwitchAction : TriggeredAction
 
 	protected override void OnActivated()
 	{
-        StartCoroutine(RunTimedSwitched_Coroutine());
+        StartCoroutine(RunTimedSwitches_Coroutine());
 	}
 
-    private IEnumerator RunTimedSwitched_Coroutine()
+    private IEnumerator RunTimedSwitches_Coroutine()
     {
         for(int i=0; i<m_timedSwitches.Length; ++i)
         {
