@@ -115,7 +115,7 @@ public class Encounter : EncounterBase
         {
             // Defeated over spawned; with 10 spawners and 0.3 it fires on the third kill, or when
             // the timeout expires if enabled.
-            if (((float)m_defeatedEnemies / (m_spawners.Count * 1.0f)) >= m_auxiliaryPercentage)
+            if ((m_defeatedEnemies / (m_spawners.Count * 1.0f)) >= m_auxiliaryPercentage)
             {
                 break;
             }

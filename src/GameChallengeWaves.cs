@@ -115,9 +115,8 @@ public class GameChallengeWaves : GameChallenge
         m_totalEnemiesInWave = 0;
         m_enemiesDefeatedInWave = 0;
 
-        foreach (var item in encounters.Where(item => item != null))
+        foreach (var encounter in encounters.Where(encounter => encounter != null))
         {
-            EncounterBase encounter = item;
             Roost.Debug.Assert(encounter != null);
 
             m_totalEnemiesInWave += encounter.GetTotalEnemiesInEncounter();

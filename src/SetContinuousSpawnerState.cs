@@ -13,8 +13,7 @@ public class SetContinuousSpawnerState : TriggeredAction
 
 	protected override void OnActivated()
 	{
-		ContinuousSpawner[] continuousSpawners = m_continuousSpawners;
-		foreach (ContinuousSpawner continuousSpawner in continuousSpawners)
+		foreach (ContinuousSpawner continuousSpawner in m_continuousSpawners)
 		{
 			if (continuousSpawner != null)
 			{

@@ -120,7 +120,7 @@ public abstract class SpawnPoolEncounter : EncounterBase
                 if (!firedAuxiliary)
                 {
                     // Defeated ÷ total; with 8 enemies and 0.5, it fires on the fourth kill.
-                    if ((float)(m_enemiesDefeatedPerGroup[subEncounter] * 1.0f) / balancedTotalEnemies * 1.0f >= subEncounter.AdHocData.AuxiliaryPercentage)
+                    if ((m_enemiesDefeatedPerGroup[subEncounter] * 1.0f) / balancedTotalEnemies * 1.0f >= subEncounter.AdHocData.AuxiliaryPercentage)
                     {
                         subEncounter.AdHocData.AuxiliaryAction.Activate(null);
                         firedAuxiliary = true;
@@ -325,7 +325,6 @@ public abstract class SpawnPoolEncounter : EncounterBase
                 return spawnPoint;
             };
 
-            float reservationTime = kReservationTime;
             var chosenSpawnPoint = findClosestSpawnPoint();
 
             // if we get to a point where everything else is on cooldown, then reduce cooldown quickly
@@ -351,7 +350,7 @@ public abstract class SpawnPoolEncounter : EncounterBase
             if (chosenSpawnPoint != null)
             {
                 // Also reserves the randomly chosen point.
-                m_spawnPointUsage[chosenSpawnPoint] = Time.time + reservationTime;
+                m_spawnPointUsage[chosenSpawnPoint] = Time.time + kReservationTime;
             }
 
             return chosenSpawnPoint;

@@ -34,7 +34,7 @@ public abstract class TriggeredAction : MonoBehaviour
 	{
 		// The clone copies every component, and Activate runs all TriggeredActions on the new
 		// object.
-		GameObject newGameObject = Instantiate(this.gameObject, this.gameObject.transform.position, this.gameObject.transform.rotation) as GameObject;
+		GameObject newGameObject = Instantiate(this.gameObject, this.gameObject.transform.position, this.gameObject.transform.rotation);
 		Debug.Assert(newGameObject != null);
 		TriggeredAction newAction = newGameObject.GetComponent<TriggeredAction>();
 		newAction.Activate();

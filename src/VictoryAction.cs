@@ -10,7 +10,7 @@ public class VictoryAction : TriggeredAction
 	protected override void OnActivated ()
 	{
 		Debug.Assert (Singleton_MonoBehaviour <ConnectionManager>.Instance.IsServer);
-		Debug.Assert (!(Singleton_MonoBehaviour<GameManager>.Instance.Mode == null));
+		Debug.Assert (Singleton_MonoBehaviour<GameManager>.Instance.Mode != null);
 		Singleton_MonoBehaviour<GameManager>.Instance.Mode.Victory ();
 		Complete ();
 	}
