@@ -12,7 +12,7 @@ public class ContinuousSpawner : MonoBehaviour
     [SerializeField]
     bool m_idle;
     [SerializeField]
-    int[] m_maxAllowedEntitiesPerPlayer = new int[4];
+    int[] m_maxAllowedEntitiesPerPlayer = new int[GameData.maxPlayers];
     [SerializeField]
     float m_spawnInterval = 3f;
     [SerializeField]

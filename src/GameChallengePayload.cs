@@ -248,7 +248,7 @@ public class GameChallengePayload : GameChallenge
     private void ConsumeFuel(int playerIndex)
     {
         Roost.Debug.Assert(playerIndex >= 0);
-        Roost.Debug.Assert(playerIndex < 4);
+        Roost.Debug.Assert(playerIndex < GameData.maxPlayers);
         PlayerData playerData = Roost.Singleton_MonoBehaviour<GameManager>.Instance.GameData.Players[playerIndex];
         Roost.Debug.Assert(playerData != null);
 

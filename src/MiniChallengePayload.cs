@@ -163,7 +163,7 @@ public class PayloadFuelPoint : Photon.MonoBehaviour
       // Player indices are expected in the range 0 to 3.
       Roost.Debug.Assert(ConnectionManager.Instance.IsServer);
       Roost.Debug.Assert(playerIndex >= 0);
-      Roost.Debug.Assert(playerIndex < 4);
+      Roost.Debug.Assert(playerIndex < GameData.maxPlayers);
       // A second activation arriving after the fuel is taken gives nothing.
       if (m_hasFuel)
       {

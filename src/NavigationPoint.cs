@@ -13,7 +13,7 @@ public class NavigationPoint : Photon.MonoBehaviour
     /// <summary>
     /// Indexed by PlayerIndex, so player indices must be 0 to 3.
     /// </summary>
-    bool[] m_perPlayerVisibility = new bool[4];
+    bool[] m_perPlayerVisibility = new bool[GameData.maxPlayers];
     /// <summary>
     /// Starts false to match the children being hidden in Start; the first Update then shows them
     /// if the point is already visible for the local player.

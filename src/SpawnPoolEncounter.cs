@@ -239,7 +239,7 @@ public abstract class SpawnPoolEncounter : EncounterBase
 	/// </summary>
 	public static int ScaleSpawnCount(int spawnCount, int playerCount)
     {
-        return Mathf.Max(1, Mathf.RoundToInt(playerCount * 1.0f/4.0f * 1.0f * spawnCount));
+        return Mathf.Max(1, Mathf.RoundToInt(playerCount * 1.0f/GameData.maxPlayers * 1.0f * spawnCount));
     }
 
     /// <summary>

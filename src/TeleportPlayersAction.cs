@@ -9,7 +9,7 @@ public class TeleportPlayersAction : TriggeredAction
     private bool m_doCameraFade;
 
     [SerializeField]
-    private Transform[] m_teleportTransforms = new Transform[4];
+    private Transform[] m_teleportTransforms = new Transform[GameData.maxPlayers];
 
     protected override void OnActivated()
     {
