@@ -120,7 +120,7 @@ public abstract class SpawnPoolEncounter : EncounterBase
                 if (!firedAuxiliary)
                 {
                     // Defeated ÷ total; with 8 enemies and 0.5, it fires on the fourth kill.
-                    if ((float)(m_enemiesDefeatedPerGroup[subEncounter] * 1.0f) / balancedTotalEnemies * 1.0f >= subEncounter.AdHocData.AuxiliaryPercentage)
+                    if ((m_enemiesDefeatedPerGroup[subEncounter] * 1.0f) / balancedTotalEnemies * 1.0f >= subEncounter.AdHocData.AuxiliaryPercentage)
                     {
                         subEncounter.AdHocData.AuxiliaryAction.Activate(null);
                         firedAuxiliary = true;
@@ -239,7 +239,7 @@ public abstract class SpawnPoolEncounter : EncounterBase
 	/// </summary>
 	public static int ScaleSpawnCount(int spawnCount, int playerCount)
     {
-        return Mathf.Max(1, Mathf.RoundToInt(playerCount * 1.0f/4.0f * 1.0f * spawnCount));
+        return Mathf.Max(1, Mathf.RoundToInt(playerCount * 1.0f/GameData.maxPlayers * 1.0f * spawnCount));
     }
 
     /// <summary>
@@ -325,11 +325,10 @@ public abstract class SpawnPoolEncounter : EncounterBase
                 return spawnPoint;
             };
 
-            float reservationTime = kReservationTime;
-            var result = findClosestSpawnPoint();
+            var chosenSpawnPoint = findClosestSpawnPoint();
 
             // if we get to a point where everything else is on cooldown, then reduce cooldown quickly
-            if (result == null)
+            if (chosenSpawnPoint == null)
             {
 				var keys = m_spawnPointUsage.Keys.ToArray();
                 for (int i = 0; i < keys.Length; ++i)
@@ -339,22 +338,22 @@ public abstract class SpawnPoolEncounter : EncounterBase
                     m_spawnPointUsage[keys[i]] -= kReservationTime * 0.5f;
                 }
 
-                result = findClosestSpawnPoint();
+                chosenSpawnPoint = findClosestSpawnPoint();
             }
 
-            if (result == null)
+            if (chosenSpawnPoint == null)
             {
                 // Last resort: a random child, even if it is reserved.
-                result = availableSpawns[Random.Range(0, availableSpawns.Length)];
+                chosenSpawnPoint = availableSpawns[Random.Range(0, availableSpawns.Length)];
             }
 
-            if (result != null)
+            if (chosenSpawnPoint != null)
             {
                 // Also reserves the randomly chosen point.
-                m_spawnPointUsage[result] = Time.time + reservationTime;
+                m_spawnPointUsage[chosenSpawnPoint] = Time.time + kReservationTime;
             }
 
-            return result;
+            return chosenSpawnPoint;
         }
         else
         {
