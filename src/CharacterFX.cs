@@ -132,40 +132,40 @@ public class CharacterFX : EntityComponent<BaseEntity>
 	public void SetVisibility(bool visible)
 	{
 		// Should the object be hidden?
-		bool shouldBeShown = !GlobalSettings.ShowCharacters
+		bool shouldBeHidden = !GlobalSettings.ShowCharacters
 			|| GlobalSettings.HidePlayerCharacter
 				&& m_base != null
 				&& m_base == GameManager.Instance.LocalPlayer;
 
 		foreach (Renderer mesh in m_meshes)
 		{
-			mesh.enabled = visible && !shouldBeShown;
+			mesh.enabled = visible && !shouldBeHidden;
 		}
 	}
 
-	private IEnumerator ScaleCharacter(Vector3 newScale, float speed)
+	private IEnumerator ScaleCharacter(Vector3 newScale, float duration)
 	{
 		Vector3 currentScale = transform.localScale;
 
 		float timer = 0.0f;
-		// speed is a duration in seconds. The last step may overshoot 1, but Lerp clamps it, so
-		// the scale ends exactly at newScale. With speed <= 0 nothing changes.
-		while (timer < speed)
+		// duration is in seconds. The last step may overshoot 1, but Lerp clamps it, so
+		// the scale ends exactly at newScale. With duration <= 0 nothing changes.
+		while (timer < duration)
 		{
 			timer += Time.deltaTime;
-			transform.localScale = Vector3.Lerp(currentScale, newScale, timer / speed);
+			transform.localScale = Vector3.Lerp(currentScale, newScale, timer / duration);
 			yield return new WaitForEndOfFrame();
 		}
 	}
 
-	private IEnumerator PopScale(Vector3 newScale, float speed)
+	private IEnumerator PopScale(Vector3 newScale, float duration)
 	{
 		Vector3 currentScale = transform.localScale;
 
-		// Yielding the nested coroutine waits for it to finish, so the pop takes 2 × speed and
+		// Yielding the nested coroutine waits for it to finish, so the pop takes 2 × duration and
 		// returns to the scale captured at the start.
-		yield return ScaleCharacter(newScale, speed);
-		yield return ScaleCharacter(currentScale, speed);
+		yield return ScaleCharacter(newScale, duration);
+		yield return ScaleCharacter(currentScale, duration);
 	}
 
 	public void QuickStutter()

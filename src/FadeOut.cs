@@ -38,16 +38,16 @@ public class FadeOut : MonoBehaviour
 			yield return new WaitForSeconds(m_delaySeconds);
 			// Only alpha changes; the colour channels stay as read once after the delay.
 			var particleColor = renderer.material.GetColor(m_colorName);
-			var partilceFadeTimer = new Timer(m_fadeInSeconds);
-			while (!partilceFadeTimer.HasElapsed)
+			var particleFadeTimer = new Timer(m_fadeInSeconds);
+			while (!particleFadeTimer.HasElapsed)
 			{
-				particleColor.a = Mathf.Lerp(m_startingAlpha, m_endingAlpha, partilceFadeTimer.Progress01);
+				particleColor.a = Mathf.Lerp(m_startingAlpha, m_endingAlpha, particleFadeTimer.Progress01);
 				renderer.material.SetColor(m_colorName, particleColor);
 				if (audioSource != null)
 				{
 					// Audio volume follows the same curve as alpha, so alpha values outside 0 to 1
 					// also set the volume outside that range.
-					audioSource.volume = Mathf.Lerp(m_startingAlpha, m_endingAlpha, partilceFadeTimer.Progress01);
+					audioSource.volume = Mathf.Lerp(m_startingAlpha, m_endingAlpha, particleFadeTimer.Progress01);
 				}
 
 				yield return new WaitForEndOfFrame();

@@ -12,8 +12,8 @@ public class ScaleTarget : MonoBehaviour
 		if (m_target)
 		{
 			// The heading aims at the target's Center(), the same point the length below reaches.
-			Vector3 up = m_target.Center() - transform.position;
-			Quaternion heading = Quaternion.LookRotation(up);
+			Vector3 toTarget = m_target.Center() - transform.position;
+			Quaternion heading = Quaternion.LookRotation(toTarget);
 			
 			float distance = Vector3.Distance(transform.position, m_target.Center());
 			

@@ -21,15 +21,15 @@ public class TimedInstantiator : MonoBehaviour
 	{
 		Roost.Debug.Assert(m_prefab != null);
 		yield return new WaitForSeconds(m_delaySeconds);
-		var newPrefab = Roost.Util.InstantiatePrefabOnSpawnPoint(m_prefab, transform, m_asChild ? transform : null);
-		OnInstantiated(newPrefab);
+		var instance = Roost.Util.InstantiatePrefabOnSpawnPoint(m_prefab, transform, m_asChild ? transform : null);
+		OnInstantiated(instance);
 	}
 
 	/// <summary>
 	/// Override to act on the spawned instance; it is parented to this transform only when the
 	/// child option is set.
 	/// </summary>
-	protected virtual void OnInstantiated(Transform newPrefab)
+	protected virtual void OnInstantiated(Transform instance)
 	{
 
 	}

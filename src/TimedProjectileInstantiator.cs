@@ -15,13 +15,13 @@ public class TimedProjectileInstantiator : TimedInstantiator
     /// <summary>
     ///     Set the owner accordingly.
     /// </summary>
-    protected override void OnInstantiated(Transform newPrefab)
+    protected override void OnInstantiated(Transform instance)
     {
         // Without an owner the projectile is left ownerless and hits on entities are not applied.
         if (m_owner != null)
         {
             // Assumes every instantiated prefab has a Projectile component.
-            newPrefab.GetComponent<Projectile>().SetOwner(m_owner);
+            instance.GetComponent<Projectile>().SetOwner(m_owner);
         }
     }
 }
