@@ -47,8 +47,8 @@ public class AmbientSoundEffect : MonoBehaviour
         {
             return;
         }
-        if (Roost.Singleton_MonoBehaviour<GameManager>.Instance.LocalPlayer == null ||
-            other.gameObject != Roost.Singleton_MonoBehaviour<GameManager>.Instance.LocalPlayer.gameObject)
+        if (GameManager.Instance.LocalPlayer == null ||
+            other.gameObject != GameManager.Instance.LocalPlayer.gameObject)
         {
             return;
         }
@@ -82,8 +82,8 @@ public class AmbientSoundEffect : MonoBehaviour
 
     void OnTriggerExit(Collider other)
     {
-        if (Roost.Singleton_MonoBehaviour<GameManager>.Instance.LocalPlayer == null ||
-            other.gameObject != Roost.Singleton_MonoBehaviour<GameManager>.Instance.LocalPlayer.gameObject)
+        if (GameManager.Instance.LocalPlayer == null ||
+            other.gameObject != GameManager.Instance.LocalPlayer.gameObject)
         {
             return;
         }
