@@ -1,6 +1,6 @@
 // Stand-in for the engine's physics step (engine not present): EngineHost.StepPhysics moves the
 // Rigidbodies and sends OnTriggerEnter/OnTriggerExit; ResetPhysics clears the state kept
-// by this folder and the other H2 stand-ins (gravity, overlaps, Random's seed, screen settings).
+// by this folder and the other stand-ins (gravity, overlaps, Random's seed, screen settings).
 using System.Collections.Generic;
 
 namespace UnityEngine
