@@ -276,7 +276,7 @@ public static class PhotonNetwork
             {
                 prefabViews[i].SetIdentity(ids[i], s_player.ID, ids[0]);
             }
-            go = (GameObject)Object.Instantiate(prefab, position, rotation);
+            go = Object.Instantiate(prefab, position, rotation);
         }
         finally
         {

@@ -116,13 +116,13 @@ namespace UnityEngine
                         }
                         continue;
                     }
-                    object y = top.Current;
-                    if (y is IEnumerator nested)
+                    object yielded = top.Current;
+                    if (yielded is IEnumerator nested)
                     {
                         m_stack.Push(nested);
                         continue;
                     }
-                    if (y is Coroutine other)
+                    if (yielded is Coroutine other)
                     {
                         if (other.m_done)
                         {
@@ -134,12 +134,12 @@ namespace UnityEngine
                     }
                     m_waitFrame = Time.frameCount;
                     m_waitPhase = s_endPhase;
-                    if (y is WaitForSeconds s)
+                    if (yielded is WaitForSeconds s)
                     {
                         m_wait = Wait.Seconds;
                         m_resumeTime = Time.preciseTime + s.m_seconds - 1e-6;
                     }
-                    else if (y is WaitForEndOfFrame)
+                    else if (yielded is WaitForEndOfFrame)
                     {
                         m_wait = Wait.EndOfFrame;
                     }
@@ -160,11 +160,11 @@ namespace UnityEngine
         void Finish()
         {
             Stop();
-            foreach (Coroutine w in m_waiters.ToArray())
+            foreach (Coroutine waiter in m_waiters.ToArray())
             {
-                if (!w.m_done && w.m_wait == Wait.Other && w.HostAlive())
+                if (!waiter.m_done && waiter.m_wait == Wait.Other && waiter.HostAlive())
                 {
-                    w.Advance();
+                    waiter.Advance();
                 }
             }
             m_waiters.Clear();

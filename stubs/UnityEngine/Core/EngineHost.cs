@@ -361,11 +361,11 @@ namespace UnityEngine
             {
                 return false;
             }
-            ParameterInfo[] ps = m.GetParameters();
-            object[] callArgs = ps.Length == 0 ? null : args;
-            for (int i = 0; i < ps.Length; i++)
+            ParameterInfo[] parameters = m.GetParameters();
+            object[] callArgs = parameters.Length == 0 ? null : args;
+            for (int i = 0; i < parameters.Length; i++)
             {
-                if (args[i] != null && !ps[i].ParameterType.IsInstanceOfType(args[i]))
+                if (args[i] != null && !parameters[i].ParameterType.IsInstanceOfType(args[i]))
                 {
                     return false;
                 }
@@ -539,11 +539,11 @@ namespace UnityEngine
                     }
                 }
             }
-            Transform rt = root.m_transform;
-            if (rt.m_parent != null)
+            Transform rootTransform = root.m_transform;
+            if (rootTransform.m_parent != null)
             {
-                rt.m_parent.m_children.Remove(rt);
-                rt.m_parent = null;
+                rootTransform.m_parent.m_children.Remove(rootTransform);
+                rootTransform.m_parent = null;
             }
             foreach (GameObject go in tree)
             {

@@ -59,22 +59,22 @@ namespace UnityEngine
             }
 
             Transform src = sourceObject.transform;
-            Transform rt = root.transform;
+            Transform rootTransform = root.transform;
             root.name = sourceObject.name + "(Clone)";
             if (parent != null)
             {
-                rt.m_parent = parent;
-                parent.m_children.Add(rt);
+                rootTransform.m_parent = parent;
+                parent.m_children.Add(rootTransform);
             }
             else if (!hasPose)
             {
-                rt.localPosition = src.position;
-                rt.localRotation = src.rotation;
+                rootTransform.localPosition = src.position;
+                rootTransform.localRotation = src.rotation;
             }
             if (hasPose)
             {
-                rt.position = position;
-                rt.rotation = rotation;
+                rootTransform.position = position;
+                rootTransform.rotation = rotation;
             }
             if (!asAsset)
             {

@@ -29,8 +29,8 @@ namespace UnityEngine
 
         static string Get(string key, string prefix)
         {
-            string v;
-            return Values.TryGetValue(key, out v) && v.StartsWith(prefix, StringComparison.Ordinal) ? v.Substring(2) : null;
+            string stored;
+            return Values.TryGetValue(key, out stored) && stored.StartsWith(prefix, StringComparison.Ordinal) ? stored.Substring(prefix.Length) : null;
         }
 
         static void Set(string key, string prefix, string value)

@@ -142,8 +142,8 @@ namespace UnityEngine
             {
                 position = worldPos;
                 rotation = worldRot;
-                Vector3 ps = p == null ? Vector3.one : p.lossyScale;
-                m_localScale = new Vector3(Div(worldScale.x, ps.x), Div(worldScale.y, ps.y), Div(worldScale.z, ps.z));
+                Vector3 parentScale = p == null ? Vector3.one : p.lossyScale;
+                m_localScale = new Vector3(Div(worldScale.x, parentScale.x), Div(worldScale.y, parentScale.y), Div(worldScale.z, parentScale.z));
             }
             if (wasActive != m_gameObject.activeInHierarchy)
             {
