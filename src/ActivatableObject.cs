@@ -43,7 +43,7 @@ public class ActivatableObject : Photon.MonoBehaviour
 
     public void RegisterOnActivatedCallback(Action<int> onActivated)
     {
-        Debug.Assert(Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer);
+        Debug.Assert(ConnectionManager.Instance.IsServer);
         m_onActivated = onActivated;
     }
 
@@ -66,13 +66,13 @@ public class ActivatableObject : Photon.MonoBehaviour
     {
         Util.SetupPhotonView(this, photonView, ViewSynchronization.Unreliable);
 
-        m_worldWidgetInstance = Util.InstantiatePrefabAsChild<WorldWidget>(m_worldWidgetPrefab, Singleton_MonoBehaviour<WorldUI>.Instance.EnemyBarTransform);
+        m_worldWidgetInstance = Util.InstantiatePrefabAsChild<WorldWidget>(m_worldWidgetPrefab, WorldUI.Instance.EnemyBarTransform);
         Debug.Assert(m_worldWidgetInstance);
         m_worldWidgetInstance.Initialize(this.transform);
 
         if (m_lockedWorldWidgetPrefab != null)
         {
-            m_lockedWorldWidgetInstance = Util.InstantiatePrefabAsChild<WorldWidget>(m_lockedWorldWidgetPrefab, Singleton_MonoBehaviour<WorldUI>.Instance.EnemyBarTransform);
+            m_lockedWorldWidgetInstance = Util.InstantiatePrefabAsChild<WorldWidget>(m_lockedWorldWidgetPrefab, WorldUI.Instance.EnemyBarTransform);
             Debug.Assert(m_lockedWorldWidgetInstance);
             m_lockedWorldWidgetInstance.Initialize(this.transform);
         }
@@ -87,11 +87,11 @@ public class ActivatableObject : Photon.MonoBehaviour
 
         if (m_locked)
         {
-            canDisplay = Singleton_MonoBehaviour<GameManager>.Instance.LocalPlayer != null &&
-                Singleton_MonoBehaviour<GameManager>.Instance.LocalPlayer.Data != null &&
-                Singleton_MonoBehaviour<GameManager>.Instance.LocalPlayer.Data.ActivatableObjectViewIDs.Contains(this.photonView.viewID);
+            canDisplay = GameManager.Instance.LocalPlayer != null &&
+                GameManager.Instance.LocalPlayer.Data != null &&
+                GameManager.Instance.LocalPlayer.Data.ActivatableObjectViewIDs.Contains(this.photonView.viewID);
 
-            someoneHasKeyToMe = Singleton_MonoBehaviour<GameManager>.Instance.GameData.ValidPlayers.Any(playerData => playerData.ActivatableObjectViewIDs.Contains(this.photonView.viewID));
+            someoneHasKeyToMe = GameManager.Instance.GameData.ValidPlayers.Any(playerData => playerData.ActivatableObjectViewIDs.Contains(this.photonView.viewID));
         }
         
         this.m_poiTarget.Show = someoneHasKeyToMe && !m_activated && !m_isPlayerInside;
@@ -103,9 +103,9 @@ public class ActivatableObject : Photon.MonoBehaviour
         }
 
         if (m_isPlayerInside &&
-            Singleton_MonoBehaviour<ApplicationManager>.Instance.PlayerInput.Interact.WasPressed)
+            ApplicationManager.Instance.PlayerInput.Interact.WasPressed)
         {
-            photonView.RPC("Activate_RPC", PhotonTargets.MasterClient, Singleton_MonoBehaviour<GameManager>.Instance.LocalPlayer.PlayerIndex);
+            photonView.RPC("Activate_RPC", PhotonTargets.MasterClient, GameManager.Instance.LocalPlayer.PlayerIndex);
         }
     }
 
@@ -127,7 +127,7 @@ public class ActivatableObject : Photon.MonoBehaviour
         PlayerCharacter player = other.gameObject.GetComponent<PlayerCharacter>();
 
         if (player != null &&
-            Singleton_MonoBehaviour<GameManager>.Instance.LocalPlayer == player)
+            GameManager.Instance.LocalPlayer == player)
         {
             m_isPlayerInside = true;
         }
@@ -138,7 +138,7 @@ public class ActivatableObject : Photon.MonoBehaviour
         PlayerCharacter player = other.gameObject.GetComponent<PlayerCharacter>();
 
         if (player != null &&
-            Singleton_MonoBehaviour<GameManager>.Instance.LocalPlayer == player)
+            GameManager.Instance.LocalPlayer == player)
         {
             m_isPlayerInside = false;
         }
@@ -157,19 +157,19 @@ public class ActivatableObject : Photon.MonoBehaviour
     [PunRPC]
     private void Activate_RPC(int playerIndex)
     {
-        Debug.Assert(Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer);
+        Debug.Assert(ConnectionManager.Instance.IsServer);
 
         if (!m_activated)
         {
             if (playerIndex < 0 ||
-                playerIndex >= Singleton_MonoBehaviour<GameManager>.Instance.GameData.Players.Count())
+                playerIndex >= GameManager.Instance.GameData.Players.Count())
             {
                 return;
             }
 
             if (m_locked)
             {
-                PlayerData playerData = Singleton_MonoBehaviour<GameManager>.Instance.GameData.Players[playerIndex];
+                PlayerData playerData = GameManager.Instance.GameData.Players[playerIndex];
 
                 if (playerData == null)
                 {

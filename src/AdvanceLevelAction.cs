@@ -11,9 +11,9 @@ public class AdvanceLevelAction : TriggeredAction
     /// </summary>
     protected override void OnActivated()
     {
-        Roost.Debug.Assert(Roost.Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer);
-        Roost.Debug.Assert(Roost.Singleton_MonoBehaviour<GameManager>.Instance.Mode != null);
-        Roost.Singleton_MonoBehaviour<GameManager>.Instance.Mode.AdvanceLevel();
+        Roost.Debug.Assert(ConnectionManager.Instance.IsServer);
+        Roost.Debug.Assert(GameManager.Instance.Mode != null);
+        GameManager.Instance.Mode.AdvanceLevel();
 
         Complete();
     }

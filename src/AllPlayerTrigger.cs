@@ -21,7 +21,7 @@ public class AllPlayerTrigger : Trigger
 
             // Slots that are not valid players are skipped, so only connected players have to be
             // inside.
-            bool allPlayersInTrigger = Roost.Singleton_MonoBehaviour<GameManager>.Instance.GameData.Players.All(
+            bool allPlayersInTrigger = GameManager.Instance.GameData.Players.All(
                 player => !player.ValidPlayer || m_players.Contains(player.GetPlayerCharacter()));
 
             if (allPlayersInTrigger)

@@ -18,7 +18,7 @@ public class AnimationAction : TriggeredAction
 
     protected override void OnActivated()
     {
-        Roost.Debug.Assert(Roost.Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer);
+        Roost.Debug.Assert(ConnectionManager.Instance.IsServer);
         PlayAnimation();
         Complete();
     }

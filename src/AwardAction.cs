@@ -12,7 +12,7 @@ public class AwardAction : TriggeredAction
     {
         if (m_award != null)
         {
-            Roost.Singleton_MonoBehaviour<GameManager>.Instance.ApplyAwardAll(m_award, this.Activator);
+            GameManager.Instance.ApplyAwardAll(m_award, this.Activator);
         }
 
         Complete();

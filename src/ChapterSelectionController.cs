@@ -40,7 +40,7 @@ public class ChapterSelectionController : PanelController
 		}
 
 		// Create chapter info
-		m_chapterInfoWidget = Roost.Singleton_MonoBehaviour<UIManager>.Instance.CreateWidget<ChapterInfoWidget>( Roost.Singleton_MonoBehaviour<UIManager>.Instance.PanelPrefabs.ChapterInfo, m_selectionPanel.transform );
+		m_chapterInfoWidget = UIManager.Instance.CreateWidget<ChapterInfoWidget>( UIManager.Instance.PanelPrefabs.ChapterInfo, m_selectionPanel.transform );
 		Roost.Debug.Assert( m_chapterInfoWidget != null );
 		m_chapterInfoWidget.ChapterName.gameObject.SetActive( false );
 		m_selectionPanel.TitlePrefaceLabel.text = "选择 A";
@@ -53,7 +53,7 @@ public class ChapterSelectionController : PanelController
 
 			// Locked levels are skipped unless the global unlock flag is set, so items can be
 			// fewer than levels.
-			if( !Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.Profile.IsLevelUnlockedForPlayer( m_campaignDefinition, levelDefinition ) && !GlobalSettings.UnlockAllChapters )
+			if( !ApplicationManager.Instance.Profile.IsLevelUnlockedForPlayer( m_campaignDefinition, levelDefinition ) && !GlobalSettings.UnlockAllChapters )
 			{
 				continue;
 			}
@@ -109,7 +109,7 @@ public class ChapterSelectionController : PanelController
 			m_chapterInfoWidget.gameObject.SetActive( focusItemIsSelectionItem );
 		}
 
-		if( Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.PlayerInput.MenuClose.WasPressed && m_onBack != null )
+		if( ApplicationManager.Instance.PlayerInput.MenuClose.WasPressed && m_onBack != null )
 		{
 			m_onBack();
 		}

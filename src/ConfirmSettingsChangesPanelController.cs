@@ -34,7 +34,7 @@ public class ConfirmSettingsChangesPanelController : IShellUIWidgetController
 		// The previous panel is hidden while the prompt is up and shown again in CleanUp.
 		m_previousPanel.Hide ();
 
-		m_yesNoPrompt = Singleton_MonoBehaviour<UIManager>.Instance.CreatePanel<YesNoPrompt> (Singleton_MonoBehaviour<UIManager>.Instance.PanelPrefabs.YesNoPrompt);
+		m_yesNoPrompt = UIManager.Instance.CreatePanel<YesNoPrompt> (UIManager.Instance.PanelPrefabs.YesNoPrompt);
 		m_yesNoPrompt.YesButtonText.text = "确认更改";
 		m_yesNoPrompt.YesButton.onClick.AddListener (m_actions.OnChangesConfirmed);
 		// Confirm stays disabled for the first second so a held or repeated submit cannot accept
@@ -53,7 +53,7 @@ public class ConfirmSettingsChangesPanelController : IShellUIWidgetController
 	{
 		// IsPressed stays true while held, so the cancel callback may be called on every frame
 		// until this controller is removed.
-		if (m_autoRevertTimer.HasElapsed || Singleton_MonoBehaviour<ApplicationManager>.Instance.PlayerInput.MenuClose.IsPressed) {
+		if (m_autoRevertTimer.HasElapsed || ApplicationManager.Instance.PlayerInput.MenuClose.IsPressed) {
 			m_actions.OnChangesCancelled ();
 		}
 

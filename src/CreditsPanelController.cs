@@ -46,7 +46,7 @@ public class CreditsPanelController : PanelController
 		// Create the credits widget
 		bool alwaysPlayMusic = true;
 		bool playEasterEgg = false;
-		IShellUIWidgetController creditsWidgetController = new CreditsWidgetController( Roost.Singleton_MonoBehaviour<UIManager>.Instance.CreateWidget<CreditsWidget>( Roost.Singleton_MonoBehaviour<UIManager>.Instance.PanelPrefabs.Credits, m_rtxEndPanel.transform ), alwaysPlayMusic, playEasterEgg );
+		IShellUIWidgetController creditsWidgetController = new CreditsWidgetController( UIManager.Instance.CreateWidget<CreditsWidget>( UIManager.Instance.PanelPrefabs.Credits, m_rtxEndPanel.transform ), alwaysPlayMusic, playEasterEgg );
 		Roost.Debug.Assert( creditsWidgetController != null );
 		AddShellUIWidget( creditsWidgetController );
 
@@ -54,7 +54,7 @@ public class CreditsPanelController : PanelController
 		while( creditsWidgetController.IsActive() )
 		{
 			// Leaving early exits the coroutine at once; the credits widget is not removed here.
-			if( Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.PlayerInput.MenuClose.WasPressed && m_onBack != null )
+			if( ApplicationManager.Instance.PlayerInput.MenuClose.WasPressed && m_onBack != null )
 			{
 				m_onBack();
 				yield break;

@@ -37,20 +37,20 @@ public class DebugUI:MonoBehaviour
 		StringBuilder sb = new StringBuilder ();
 
 		// Connection Status
-		sb.AppendLine (string.Format ("光子：{0}{1}", (Singleton_MonoBehaviour<ConnectionManager>.Instance.Connected ? "Connected" : "Disconnected"), (Singleton_MonoBehaviour<ConnectionManager>.Instance.Ready ? ", Ready" : string.Empty)));
+		sb.AppendLine (string.Format ("光子：{0}{1}", (ConnectionManager.Instance.Connected ? "Connected" : "Disconnected"), (ConnectionManager.Instance.Ready ? ", Ready" : string.Empty)));
 
 		// Server is checked first, so a connection reporting both shows as server.
-		if (Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer) {
+		if (ConnectionManager.Instance.IsServer) {
 			sb.AppendLine ("Room Status: Server");
-		} else if (Singleton_MonoBehaviour<ConnectionManager>.Instance.IsClient) {
+		} else if (ConnectionManager.Instance.IsClient) {
 			sb.AppendLine ("Room Status: Client");
 		} else {
 			sb.AppendLine ("Not in room");
 		}
 		// Room properties are read only while in a Photon room.
 		if (PhotonNetwork.inRoom) {
-			sb.AppendLine (string.Format ("隐私: {0}", Singleton_MonoBehaviour<ConnectionManager>.Instance.GetCustomRoomProperty ("privacy")));
-			sb.AppendLine (string.Format ("状态: {0}", Singleton_MonoBehaviour<ConnectionManager>.Instance.GetCustomRoomProperty ("game_status")));
+			sb.AppendLine (string.Format ("隐私: {0}", ConnectionManager.Instance.GetCustomRoomProperty ("privacy")));
+			sb.AppendLine (string.Format ("状态: {0}", ConnectionManager.Instance.GetCustomRoomProperty ("game_status")));
 		}
 
 		// Update the overlay

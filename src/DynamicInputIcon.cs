@@ -31,7 +31,7 @@ public class DynamicInputIcon : MonoBehaviour
 	private void UpdateImage ()
 	{
 		if ((m_inputBinding != null) && (m_image != null)) {
-			Sprite sprite = Singleton_MonoBehaviour<ApplicationManager>.Instance.PlayerInput.GetSpriteForBinding (m_inputBinding);
+			Sprite sprite = ApplicationManager.Instance.PlayerInput.GetSpriteForBinding (m_inputBinding);
 			// The sprite is assigned only when it changes, so an unchanged icon is not rewritten
 			// each frame.
 			if (sprite != m_image.sprite) {

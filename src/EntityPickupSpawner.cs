@@ -18,7 +18,7 @@ public class EntityPickupSpawner : EntityComponent<BaseEntity>
 
     private void OnEntityKilled(BaseEntity victim, BaseEntity attacker, List<BaseEntity> assisters, HitInfo hitInfo)
     {
-        if (Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer &&
+        if (ConnectionManager.Instance.IsServer &&
             Random.value <= m_probability)
         {
             Pickup pickupInstance = Util.NetworkInstantiatePrefabOnSpawnPoint<Pickup>(m_pickupPrefab, transform);

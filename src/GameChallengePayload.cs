@@ -120,7 +120,7 @@ public class GameChallengePayload : GameChallenge
                 {
                     Roost.Util.NetworkDestroy(m_payloadCart.gameObject);
                     m_payloadChallengeAction.Complete();
-                    Roost.Singleton_MonoBehaviour<GameManager>.Instance.Mode.CompleteGameChallenge();
+                    GameManager.Instance.Mode.CompleteGameChallenge();
                     return;
                 }
             }
@@ -208,7 +208,7 @@ public class GameChallengePayload : GameChallenge
 
                             if (playerData != null && m_payloadChallengeAction.PickedUpFuelAward != null)
                             {
-                                Roost.Singleton_MonoBehaviour<GameManager>.Instance.ApplyAward(playerData, m_payloadChallengeAction.PickedUpFuelAward, true);
+                                GameManager.Instance.ApplyAward(playerData, m_payloadChallengeAction.PickedUpFuelAward, true);
                             }
                         } );
                         break;
@@ -249,7 +249,7 @@ public class GameChallengePayload : GameChallenge
     {
         Roost.Debug.Assert(playerIndex >= 0);
         Roost.Debug.Assert(playerIndex < GameData.maxPlayers);
-        PlayerData playerData = Roost.Singleton_MonoBehaviour<GameManager>.Instance.GameData.Players[playerIndex];
+        PlayerData playerData = GameManager.Instance.GameData.Players[playerIndex];
         Roost.Debug.Assert(playerData != null);
 
         if (playerData != null)
@@ -260,7 +260,7 @@ public class GameChallengePayload : GameChallenge
 
             if (m_payloadChallengeAction.DeliveredFuelAward != null)
             {
-                Roost.Singleton_MonoBehaviour<GameManager>.Instance.ApplyAward(playerData, m_payloadChallengeAction.DeliveredFuelAward, true);
+                GameManager.Instance.ApplyAward(playerData, m_payloadChallengeAction.DeliveredFuelAward, true);
             }
         }
     }
@@ -268,7 +268,7 @@ public class GameChallengePayload : GameChallenge
     private int NumPlayersWithFuel()
     {
         // Counts players holding any fuel, not units of fuel.
-        return Roost.Singleton_MonoBehaviour<GameManager>.Instance.GameData.ValidPlayers.Where(player => player.FuelCount > 0).Count();
+        return GameManager.Instance.GameData.ValidPlayers.Where(player => player.FuelCount > 0).Count();
     }
 
     private readonly PayloadChallengeAction m_payloadChallengeAction;

@@ -32,7 +32,7 @@ public class GameChallengePointDefense : GameChallengeWaves
             m_pointStatuses[substation] = new PointStatusData(substation, m_pointDefenseChallengeAction.SubstationUnderAttackAlert);
         }
 
-        Roost.Singleton_MonoBehaviour<GameManager>.Instance.GameData.ShowObjectiveBarUI = true;
+        GameManager.Instance.GameData.ShowObjectiveBarUI = true;
     }
 
     public override void CleanUp()
@@ -46,7 +46,7 @@ public class GameChallengePointDefense : GameChallengeWaves
         base.Update();
 
         // Wave state and the objective bar are driven from the server only.
-        Roost.Debug.Assert(Roost.Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer);
+        Roost.Debug.Assert(ConnectionManager.Instance.IsServer);
 
         GameData gameData = GameManager.Instance.GameData;
         Roost.Debug.Assert(gameData != null);
@@ -65,7 +65,7 @@ public class GameChallengePointDefense : GameChallengeWaves
         {
             if (m_pointDefenseChallengeAction.GeneratorLowHealthMessage != null)
             {
-                Roost.Singleton_MonoBehaviour<GameManager>.Instance.ShowCharacterMessage(m_pointDefenseChallengeAction.GeneratorLowHealthMessage);
+                GameManager.Instance.ShowCharacterMessage(m_pointDefenseChallengeAction.GeneratorLowHealthMessage);
             }
 
             m_generator.event_OnDamageReceived -= OnGeneratorDamaged;
@@ -81,7 +81,7 @@ public class GameChallengePointDefense : GameChallengeWaves
     {
         if (victim.Stats.HealthPercentage < m_pointDefenseChallengeAction.SubstationLowHealthThreshold)
         {
-            Roost.Singleton_MonoBehaviour<GameManager>.Instance.ShowCharacterMessage(m_pointDefenseChallengeAction.SubstationLowHealthMessage);
+            GameManager.Instance.ShowCharacterMessage(m_pointDefenseChallengeAction.SubstationLowHealthMessage);
             // The handler is removed per substation, so each substation warns at most once.
             victim.event_OnDamageReceived -= OnSubstationDamaged;
         }
@@ -92,15 +92,15 @@ public class GameChallengePointDefense : GameChallengeWaves
         // Messages escalate when one substation or none remain.
         int numActiveSubstations = m_substations.Count(substation => !substation.IsDead);
 
-        Roost.Singleton_MonoBehaviour<GameManager>.Instance.ShowTitleMessage("变电站被毁", string.Empty);
+        GameManager.Instance.ShowTitleMessage("变电站被毁", string.Empty);
 
         if (numActiveSubstations == 0)
         {
-            Roost.Singleton_MonoBehaviour<GameManager>.Instance.ShowCharacterMessage(m_pointDefenseChallengeAction.AllSubstationsDestroyedMessage);
+            GameManager.Instance.ShowCharacterMessage(m_pointDefenseChallengeAction.AllSubstationsDestroyedMessage);
         }
         else if (numActiveSubstations == 1)
         {
-            Roost.Singleton_MonoBehaviour<GameManager>.Instance.ShowCharacterMessage(m_pointDefenseChallengeAction.OneSubstationLeftMessage);
+            GameManager.Instance.ShowCharacterMessage(m_pointDefenseChallengeAction.OneSubstationLeftMessage);
         }
     }
 
@@ -119,7 +119,7 @@ public class GameChallengePointDefense : GameChallengeWaves
         // Flawless means generator health at wave end is at least its health at wave start.
         if (m_pointDefenseChallengeAction.Award_FlawlessWave != null && m_generator.Stats.m_stats.curHealth >= m_startWavePointHealth)
         {
-            Roost.Singleton_MonoBehaviour<GameManager>.Instance.ApplyAwardAll(m_pointDefenseChallengeAction.Award_FlawlessWave);
+            GameManager.Instance.ApplyAwardAll(m_pointDefenseChallengeAction.Award_FlawlessWave);
         }
     }
 
@@ -162,7 +162,7 @@ public class GameChallengePointDefense : GameChallengeWaves
             if (Time.time - m_lastDamageAlertTime >= PointDamageAlertIntervalSeconds)
             {
                 m_lastDamageAlertTime = Time.time;
-                Roost.Singleton_MonoBehaviour<GameManager>.Instance.ShowTopAlertMessage(m_alertMessage);
+                GameManager.Instance.ShowTopAlertMessage(m_alertMessage);
             }
         }
 

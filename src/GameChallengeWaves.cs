@@ -33,7 +33,7 @@ public class GameChallengeWaves : GameChallenge
 
     public override void Update()
     {
-        Roost.Debug.Assert(Roost.Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer);
+        Roost.Debug.Assert(ConnectionManager.Instance.IsServer);
 
         if (m_waveChallengeAction.ShowWaveUI)
         {
@@ -107,7 +107,7 @@ public class GameChallengeWaves : GameChallenge
         }
         
         m_waveChallengeAction.Complete();
-        Roost.Singleton_MonoBehaviour<GameManager>.Instance.Mode.CompleteGameChallenge();
+        GameManager.Instance.Mode.CompleteGameChallenge();
     }
 
     private void OnWaveStarted(IEnumerable<EncounterBase> encounters)
@@ -132,7 +132,7 @@ public class GameChallengeWaves : GameChallenge
         // Only players valid at wave start take part in MVP.
         m_scoreAtWaveStart.Clear();
 
-        foreach (PlayerData playerData in Roost.Singleton_MonoBehaviour<GameManager>.Instance.GameData.ValidPlayers)
+        foreach (PlayerData playerData in GameManager.Instance.GameData.ValidPlayers)
         {
             m_scoreAtWaveStart[playerData] = playerData.TotalScore;
         }
@@ -142,7 +142,7 @@ public class GameChallengeWaves : GameChallenge
     {
         if (m_waveChallengeAction.Award_WaveComplete != null)
         {
-            Roost.Singleton_MonoBehaviour<GameManager>.Instance.ApplyAwardAll(m_waveChallengeAction.Award_WaveComplete);
+            GameManager.Instance.ApplyAwardAll(m_waveChallengeAction.Award_WaveComplete);
         }
 
         // MVP needs more than one tracked player. The highest positive score gain wins, ties share
@@ -174,7 +174,7 @@ public class GameChallengeWaves : GameChallenge
 
             foreach (PlayerData playerData in bestPlayers)
             {
-                Roost.Singleton_MonoBehaviour<GameManager>.Instance.ApplyAward(playerData, m_waveChallengeAction.Award_WaveMVP, true);
+                GameManager.Instance.ApplyAward(playerData, m_waveChallengeAction.Award_WaveMVP, true);
             }
         }
     }

@@ -35,15 +35,15 @@ public class GameMode : ApplicationMode
     {
         base.Initialize(hostMigration);
 		
-		CampaignDefinition campaign = Roost.Singleton_MonoBehaviour<ConnectionManager>.Instance.RoomProperties.CampaignDefinition;
+		CampaignDefinition campaign = ConnectionManager.Instance.RoomProperties.CampaignDefinition;
 		if (campaign != null)
 			GameData.CampaignID = campaign.ID;
 
-        Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.CacheTransientGameData();
+        ApplicationManager.Instance.CacheTransientGameData();
 
         // The room is marked joinable at first. This is then overridden during the load coroutine.
-        Roost.Singleton_MonoBehaviour<ConnectionManager>.Instance.RoomProperties.Status = ConnectionManager.GameStatus.InProgress_Joinable_BestCase;
-        Roost.Singleton_MonoBehaviour<ConnectionManager>.Instance.PublishRoomProperties();
+        ConnectionManager.Instance.RoomProperties.Status = ConnectionManager.GameStatus.InProgress_Joinable_BestCase;
+        ConnectionManager.Instance.PublishRoomProperties();
 
         // A fresh start keeps the character choices made in the lobby. Only the restart paths
         // after game over clear them.
@@ -58,7 +58,7 @@ public class GameMode : ApplicationMode
         }
         else
         {
-            nextLevel = Roost.Singleton_MonoBehaviour<ConnectionManager>.Instance.GetServerLevelDefinition();
+            nextLevel = ConnectionManager.Instance.GetServerLevelDefinition();
 
             if (nextLevel != null)
                 GameData.LastIncompleteLevelID = nextLevel.ID;
@@ -71,7 +71,7 @@ public class GameMode : ApplicationMode
         else
         {
             // If no level can be resolved, the game returns to the lobby instead of starting.
-            Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.ReturnToLobby();
+            ApplicationManager.Instance.ReturnToLobby();
         }
     }
 
@@ -104,20 +104,20 @@ public class GameMode : ApplicationMode
 
         PhotonNetwork.DestroyAll();
 
-        Roost.Singleton_MonoBehaviour<ConnectionManager>.Instance.RoomProperties.LevelDefinition = nextLevel;
+        ConnectionManager.Instance.RoomProperties.LevelDefinition = nextLevel;
         // The room stays closed to joiners while loading. UpdateJoinableStatus opens it again
         // after the checkpoint state is applied.
-        Roost.Singleton_MonoBehaviour<ConnectionManager>.Instance.RoomProperties.Status = ConnectionManager.GameStatus.InProgress_NotJoinable;
-        Roost.Singleton_MonoBehaviour<ConnectionManager>.Instance.PublishRoomProperties();
+        ConnectionManager.Instance.RoomProperties.Status = ConnectionManager.GameStatus.InProgress_NotJoinable;
+        ConnectionManager.Instance.PublishRoomProperties();
 
         GameState_Load newState = null;
         if (hostMigration)
         {
-            newState = Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.ChangeGlobalClientState<GameState_HostMigration>(new GameState_HostMigration());
+            newState = ApplicationManager.Instance.ChangeGlobalClientState<GameState_HostMigration>(new GameState_HostMigration());
         }
         else
         {
-            newState = Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.ChangeGlobalClientState<GameState_Load>(new GameState_Load());
+            newState = ApplicationManager.Instance.ChangeGlobalClientState<GameState_Load>(new GameState_Load());
         }
         
         Roost.Debug.Assert(null != newState);
@@ -158,7 +158,7 @@ public class GameMode : ApplicationMode
         
         // The transient data is cached after the level starts. OnCheckGameOver restores this
         // snapshot when the level is retried.
-        Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.CacheTransientGameData();
+        ApplicationManager.Instance.CacheTransientGameData();
         UpdateJoinableStatus();
     }
 
@@ -177,7 +177,7 @@ public class GameMode : ApplicationMode
                 if (playerData.CharacterDefinitionChoiceConfirmed == false && playerData.WasSentToCharacterSelection == false)
                 {
                     playerData.WasSentToCharacterSelection = true;
-                    Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.ChangeIndividualClientState(photonPlayer, typeof(GameState_LevelIntro));
+                    ApplicationManager.Instance.ChangeIndividualClientState(photonPlayer, typeof(GameState_LevelIntro));
                 }
                 else if (playerData.CharacterDefinitionChoiceConfirmed
                     && playerData.CharacterDefinitionID != string.Empty
@@ -209,7 +209,7 @@ public class GameMode : ApplicationMode
                     // marked as damaged, so they cannot earn the undamaged-level stat.
                     if (m_joinInProgressTimer != null && m_joinInProgressTimer.HasElapsed)
                     {
-                        PlayerCharacter firstLivingPlayer = Roost.Singleton_MonoBehaviour<GameManager>.Instance.GetFirstLivingPlayerCharacter();
+                        PlayerCharacter firstLivingPlayer = GameManager.Instance.GetFirstLivingPlayerCharacter();
                         if (firstLivingPlayer != null)
                         {
                             spawnPoint = firstLivingPlayer.transform;
@@ -223,7 +223,7 @@ public class GameMode : ApplicationMode
                     if (GameData.LastCheckpoint != 0)
                         playerData.DidPlayerGetDamagedThisLevel = true;
 
-                    PlayerCharacter newPlayerCharacter = Roost.Singleton_MonoBehaviour<GameManager>.Instance.NetworkInstantiateEntity<PlayerCharacter>(characterDefinition, spawnPoint.position, spawnPoint.rotation);
+                    PlayerCharacter newPlayerCharacter = GameManager.Instance.NetworkInstantiateEntity<PlayerCharacter>(characterDefinition, spawnPoint.position, spawnPoint.rotation);
                     Roost.Debug.Assert(newPlayerCharacter != null);
 
                     newPlayerCharacter.event_OnKilled += OnPlayerKilled;
@@ -235,9 +235,9 @@ public class GameMode : ApplicationMode
                     // The view ID is stored before control moves to the client, so later Update
                     // passes see a character and skip this player.
                     playerData.CharacterPhotonViewID = newPlayerCharacter.photonView.viewID;
-                    Roost.Singleton_MonoBehaviour<GameManager>.Instance.TransferCharacterControlToClient(photonPlayer, newPlayerCharacter);
+                    GameManager.Instance.TransferCharacterControlToClient(photonPlayer, newPlayerCharacter);
 
-                    Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.ChangeIndividualClientState(photonPlayer, typeof(GameState_Main));
+                    ApplicationManager.Instance.ChangeIndividualClientState(photonPlayer, typeof(GameState_Main));
 
                     ValidateFullTeamAchievement();
                 }
@@ -260,12 +260,12 @@ public class GameMode : ApplicationMode
     /// </summary>
     private void ValidateFullTeamAchievement()
     {
-        if (Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.Data.ActivePlayerCount < GameData.maxPlayers)
+        if (ApplicationManager.Instance.Data.ActivePlayerCount < GameData.maxPlayers)
             return;
 
         System.Collections.Hashtable characterTable = new System.Collections.Hashtable();
         bool didGetFullTeamAchievement = false;
-        foreach (PlayerData validPlayer in Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.Data.ValidPlayers)
+        foreach (PlayerData validPlayer in ApplicationManager.Instance.Data.ValidPlayers)
         {
             if(validPlayer.GetPlayerCharacter() == null)
                 break;
@@ -282,7 +282,7 @@ public class GameMode : ApplicationMode
         
         if(didGetFullTeamAchievement)
         {
-            Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.AddStatForAllClients(Stat.Database.Stat_Full_Team_Matches, 1);
+            ApplicationManager.Instance.AddStatForAllClients(Stat.Database.Stat_Full_Team_Matches, 1);
         }
     }
 
@@ -303,11 +303,11 @@ public class GameMode : ApplicationMode
         if (teamAttackSetupPhotonViewID == teamAttackFinisherPhotonViewID)
             return;
 
-        PlayerData teamAttackSetupPlayer = Roost.Singleton_MonoBehaviour<GameManager>.Instance.GameData.GetPlayerDataFromCharacterPhotonViewID(teamAttackSetupPhotonViewID);
-        PlayerData teamAttackFinisherPlayer = Roost.Singleton_MonoBehaviour<GameManager>.Instance.GameData.GetPlayerDataFromCharacterPhotonViewID(teamAttackFinisherPhotonViewID);
+        PlayerData teamAttackSetupPlayer = GameManager.Instance.GameData.GetPlayerDataFromCharacterPhotonViewID(teamAttackSetupPhotonViewID);
+        PlayerData teamAttackFinisherPlayer = GameManager.Instance.GameData.GetPlayerDataFromCharacterPhotonViewID(teamAttackFinisherPhotonViewID);
 
-        Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.AddStatForClient(teamAttackSetupPlayer, Stat.Database.Stat_Total_Team_Attack_Setups, 1);
-        Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.AddStatForClient(teamAttackFinisherPlayer, Stat.Database.Stat_Total_Team_Attacks, 1);
+        ApplicationManager.Instance.AddStatForClient(teamAttackSetupPlayer, Stat.Database.Stat_Total_Team_Attack_Setups, 1);
+        ApplicationManager.Instance.AddStatForClient(teamAttackFinisherPlayer, Stat.Database.Stat_Total_Team_Attacks, 1);
 
         bool isRubyPresent = teamAttackSetupPlayer.CharacterDefinitionID == Achievement.Database.Definition_Ruby.ID || teamAttackFinisherPlayer.CharacterDefinitionID == Achievement.Database.Definition_Ruby.ID;
         bool isYangPresent = teamAttackSetupPlayer.CharacterDefinitionID == Achievement.Database.Definition_Yang.ID || teamAttackFinisherPlayer.CharacterDefinitionID == Achievement.Database.Definition_Yang.ID;
@@ -315,8 +315,8 @@ public class GameMode : ApplicationMode
         // each side of the team attack.
         if (isRubyPresent && isYangPresent)
         {
-            Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.AddStatForClient(teamAttackSetupPlayer, Stat.Database.Stat_Total_Sister_Team_Attacks, 1);
-            Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.AddStatForClient(teamAttackFinisherPlayer, Stat.Database.Stat_Total_Sister_Team_Attacks, 1);
+            ApplicationManager.Instance.AddStatForClient(teamAttackSetupPlayer, Stat.Database.Stat_Total_Sister_Team_Attacks, 1);
+            ApplicationManager.Instance.AddStatForClient(teamAttackFinisherPlayer, Stat.Database.Stat_Total_Sister_Team_Attacks, 1);
         }
     }
 
@@ -335,7 +335,7 @@ public class GameMode : ApplicationMode
         // falls inside the window.
         float tauntSecondsSinceKill = Time.time - m_timeSecondsWhenKilledDeathstalker;
         if (tauntSecondsSinceKill >= 0.0f && tauntSecondsSinceKill <= kAchievementButterTauntWindowSeconds)
-            Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.AddStatForClient(playerData, Stat.Database.Stat_ButterAndButter, 1);
+            ApplicationManager.Instance.AddStatForClient(playerData, Stat.Database.Stat_ButterAndButter, 1);
     }
     
     private void CheckForRangedAbilityAndToggleFlags(AbilityData abilityData, BaseEntity target, BaseEntity abilityUser)
@@ -370,24 +370,24 @@ public class GameMode : ApplicationMode
 
     private void ValidateNoDamageAchievementAndResetDamageFlag()
     {
-        foreach (PlayerData playerData in Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.Data.ValidPlayers)
+        foreach (PlayerData playerData in ApplicationManager.Instance.Data.ValidPlayers)
         {
             // The damage flag is cleared for every valid player, whether or not the stat was
             // granted.
             if (playerData.DidPlayerGetDamagedThisLevel == false && playerData.GetPlayerCharacter() != null)
-                Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.AddStatForClient(playerData, Stat.Database.Stat_Total_Undamaged_Levels, 1);
+                ApplicationManager.Instance.AddStatForClient(playerData, Stat.Database.Stat_Total_Undamaged_Levels, 1);
             playerData.DidPlayerGetDamagedThisLevel = false;
         }
     }
 
     private void ValidateRangedOnlyAchievement()
     {
-        foreach (PlayerData playerData in Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.Data.ValidPlayers)
+        foreach (PlayerData playerData in ApplicationManager.Instance.Data.ValidPlayers)
         {
             // Ranged-only requires at least one ranged use and no melee use in the level. Both
             // flags are cleared for the next level either way.
             if (playerData.DidPlayerUseMeleeThisLevel == false && playerData.DidPlayerUseRangedThisLevel == true && playerData.GetPlayerCharacter() != null)
-                Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.AddStatForClient(playerData, Stat.Database.Stat_RangedOnly, 1);
+                ApplicationManager.Instance.AddStatForClient(playerData, Stat.Database.Stat_RangedOnly, 1);
             playerData.DidPlayerUseMeleeThisLevel = false;
             playerData.DidPlayerUseRangedThisLevel = false;
         }
@@ -395,12 +395,12 @@ public class GameMode : ApplicationMode
 
     private void ValidateFourPlayerHighScoreAchievement()
     {
-        if (Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.Data.ActivePlayerCount < GameData.maxPlayers)
+        if (ApplicationManager.Instance.Data.ActivePlayerCount < GameData.maxPlayers)
             return;
 
         List<PlayerData> playerDataWithHighestScore = new List<PlayerData>();
         int highestScore = 0;
-        foreach (PlayerData playerData in Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.Data.ValidPlayers)
+        foreach (PlayerData playerData in ApplicationManager.Instance.Data.ValidPlayers)
         {
             // If any valid player has no character, the method returns before scoring anyone, and
             // CurrentLevelScore is not advanced for anyone.
@@ -429,14 +429,14 @@ public class GameMode : ApplicationMode
 
         foreach (PlayerData playerData in playerDataWithHighestScore)
         {
-            Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.AddStatForClient(playerData, Stat.Database.Stat_Total_Four_Player_Top_Scores, 1);
+            ApplicationManager.Instance.AddStatForClient(playerData, Stat.Database.Stat_Total_Four_Player_Top_Scores, 1);
         }
     }
 
     private void ValidatePayloadTimerAchievementAndResetFlag()
     {
         if (m_didGetPayloadAchievement)
-            Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.AddStatForAllClients(Stat.Database.Stat_Payload_Timer, 1);
+            ApplicationManager.Instance.AddStatForAllClients(Stat.Database.Stat_Payload_Timer, 1);
         m_didGetPayloadAchievement = false;
     }
 
@@ -454,7 +454,7 @@ public class GameMode : ApplicationMode
         if (awardDefinition != Achievement.Database.Definition_BeowolfMutant.AssistAward)
             return;
 
-        Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.AddStatForClient(awardedPlayer, Stat.Database.Stat_Total_Mutant_Beowolf_Assists, 1);
+        ApplicationManager.Instance.AddStatForClient(awardedPlayer, Stat.Database.Stat_Total_Mutant_Beowolf_Assists, 1);
     }
 
     private void ValidateDepletedAuraAchievement(PlayerData awardedPlayer, AwardDefinition awardDefinition)
@@ -464,7 +464,7 @@ public class GameMode : ApplicationMode
             return;
 
         if (awardedPlayer.GetPlayerCharacter().Stats.ShieldDepleted)
-            Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.AddStatForClient(awardedPlayer, Stat.Database.Stat_Total_Depleted_Aura_Mutant_Beowolf_Kills, 1);
+            ApplicationManager.Instance.AddStatForClient(awardedPlayer, Stat.Database.Stat_Total_Depleted_Aura_Mutant_Beowolf_Kills, 1);
     }
 
     private void SetDeathstalkerKillTimestampForAchievement(BaseEntity enemy)
@@ -482,11 +482,11 @@ public class GameMode : ApplicationMode
             return;
 
         awardedPlayer.Transient.Artifacts++;
-        Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.Data.NumArtifactsThisSession++;
+        ApplicationManager.Instance.Data.NumArtifactsThisSession++;
 
         // The stat is granted at every tenth artifact: 10, 20, 30 and so on.
         if (awardedPlayer.Transient.Artifacts % kAchievementArtifactCount == 0)
-            Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.AddStatForClient(awardedPlayer, Stat.Database.Stat_Collected_Ten_Artifacts, 1);
+            ApplicationManager.Instance.AddStatForClient(awardedPlayer, Stat.Database.Stat_Collected_Ten_Artifacts, 1);
     }
 
     private void ValidateFlawlessWaveAchievement(PlayerData awardedPlayer, AwardDefinition awardDefinition)
@@ -499,7 +499,7 @@ public class GameMode : ApplicationMode
         // Once the threshold is reached, every further flawless wave in the same encounter grants
         // the stat again. The counter only resets when the challenge completes.
         if (awardedPlayer.FlawlessWavesThisEncounter >= kAchievementFlawlessWaveCount)
-            Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.AddStatForClient(awardedPlayer, Stat.Database.Stat_Five_Time_Flawless_Waves, 1);
+            ApplicationManager.Instance.AddStatForClient(awardedPlayer, Stat.Database.Stat_Five_Time_Flawless_Waves, 1);
     }
 
     private void ValidateWaveMVPAchievement(PlayerData awardedPlayer, AwardDefinition awardDefinition)
@@ -512,12 +512,12 @@ public class GameMode : ApplicationMode
         // Same rule as flawless waves: every wave MVP from the fifth onward in an encounter grants
         // the stat.
         if (awardedPlayer.WaveMVPsThisEncounter >= kAchievementWaveMVPCount)
-            Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.AddStatForClient(awardedPlayer, Stat.Database.Stat_Five_Time_MVP, 1);
+            ApplicationManager.Instance.AddStatForClient(awardedPlayer, Stat.Database.Stat_Five_Time_MVP, 1);
     }
 
     private void ValidatePayloadDeliveryAchievement(GameChallenge currentChallenge)
     {
-        if (Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.Data.ActivePlayerCount < GameData.maxPlayers || currentChallenge == null)
+        if (ApplicationManager.Instance.Data.ActivePlayerCount < GameData.maxPlayers || currentChallenge == null)
             return;
 
         GameChallengePayload gameChallengePayload = currentChallenge as GameChallengePayload;
@@ -528,7 +528,7 @@ public class GameMode : ApplicationMode
 
         // The stat needs every valid player, with at least four active, to have delivered fuel.
         // The flags are then cleared so the next round of deliveries can count again.
-        foreach (PlayerData playerData in Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.Data.ValidPlayers)
+        foreach (PlayerData playerData in ApplicationManager.Instance.Data.ValidPlayers)
         {
             if (!playerData.Transient.DidPlayerDeliverFuel)
                 didAllPlayersDeliverFuel = false;
@@ -536,9 +536,9 @@ public class GameMode : ApplicationMode
 
         if (didAllPlayersDeliverFuel)
         {   
-            Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.AddStatForAllClients(Stat.Database.Stat_All_Players_Delivered_Fuel, 1);
+            ApplicationManager.Instance.AddStatForAllClients(Stat.Database.Stat_All_Players_Delivered_Fuel, 1);
 
-            foreach (PlayerData playerData in Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.Data.ValidPlayers)
+            foreach (PlayerData playerData in ApplicationManager.Instance.Data.ValidPlayers)
             {
                 playerData.Transient.DidPlayerDeliverFuel = false;
             }
@@ -547,7 +547,7 @@ public class GameMode : ApplicationMode
 
     private void ClearWaveAchievementStatsForAllPlayers()
     {
-        foreach (PlayerData playerData in Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.Data.ValidPlayers)
+        foreach (PlayerData playerData in ApplicationManager.Instance.Data.ValidPlayers)
         {
             playerData.WaveMVPsThisEncounter = 0;
             playerData.FlawlessWavesThisEncounter = 0;
@@ -578,14 +578,14 @@ public class GameMode : ApplicationMode
 
     protected virtual void OnPlayerKilled(BaseEntity victim, BaseEntity attacker, List<BaseEntity> assisters, HitInfo hitInfo)
     {
-        Roost.Singleton_MonoBehaviour<GameManager>.Instance.ShowTopAlertMessage(Roost.Singleton_MonoBehaviour<UIManager>.Instance.UIAlerts.PlayerDied);
+        GameManager.Instance.ShowTopAlertMessage(UIManager.Instance.UIAlerts.PlayerDied);
 
         PlayerCharacter victimCharacter = victim as PlayerCharacter;
         if (victimCharacter == null)
             return;
 
         // A death is counted only for a valid player whose recorded view ID matches the victim.
-        PlayerData playerData = Roost.Singleton_MonoBehaviour<GameManager>.Instance.GameData.Players.FirstOrDefault(player => player.ValidPlayer && player.CharacterPhotonViewID == victimCharacter.photonView.viewID);
+        PlayerData playerData = GameManager.Instance.GameData.Players.FirstOrDefault(player => player.ValidPlayer && player.CharacterPhotonViewID == victimCharacter.photonView.viewID);
         if (playerData != null)
             playerData.Transient.Deaths++;
         
@@ -614,7 +614,7 @@ public class GameMode : ApplicationMode
             return;
         
         Roost.Debug.Assert(victim.Definition != null);
-        PlayerData attackerData = Roost.Singleton_MonoBehaviour<GameManager>.Instance.GameData.GetPlayerData(attacker as PlayerCharacter);
+        PlayerData attackerData = GameManager.Instance.GameData.GetPlayerData(attacker as PlayerCharacter);
 
         // The Deathstalker timestamp is set for any killer, even one that is not a player, because
         // the taunt window only looks at timing.
@@ -625,7 +625,7 @@ public class GameMode : ApplicationMode
             attackerData.Transient.Kills++;
 
             if (victim.Definition.Award != null)
-                Roost.Singleton_MonoBehaviour<GameManager>.Instance.ApplyAward(attackerData, victim.Definition.Award, true);
+                GameManager.Instance.ApplyAward(attackerData, victim.Definition.Award, true);
 
             GrimmCharacter victimGrimmCharacter = victim as GrimmCharacter;
             if (victimGrimmCharacter != null)
@@ -634,20 +634,20 @@ public class GameMode : ApplicationMode
             // The ultimate stat needs 10 special kills within the last 2 seconds of this
             // attacker's kill queue.
             if (attackerData.EnemyKillQueue.GetEnemyCountForKillStatAndWindowSeconds(Stat.Database.Stat_Special_Kills_Total, kAchievementUltimateEnemyKillWindowSeconds) >= kUltimateAchievementEnemyKillCount)
-                Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.AddStatForClient(attackerData, Stat.Database.Stat_Ultimate_Achievement, 1);
+                ApplicationManager.Instance.AddStatForClient(attackerData, Stat.Database.Stat_Ultimate_Achievement, 1);
         }
 
         foreach (BaseEntity assister in assisters)
         {
             // Assisters that are not player characters give null data and are skipped.
-            PlayerData assisterData = Roost.Singleton_MonoBehaviour<GameManager>.Instance.GameData.GetPlayerData(assister as PlayerCharacter);
+            PlayerData assisterData = GameManager.Instance.GameData.GetPlayerData(assister as PlayerCharacter);
 
             if (assisterData != null)
             {
                 assisterData.Transient.Assists++;
 
                 if (victim.Definition.AssistAward != null)
-                    Roost.Singleton_MonoBehaviour<GameManager>.Instance.ApplyAward(assisterData, victim.Definition.AssistAward, true);
+                    GameManager.Instance.ApplyAward(assisterData, victim.Definition.AssistAward, true);
             }
         }
     }
@@ -688,11 +688,11 @@ public class GameMode : ApplicationMode
         if (gainedLevels > 0)
         {
             playerData.SkillPoints += gainedLevels * 1;
-            Roost.Singleton_MonoBehaviour<GameManager>.Instance.LevelUp(playerData, newLevel - oldLevel);
+            GameManager.Instance.LevelUp(playerData, newLevel - oldLevel);
             
             if(newLevel == 4)
             {
-                Roost.Singleton_MonoBehaviour<GameManager>.Instance.AwardStat(playerData, Stat.Database.Stat_Level5_Total, 1);
+                GameManager.Instance.AwardStat(playerData, Stat.Database.Stat_Level5_Total, 1);
             }
 
             // Reaching the top level grants one extra skill point on top of the per-level point.
@@ -701,8 +701,8 @@ public class GameMode : ApplicationMode
             if (newLevel == curve.MaxLevel)
             {
                 playerData.SkillPoints += 1;
-                Roost.Singleton_MonoBehaviour<GameManager>.Instance.AwardStat(playerData, playerData.GetPlayerCharacter().PlayableCharacterDefinition.Stat_MaxLevel, 1);
-                Roost.Singleton_MonoBehaviour<GameManager>.Instance.AwardStat(playerData, Stat.Database.Stat_MaxLevel_Total, 1);
+                GameManager.Instance.AwardStat(playerData, playerData.GetPlayerCharacter().PlayableCharacterDefinition.Stat_MaxLevel, 1);
+                GameManager.Instance.AwardStat(playerData, Stat.Database.Stat_MaxLevel_Total, 1);
             }
         }
     }
@@ -733,33 +733,33 @@ public class GameMode : ApplicationMode
     {
         // If the campaign ID no longer resolves, the default campaign is used so the next level
         // can still be found.
-        CampaignDefinition campaign = Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.GameplayDatabase.CampaignDefinitionDatabase.Find(GameData.CampaignID);
-        LevelDefinition currentLevel = Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.GetCurrentLevelDefinition();
+        CampaignDefinition campaign = ApplicationManager.Instance.GameplayDatabase.CampaignDefinitionDatabase.Find(GameData.CampaignID);
+        LevelDefinition currentLevel = ApplicationManager.Instance.GetCurrentLevelDefinition();
 
         if (campaign == null)
         {
             Debug.LogError(string.Format("Could not find campaign with ID '{0}'.  Loading default campaign", GameData.CampaignID));
-			campaign = Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.GameplayDatabase.CampaignDefinitionDatabase.GetDefault();
+			campaign = ApplicationManager.Instance.GameplayDatabase.CampaignDefinitionDatabase.GetDefault();
         }
 
         if (currentLevel != null)
         {
-            Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.UnlockLevelForAllClients(currentLevel);
+            ApplicationManager.Instance.UnlockLevelForAllClients(currentLevel);
             ValidateEndOfLevelAchievements();
 
             LevelDefinition nextLevel = campaign.GetNextLevel(currentLevel);
 
             if (nextLevel == null)
             {
-                foreach (PlayerData playerData in Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.Data.ValidPlayers)
+                foreach (PlayerData playerData in ApplicationManager.Instance.Data.ValidPlayers)
                 {
-                    PlayableCharacterDefinition characterDefinition = Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.GameplayDatabase.PlayableCharacters.Find(playerData.CharacterDefinitionID);
+                    PlayableCharacterDefinition characterDefinition = ApplicationManager.Instance.GameplayDatabase.PlayableCharacters.Find(playerData.CharacterDefinitionID);
                     if (characterDefinition != null)
                     {
-                        Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.AddStatForClient(playerData, characterDefinition.Stat_Game_Completed, 1);
+                        ApplicationManager.Instance.AddStatForClient(playerData, characterDefinition.Stat_Game_Completed, 1);
 
                         if (PhotonNetwork.offlineMode)
-                            Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.AddStatForClient(playerData, Stat.Database.Stat_Game_Complete_Offline, 1);
+                            ApplicationManager.Instance.AddStatForClient(playerData, Stat.Database.Stat_Game_Complete_Offline, 1);
                     }
                 }
 
@@ -792,9 +792,9 @@ public class GameMode : ApplicationMode
         // The credits state also uses OnGameOverVictory as its callback, so both paths end through
         // the same continuation.
         if (GameData.LastIncompleteLevelID == string.Empty)
-            gameOverState = Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.ChangeGlobalClientState<GameState_EndOfGameCredits>(new GameState_EndOfGameCredits(OnGameOverVictory));
+            gameOverState = ApplicationManager.Instance.ChangeGlobalClientState<GameState_EndOfGameCredits>(new GameState_EndOfGameCredits(OnGameOverVictory));
         else
-            gameOverState = Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.ChangeGlobalClientState<GameState_GameOver>(new GameState_GameOver(OnGameOverVictory));
+            gameOverState = ApplicationManager.Instance.ChangeGlobalClientState<GameState_GameOver>(new GameState_GameOver(OnGameOverVictory));
 
         Roost.Debug.Assert(gameOverState != null);
     }
@@ -803,14 +803,14 @@ public class GameMode : ApplicationMode
     {
         // After a loss, OnCheckGameOver restores the cached data and reloads the current level
         // from the last checkpoint.
-        GameState_GameOver gameOverState = Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.ChangeGlobalClientState<GameState_GameOver>(new GameState_GameOver(OnCheckGameOver));
+        GameState_GameOver gameOverState = ApplicationManager.Instance.ChangeGlobalClientState<GameState_GameOver>(new GameState_GameOver(OnCheckGameOver));
 
         Roost.Debug.Assert(gameOverState != null);
     }
 
     protected virtual bool AreAllPlayersDead()
     {
-        return Roost.Singleton_MonoBehaviour<GameManager>.Instance.GameData.ValidPlayers.All(player => player.GetPlayerCharacter() == null || player.GetPlayerCharacter().IsDead);
+        return GameManager.Instance.GameData.ValidPlayers.All(player => player.GetPlayerCharacter() == null || player.GetPlayerCharacter().IsDead);
     }
 
     private void OnGameOverVictory()
@@ -829,14 +829,14 @@ public class GameMode : ApplicationMode
             }
         }
         
-        Roost.Debug.Assert(Roost.Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer);
+        Roost.Debug.Assert(ConnectionManager.Instance.IsServer);
 
-        CampaignDefinition campaign = Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.GameplayDatabase.CampaignDefinitionDatabase.Find(GameData.CampaignID);
+        CampaignDefinition campaign = ApplicationManager.Instance.GameplayDatabase.CampaignDefinitionDatabase.Find(GameData.CampaignID);
 
         if (campaign == null)
         {
             Debug.LogError(string.Format("Could not find campaign with ID '{0}'.  Loading default campaign", GameData.CampaignID));
-            campaign = Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.GameplayDatabase.CampaignDefinitionDatabase.GetDefault();
+            campaign = ApplicationManager.Instance.GameplayDatabase.CampaignDefinitionDatabase.GetDefault();
         }
 
         // The next level comes from the ID set by Victory. If nothing is found, the game returns
@@ -844,28 +844,28 @@ public class GameMode : ApplicationMode
         LevelDefinition nextLevelDefinition = GameplayDatabase.LevelDefinitionDatabase.Find(GameData.LastIncompleteLevelID);
         if (nextLevelDefinition != null)
         {
-            Roost.Debug.Assert(Roost.Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer);
+            Roost.Debug.Assert(ConnectionManager.Instance.IsServer);
             bool clearCharacterChoices = true;
             bool hostMigration = false;
             m_coroutineKeeper.StartCoroutine(WaitForPlayersToLoadAndStartGame(nextLevelDefinition, clearCharacterChoices, hostMigration));
         }
         else
         {
-            Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.ReturnToLobby();
+            ApplicationManager.Instance.ReturnToLobby();
         }
     }
 
     private void OnCheckGameOver()
     {
-        Roost.Debug.Assert(Roost.Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer);
+        Roost.Debug.Assert(ConnectionManager.Instance.IsServer);
 
         // Restoring the cached data rolls players back to the state at the last checkpoint or
         // level start before the reload.
-        Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.RestoreFromCachedTransientGameData();
+        ApplicationManager.Instance.RestoreFromCachedTransientGameData();
 
         bool clearCharacterChoices = true;
         bool hostMigration = false;
-        m_coroutineKeeper.StartCoroutine(WaitForPlayersToLoadAndStartGame(Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.GetCurrentLevelDefinition(), clearCharacterChoices, hostMigration));
+        m_coroutineKeeper.StartCoroutine(WaitForPlayersToLoadAndStartGame(ApplicationManager.Instance.GetCurrentLevelDefinition(), clearCharacterChoices, hostMigration));
     }
 
     public void Checkpoint(int index)
@@ -875,14 +875,14 @@ public class GameMode : ApplicationMode
         if (GameData.LastCheckpoint < index)
         {
             GameData.LastCheckpoint = index;
-            Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.CacheTransientGameData();
+            ApplicationManager.Instance.CacheTransientGameData();
             UpdateJoinableStatus();
         }
     }
 
     private void UpdateJoinableStatus()
     {
-        LevelDefinition currentLevelDefinition = Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.GetCurrentLevelDefinition();
+        LevelDefinition currentLevelDefinition = ApplicationManager.Instance.GetCurrentLevelDefinition();
         Roost.Debug.Assert(currentLevelDefinition != null);
 
         ConnectionManager.GameStatus status = ConnectionManager.GameStatus.InProgress_NotJoinable;
@@ -902,7 +902,7 @@ public class GameMode : ApplicationMode
             }
         }
 
-        Roost.Singleton_MonoBehaviour<ConnectionManager>.Instance.RoomProperties.Status = status;
-        Roost.Singleton_MonoBehaviour<ConnectionManager>.Instance.PublishRoomProperties();
+        ConnectionManager.Instance.RoomProperties.Status = status;
+        ConnectionManager.Instance.PublishRoomProperties();
     }
 }

@@ -29,7 +29,7 @@ public class GameState_ReturnToShell : GameState
 	public override void Initialize( GameState previousGameState )
 	{
 		base.Initialize( previousGameState );
-		m_panel = Roost.Singleton_MonoBehaviour<UIManager>.Instance.CreatePanel<ReturnToShellPanel>( Roost.Singleton_MonoBehaviour<UIManager>.Instance.PanelPrefabs.ReturnToShellScreen );
+		m_panel = UIManager.Instance.CreatePanel<ReturnToShellPanel>( UIManager.Instance.PanelPrefabs.ReturnToShellScreen );
 		m_coroutineKeeper.StartCoroutine( Restart() );
 	}
 
@@ -54,7 +54,7 @@ public class GameState_ReturnToShell : GameState
 	public override void OnEndState( GameState nextGameState )
 	{
 		// Panel is destroyed before the base teardown runs.
-		Roost.Singleton_MonoBehaviour<UIManager>.Instance.DestroyPanel( m_panel );
+		UIManager.Instance.DestroyPanel( m_panel );
 		base.OnEndState( nextGameState );
 	}
 }

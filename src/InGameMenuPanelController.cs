@@ -34,7 +34,7 @@ public class InGameMenuPanelController : PanelController
 		base.Initialize();
 
 		m_inGameMenuPanel.TitlePrefaceLabel.text = "菜单";
-		LevelDefinition currentLevelDefinition = Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.GetCurrentLevelDefinition();
+		LevelDefinition currentLevelDefinition = ApplicationManager.Instance.GetCurrentLevelDefinition();
 		// Without a current level the title is left empty.
 		m_inGameMenuPanel.TitleLabel.text = ( currentLevelDefinition != null ) ? currentLevelDefinition.PrettySceneName.ToUpper() : string.Empty;
 		// Top-level pause menu, so there is no back target; closing happens through resume or the
@@ -55,7 +55,7 @@ public class InGameMenuPanelController : PanelController
 		SubPanelWidgetController<string> settingsSubPanelWidgetController =
             new SubPanelWidgetController<string>( settingSelectionItem.Button, m_inGameMenuPanel, null, ( UnityAction onBack, UnityAction<string> onChoice ) =>
         {
-            SettingsPanel settingsPanel = Roost.Singleton_MonoBehaviour<UIManager>.Instance.CreatePanel<SettingsPanel>( Roost.Singleton_MonoBehaviour<UIManager>.Instance.PanelPrefabs.SettingsPanel );
+            SettingsPanel settingsPanel = UIManager.Instance.CreatePanel<SettingsPanel>( UIManager.Instance.PanelPrefabs.SettingsPanel );
 			return new SettingsController( settingsPanel, onBack );
 		} );
 
@@ -69,7 +69,7 @@ public class InGameMenuPanelController : PanelController
         SubPanelWidgetController<string> helpSubPanelWidgetController =
             new SubPanelWidgetController<string>( helpSelectionItem.Button, m_inGameMenuPanel, null, ( UnityAction onBack, UnityAction<string> onChoice ) =>
         {
-            Panel helpPanel = Roost.Singleton_MonoBehaviour<UIManager>.Instance.CreatePanel<Panel>( Roost.Singleton_MonoBehaviour<UIManager>.Instance.PanelPrefabs.HelpPanel );
+            Panel helpPanel = UIManager.Instance.CreatePanel<Panel>( UIManager.Instance.PanelPrefabs.HelpPanel );
             return new HelpMenuController( helpPanel, onBack );
         } );
 
@@ -91,7 +91,7 @@ public class InGameMenuPanelController : PanelController
 			{
 				// Ends the current state without reloading; this is the only action of the quit
 				// entry.
-				Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.AbortStateAndRecover( shouldReload: false, showFiestaOverlay: true );
+				ApplicationManager.Instance.AbortStateAndRecover( shouldReload: false, showFiestaOverlay: true );
 			}
 		};
 
@@ -116,7 +116,7 @@ public class InGameMenuPanelController : PanelController
 		// ignored here.
 		if( !IsShellUIWidgetActive() )
 		{
-			if( Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.PlayerInput.Menu.WasPressed )
+			if( ApplicationManager.Instance.PlayerInput.Menu.WasPressed )
 			{
 				// Opened callback runs before Show; closing hides first and then calls back,
 				// mirroring the order.
@@ -130,7 +130,7 @@ public class InGameMenuPanelController : PanelController
 					CloseInGameMenuPanel();
 				}
 			}
-			else if( Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.PlayerInput.MenuClose.WasPressed && m_inGameMenuPanel.IsVisible )
+			else if( ApplicationManager.Instance.PlayerInput.MenuClose.WasPressed && m_inGameMenuPanel.IsVisible )
 			{
 				CloseInGameMenuPanel();
 			}

@@ -22,7 +22,7 @@ public class MicroprogressionController
 		m_playableCharacterDefinition = m_playerCharacter.PlayableCharacterDefinition;
 		Roost.Debug.Assert( m_playableCharacterDefinition != null );
 
-		m_panel = Roost.Singleton_MonoBehaviour<UIManager>.Instance.CreateWidget<MicroprogressionOverlay>( Roost.Singleton_MonoBehaviour<UIManager>.Instance.PanelPrefabs.MicroprogressionOverlay, Roost.Singleton_MonoBehaviour<UIManager>.Instance.MicroprogressionPanelTransform );
+		m_panel = UIManager.Instance.CreateWidget<MicroprogressionOverlay>( UIManager.Instance.PanelPrefabs.MicroprogressionOverlay, UIManager.Instance.MicroprogressionPanelTransform );
 		Roost.Debug.Assert( m_panel != null );
 		m_panel.SetVisibility( false );
 
@@ -38,7 +38,7 @@ public class MicroprogressionController
 			// Example: X = 3, Y = 2 gives index 2 * 5 + 3 = 13.
 			Roost.Debug.Assert( nodeTransform != null );
 
-			MicroprogressionNode nodePanel = Roost.Singleton_MonoBehaviour<UIManager>.Instance.CreateWidget<MicroprogressionNode>( Roost.Singleton_MonoBehaviour<UIManager>.Instance.PanelPrefabs.MicroprogressionNode, nodeTransform );
+			MicroprogressionNode nodePanel = UIManager.Instance.CreateWidget<MicroprogressionNode>( UIManager.Instance.PanelPrefabs.MicroprogressionNode, nodeTransform );
 			nodePanel.Initialize( upgrade, m_playableCharacterDefinition, OnSelectionChange );
 			m_allNodes.Add( nodePanel );
 		}
@@ -60,7 +60,7 @@ public class MicroprogressionController
 		// each frame until it succeeds.
 		if( m_playerData == null )
 		{
-			m_playerData = Roost.Singleton_MonoBehaviour<GameManager>.Instance.GameData.GetPlayerData( m_playerCharacter );
+			m_playerData = GameManager.Instance.GameData.GetPlayerData( m_playerCharacter );
 			if( m_playerData != null )
 			{
 				// Seeds the reminder from points left over before this controller existed. Later
@@ -70,7 +70,7 @@ public class MicroprogressionController
 		}
 
 		// Open the panel
-		if( Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.PlayerInput.ProgressionMenu.WasPressed && !m_showPanel && Roost.Singleton_MonoBehaviour<GameManager>.Instance.State.AllowPlayerControl() )
+		if( ApplicationManager.Instance.PlayerInput.ProgressionMenu.WasPressed && !m_showPanel && GameManager.Instance.State.AllowPlayerControl() )
 		{
 			// Opening is refused while the game state disallows player control. Closing is not
 			// gated by that state.
@@ -85,7 +85,7 @@ public class MicroprogressionController
 		{
 			// Either input closes the panel, so the panel cannot be re-opened and closed in the
 			// same frame.
-			if( Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.PlayerInput.MenuClose.WasPressed || Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.PlayerInput.ProgressionMenuClose.WasPressed )
+			if( ApplicationManager.Instance.PlayerInput.MenuClose.WasPressed || ApplicationManager.Instance.PlayerInput.ProgressionMenuClose.WasPressed )
 			{
 				TogglePanelOpen();
 			}
@@ -101,7 +101,7 @@ public class MicroprogressionController
 
 			// Level, experience progress bar, in-progress level
 			// Don't show level, experience, etc. if the player is at the max level already
-			ProgressionCurve curve = Roost.Singleton_MonoBehaviour<GameManager>.Instance.GameplayDatabase.DefaultProgressionCurve;
+			ProgressionCurve curve = GameManager.Instance.GameplayDatabase.DefaultProgressionCurve;
 			Roost.Debug.Assert( curve );
 
 			int current, next;
@@ -188,18 +188,18 @@ public class MicroprogressionController
 						Achievement unaccomplishedAchievement = GetFirstUnaccomplishedAchievement( upgrade );
 						m_panel.ChallengeTitle.text = unaccomplishedAchievement.Name;
 						m_panel.ChallengeDescription.text = unaccomplishedAchievement.Description;
-						m_panel.ChallengeProgress.text = Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.Profile.GetFormattedProgressString( unaccomplishedAchievement );
+						m_panel.ChallengeProgress.text = ApplicationManager.Instance.Profile.GetFormattedProgressString( unaccomplishedAchievement );
 					}
 
 
 					// Acquire the skill if the player hits 'A' with the panel open (and additional criteria are met)
-					if( Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.PlayerInput.MenuConfirm.WasPressed && IsPlayerEligibleForUpgrade( upgrade ) )
+					if( ApplicationManager.Instance.PlayerInput.MenuConfirm.WasPressed && IsPlayerEligibleForUpgrade( upgrade ) )
 					{
-						Roost.Singleton_MonoBehaviour<UIManager>.Instance.PlaySoundEffect( Roost.Singleton_MonoBehaviour<UIManager>.Instance.UISounds.UpgradeAcquired );
+						UIManager.Instance.PlaySoundEffect( UIManager.Instance.UISounds.UpgradeAcquired );
 
 						if( !m_playerData.DisplayName.Contains( "IGGGAMES" ) )
 						{
-							Roost.Singleton_MonoBehaviour<GameManager>.Instance.AcquireCharacterUpgrade( m_playerData, upgrade );
+							GameManager.Instance.AcquireCharacterUpgrade( m_playerData, upgrade );
 						}
 					}
 
@@ -312,7 +312,7 @@ public class MicroprogressionController
 
 		// Grab the challenges of the upgrade.
 		return characterUpgrade.Requirements.FirstOrDefault( requiredAchievement =>
-			requiredAchievement != null && !Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.Profile.DidPlayerUnlockAchievement( requiredAchievement ) );
+			requiredAchievement != null && !ApplicationManager.Instance.Profile.DidPlayerUnlockAchievement( requiredAchievement ) );
 	}
 
 	bool DoesPlayerMeetChallengeRequirements( CharacterUpgrade characterUpgrade )
@@ -346,15 +346,15 @@ public class MicroprogressionController
 		m_hudPanel.SetVisibility( !m_showPanel );
 		m_panel.SetVisibility( m_showPanel );
 
-		Roost.Singleton_MonoBehaviour<UIManager>.Instance.PlaySoundEffect( m_showPanel ? Roost.Singleton_MonoBehaviour<UIManager>.Instance.UISounds.MenuOpened : Roost.Singleton_MonoBehaviour<UIManager>.Instance.UISounds.MenuClosed );
+		UIManager.Instance.PlaySoundEffect( m_showPanel ? UIManager.Instance.UISounds.MenuOpened : UIManager.Instance.UISounds.MenuClosed );
 
 		if( m_showPanel )
 		{
-			Roost.Singleton_MonoBehaviour<MusicManager>.Instance.TransitionToInGameUISnapshot();
+			MusicManager.Instance.TransitionToInGameUISnapshot();
 		}
 		else
 		{
-			Roost.Singleton_MonoBehaviour<MusicManager>.Instance.TransitionToNormalSnapshot();
+			MusicManager.Instance.TransitionToNormalSnapshot();
 		}
 	}
 

@@ -28,7 +28,7 @@ public class MinimapController
 	{
 		// With no local player there is nothing to measure against, so blips keep their last
 		// positions until a player exists.
-		if( null == Roost.Singleton_MonoBehaviour<GameManager>.Instance.LocalPlayer )
+		if( null == GameManager.Instance.LocalPlayer )
 		{
 			return;
 		}
@@ -42,7 +42,7 @@ public class MinimapController
 			if( !m_blips.ContainsValue( blipTarget ) )
 			{
 				Roost.Debug.Assert( null != blipTarget.BlipPrefab );
-				MinimapBlip newBlip = Roost.Singleton_MonoBehaviour<UIManager>.Instance.CreateWidget<MinimapBlip>( blipTarget.BlipPrefab, m_minimap.Center );
+				MinimapBlip newBlip = UIManager.Instance.CreateWidget<MinimapBlip>( blipTarget.BlipPrefab, m_minimap.Center );
 				Roost.Debug.Assert( newBlip != null );
 				m_blips[newBlip] = blipTarget;
 			}
@@ -82,7 +82,7 @@ public class MinimapController
 		if( target.ShowOrientation )
 		{
 			float targetYaw = target.transform.eulerAngles.y;
-			float cameraYaw = Roost.Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.transform.eulerAngles.y;
+			float cameraYaw = GameManager.Instance.PlayerCamera.transform.eulerAngles.y;
 			Vector3 newBlipEulerAngles = blip.transform.eulerAngles;
 			// Rotating by the difference of yaws turns the icon relative to the camera; for a
 			// camera yaw of 90 and a target yaw of 30, z becomes 60.
@@ -112,10 +112,10 @@ public class MinimapController
 	private Vector3 TransformToMinimapSpace( Vector3 worldPosition )
 	{
 		// Convert the world position to the camera's local frame
-		Vector3 cameraSpacePosition = Roost.Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.transform.InverseTransformPoint( worldPosition );
+		Vector3 cameraSpacePosition = GameManager.Instance.PlayerCamera.transform.InverseTransformPoint( worldPosition );
 
 		// Get the local player's position in camera space
-		Vector3 cameraSpacePlayerPos = Roost.Singleton_MonoBehaviour<GameManager>.Instance.PlayerCamera.transform.InverseTransformPoint( Roost.Singleton_MonoBehaviour<GameManager>.Instance.LocalPlayer.transform.position );
+		Vector3 cameraSpacePlayerPos = GameManager.Instance.PlayerCamera.transform.InverseTransformPoint( GameManager.Instance.LocalPlayer.transform.position );
 
 		// Convert the quad in to a 2D quad ignoring the camera's y position
 		Vector2 quadSpacePosition = new Vector2( cameraSpacePosition.x - cameraSpacePlayerPos.x, cameraSpacePosition.z - cameraSpacePlayerPos.z );

@@ -50,7 +50,7 @@ public class NavigationPointSystem : MonoBehaviour
         // dropped.
         while (IsCompleteForAllPlayers() == false)
         {
-            foreach (PlayerData playerData in Roost.Singleton_MonoBehaviour<GameManager>.Instance.GameData.Players)
+            foreach (PlayerData playerData in GameManager.Instance.GameData.Players)
             {
                 if (playerData.GetPlayerCharacter() == null)
                 {
@@ -99,7 +99,7 @@ public class NavigationPointSystem : MonoBehaviour
     {
         // Done only when every player with a character is tracked and each has progress equal to
         // the point count. With no points and no players, it is done at once.
-        return m_playerProgress.Count == Roost.Singleton_MonoBehaviour<GameManager>.Instance.GameData.PlayerCharacterCount &&
+        return m_playerProgress.Count == GameManager.Instance.GameData.PlayerCharacterCount &&
             m_playerProgress.Values.All((int i) => { return i == m_navigationPoints.Length; });
     }
 

@@ -44,7 +44,7 @@ public class Pickup : Photon.MonoBehaviour
 
     public void Initialize(ActivatableObject[] activatableObjects)
     {
-        Debug.Assert(Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer);
+        Debug.Assert(ConnectionManager.Instance.IsServer);
         m_activatableObjects = activatableObjects;
     }
 
@@ -69,7 +69,7 @@ public class Pickup : Photon.MonoBehaviour
     [PunRPC]
     private void InitiateConsume_RPC(int consumerViewID)
     {
-        Debug.Assert(Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer);
+        Debug.Assert(ConnectionManager.Instance.IsServer);
         PlayerCharacter consumer = Util.GetComponentFromPhotonViewID<PlayerCharacter>(consumerViewID);
 
         if (m_wasCollectedOnServer)
@@ -97,8 +97,8 @@ public class Pickup : Photon.MonoBehaviour
     {
         PlayerCharacter consumer = Util.GetComponentFromPhotonViewID<PlayerCharacter>(consumerViewID);
         if (consumer != null &&
-            Singleton_MonoBehaviour<GameManager>.Instance.LocalPlayer != null &&
-            Singleton_MonoBehaviour<GameManager>.Instance.LocalPlayer.photonView.viewID != consumerViewID)
+            GameManager.Instance.LocalPlayer != null &&
+            GameManager.Instance.LocalPlayer.photonView.viewID != consumerViewID)
         {
             // Visual
             Util.InstantiatePrefabOnSpawnPoint(m_acquiredEffect, consumer.transform);

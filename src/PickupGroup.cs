@@ -20,7 +20,7 @@ public class PickupGroup : TriggeredAction
 	/// </summary>
 	private void OnGameStart()
 	{
-		if (!Roost.Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer)
+		if (!ConnectionManager.Instance.IsServer)
 		{
 			return;
 		}

@@ -279,7 +279,7 @@ public class PlayerData
 	{
 		for( int i = 0; i < MaxCharacterUpgrades; ++i )
 		{
-			CharacterUpgrade upgrade = Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.GameplayDatabase.CharacterUpgradeDatabase.Find( PurchasedCharacterUpgrades[i] );
+			CharacterUpgrade upgrade = ApplicationManager.Instance.GameplayDatabase.CharacterUpgradeDatabase.Find( PurchasedCharacterUpgrades[i] );
 			if( upgrade != null )
 			{
 				yield return upgrade;

@@ -32,7 +32,7 @@ public class PlayerProfile
                                                  // Upgrade IDs that the database cannot find are
                                                  // ignored. A single known upgrade with a positive
                                                  // skill point cost makes the character eligible.
-                                                 var upgrade = Singleton_MonoBehaviour<ApplicationManager>.Instance.
+                                                 var upgrade = ApplicationManager.Instance.
                                                      GameplayDatabase.CharacterUpgradeDatabase.Find(upgradeID);
                                                  return (upgrade != null && upgrade.SkillPointCost > 0);
                                              });
@@ -302,7 +302,7 @@ public class PlayerProfile
                     foreach (var characterData in m_profileData.Characters)
                     {
                         PlayerProfile.CharacterData savedCharacter = characterData.Value;
-                        ProgressionCurve curve = Singleton_MonoBehaviour<GameManager>.Instance.Mode.GameplayDatabase.DefaultProgressionCurve;
+                        ProgressionCurve curve = GameManager.Instance.Mode.GameplayDatabase.DefaultProgressionCurve;
                         int level = curve.GetLevel(savedCharacter.Experience);
                         if (level == curve.MaxLevel)
                         {
@@ -365,7 +365,7 @@ public class PlayerProfile
                             // offered again.
                             m_profileData.UnlockedAchievements.Add(achievement.ID);
                             var prestigeLevel =
-                                Singleton_MonoBehaviour<ApplicationManager>.Instance.GameplayDatabase.
+                                ApplicationManager.Instance.GameplayDatabase.
                                 DefaultProgressionCurve.GetPrestigeLevel(m_profileData.PrestigeLevel);
 
                             // && binds tighter than ||. LevelCompletion achievements always
@@ -384,7 +384,7 @@ public class PlayerProfile
                                     // This re-enters AddStat on the application's profile for the
                                     // mastery challenge stat. That can unlock further achievements
                                     // before this loop finishes.
-                                    Singleton_MonoBehaviour<ApplicationManager>.Instance.Profile.IncrementStat(
+                                    ApplicationManager.Instance.Profile.IncrementStat(
                                         Stat.Database.Stat_Total_Mastery_Challenges);
                                 }
                             }
@@ -481,7 +481,7 @@ public class PlayerProfile
             return string.Empty;
         }
 
-        int progress = Mathf.Min(Singleton_MonoBehaviour<ApplicationManager>.Instance.Profile.GetStat(achievement.RequiredStatType), achievement.RequiredStatQuantity);
+        int progress = Mathf.Min(ApplicationManager.Instance.Profile.GetStat(achievement.RequiredStatType), achievement.RequiredStatQuantity);
         // For example, a stat of 3 against a requirement of 4 gives "3/4 (75%)". Progress is
         // capped at the requirement, so it never exceeds 100%.
         float progressPercentage = Mathf.Min(((float)progress / achievement.RequiredStatQuantity) * 1.0f * 100.0f, 100.0f);
@@ -597,7 +597,7 @@ public class PlayerProfile
             return;
         }
 
-        var maxPrestigeLevel = Singleton_MonoBehaviour<ApplicationManager>.Instance.
+        var maxPrestigeLevel = ApplicationManager.Instance.
                                                  GameplayDatabase.DefaultProgressionCurve.GetMaxPrestigeLevel();
 
         // For example, at level 2 with max 3 the new level is 3. At the max it stays the same, and
@@ -749,13 +749,13 @@ public class PlayerProfile
         // in-memory profile is then replaced and saved again through the timed path.
         var fresh = new ProfileData();
         UpdateCloudData(kProfileKey, fresh);
-        if (Singleton_MonoBehaviour<ApplicationManager>.Instance != null)
+        if (ApplicationManager.Instance != null)
         {
-            Singleton_MonoBehaviour<ApplicationManager>.Instance.Profile.m_profileData = fresh;
+            ApplicationManager.Instance.Profile.m_profileData = fresh;
         }
 
-        Singleton_MonoBehaviour<ApplicationManager>.Instance.Profile.m_profileData = new ProfileData();
-        Singleton_MonoBehaviour<ApplicationManager>.Instance.Profile.SavePlayerProfile();
+        ApplicationManager.Instance.Profile.m_profileData = new ProfileData();
+        ApplicationManager.Instance.Profile.SavePlayerProfile();
     }
 
     public static void ClearSettings()
@@ -764,9 +764,9 @@ public class PlayerProfile
         // flagged for the periodic save.
         var fresh = new SettingsData();
         UpdateCloudData(kSettingsKey, fresh);
-        if (Singleton_MonoBehaviour<ApplicationManager>.Instance != null)
+        if (ApplicationManager.Instance != null)
         {
-            Singleton_MonoBehaviour<ApplicationManager>.Instance.Profile.m_settingsData = fresh;
+            ApplicationManager.Instance.Profile.m_settingsData = fresh;
         }
     }
 

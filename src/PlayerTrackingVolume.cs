@@ -33,7 +33,7 @@ public class PlayerTrackingVolume : MonoBehaviour
 
         // Compares only the count with the players who have a character, so an untracked entry
         // could balance a missing one. With no such players and an empty set, the result is true.
-        return m_playersContainedInVolume.Count == Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.Data.ValidPlayers.Count((PlayerData validPlayer) =>
+        return m_playersContainedInVolume.Count == ApplicationManager.Instance.Data.ValidPlayers.Count((PlayerData validPlayer) =>
         {
             return validPlayer.GetPlayerCharacter() != null;
         });

@@ -27,7 +27,7 @@ public class PrestigeAwardPanelController : PanelController
 
 		// Looks up the display data for the profile's current prestige level on the default
 		// progression curve.
-		PrestigeLevel prestigeLevel = Singleton_MonoBehaviour<ApplicationManager>.Instance.GameplayDatabase.DefaultProgressionCurve.GetPrestigeLevel (Singleton_MonoBehaviour<ApplicationManager>.Instance.Profile.GetPrestigeLevel ());
+		PrestigeLevel prestigeLevel = ApplicationManager.Instance.GameplayDatabase.DefaultProgressionCurve.GetPrestigeLevel (ApplicationManager.Instance.Profile.GetPrestigeLevel ());
 
 		Debug.Assert (prestigeLevel != null);
 
@@ -40,6 +40,6 @@ public class PrestigeAwardPanelController : PanelController
 
 		// Pressing OK runs the back callback.
 		m_prestigeAwardPanel.OKButton.onClick.AddListener (m_onBack);
-		Singleton_MonoBehaviour<UIManager>.Instance.PlaySoundEffect (Singleton_MonoBehaviour<UIManager>.Instance.UISounds.LevelUp);
+		UIManager.Instance.PlaySoundEffect (UIManager.Instance.UISounds.LevelUp);
 	}
 }

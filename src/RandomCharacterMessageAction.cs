@@ -54,7 +54,7 @@ public class RandomCharacterMessageAction : TriggeredAction
             // determine player to play character message on depending on tags in message
             if((playableCharacterDefinition == null) && (characterMessage.PlayableCharacter != null))
             {
-                List<PlayerData> playerClones = Roost.Singleton_MonoBehaviour<GameManager>.Instance.GameData.ValidPlayers.Where((PlayerData playerData) =>
+                List<PlayerData> playerClones = GameManager.Instance.GameData.ValidPlayers.Where((PlayerData playerData) =>
                 {
                     PlayerCharacter playerCharacter = playerData.GetPlayerCharacter();
                     if(playerCharacter == null)
@@ -72,7 +72,7 @@ public class RandomCharacterMessageAction : TriggeredAction
                 }
             }
 
-            Roost.Singleton_MonoBehaviour<GameManager>.Instance.ShowCharacterMessage(characterMessage, m_interrupt, photonPlayerId);
+            GameManager.Instance.ShowCharacterMessage(characterMessage, m_interrupt, photonPlayerId);
 
             StartCoroutine(WaitToComplete(characterMessage));
         }
@@ -90,11 +90,11 @@ public class RandomCharacterMessageAction : TriggeredAction
         Roost.Debug.Assert(message != null);
 
         // wait for message to start playing
-        while(Roost.Singleton_MonoBehaviour<GameManager>.Instance.State.CurrentlyPlayingCharacterMessage != message)
+        while(GameManager.Instance.State.CurrentlyPlayingCharacterMessage != message)
         {
             // If the message is neither playing nor waiting in the queue, it was dropped, so the
             // action completes without ever playing.
-            if(Roost.Singleton_MonoBehaviour<GameManager>.Instance.State.CharacterMessageQueueContains(message) == false)
+            if(GameManager.Instance.State.CharacterMessageQueueContains(message) == false)
             {
                 // wasn't placed in the queue -- preempted
                 Complete();
@@ -107,8 +107,8 @@ public class RandomCharacterMessageAction : TriggeredAction
         m_playing = true;
 
         // wait for it to end
-        while (Roost.Singleton_MonoBehaviour<GameManager>.Instance.State.CurrentlyPlayingCharacterMessage != null &&
-            Roost.Singleton_MonoBehaviour<GameManager>.Instance.State.CurrentlyPlayingCharacterMessage == message)
+        while (GameManager.Instance.State.CurrentlyPlayingCharacterMessage != null &&
+            GameManager.Instance.State.CurrentlyPlayingCharacterMessage == message)
         {
             yield return new WaitForEndOfFrame();
         }

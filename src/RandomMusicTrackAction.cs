@@ -21,7 +21,7 @@ public class RandomMusicTrackAction : TriggeredAction
             MusicTrack musicTrack = GetRandomMusicTrack();
             if (musicTrack != null)
             {
-                Roost.Singleton_MonoBehaviour<GameManager>.Instance.PlayMusic(musicTrack);
+                GameManager.Instance.PlayMusic(musicTrack);
             }
         }
 

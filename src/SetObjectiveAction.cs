@@ -10,7 +10,7 @@ public class SetObjectiveAction : TriggeredAction
 	
 	protected override void OnActivated()
 	{
-        Roost.Singleton_MonoBehaviour<GameManager>.Instance.GameData.Objective = m_message;
+        GameManager.Instance.GameData.Objective = m_message;
 
 		Complete();
 	}

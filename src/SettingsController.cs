@@ -21,8 +21,8 @@ public class SettingsController : PanelController
 
         // Cached references into the current profile; anything that replaces the profile's
         // settings object must refresh m_settingsData, as ClearSettingsAndResetUI does.
-        m_settingsData = Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.Profile.Settings;
-        m_video = Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.Profile.Video;
+        m_settingsData = ApplicationManager.Instance.Profile.Settings;
+        m_video = ApplicationManager.Instance.Profile.Video;
     }
 
     public override void Initialize()
@@ -57,7 +57,7 @@ public class SettingsController : PanelController
         Roost.Debug.Assert(m_settingsPanel.ResetProfileButton != null);
         
         // You cannot pass preferences while you're playing, to prevent possible exploits
-        m_settingsPanel.ResetProfileButton.interactable = Roost.Singleton_MonoBehaviour<GameManager>.Instance.State is GameState_OfflineShellUI;
+        m_settingsPanel.ResetProfileButton.interactable = GameManager.Instance.State is GameState_OfflineShellUI;
 
         /// Setup reset
         var resetData = new YesNoWidgetController.Data()
@@ -171,7 +171,7 @@ public class SettingsController : PanelController
                 var applyResolution = true;
                 var applyGraphics = true;
 
-                Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.Profile.ApplyVideoSettings(applyResolution, applyGraphics);
+                ApplicationManager.Instance.Profile.ApplyVideoSettings(applyResolution, applyGraphics);
 
                 // Promotes the applied values to the new baseline, which hides the Apply button
                 // again and puts focus back on the panel.
@@ -230,7 +230,7 @@ public class SettingsController : PanelController
                             closePrompt();
 
                             // Restore old settings and reapply
-                            Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.Profile.RestoreVideoSettingsAndReapply(oldVideoData, applyResolution, applyGraphics);
+                            ApplicationManager.Instance.Profile.RestoreVideoSettingsAndReapply(oldVideoData, applyResolution, applyGraphics);
                             // Only the cached reference is swapped back; the initial and current
                             // locals stay as they were, so the Apply button can remain visible
                             // after a cancel.
@@ -281,7 +281,7 @@ public class SettingsController : PanelController
             }
             {
                 // You cannot change the quality if you're playing, to prevent possible exploits
-                m_settingsPanel.QualityButton.interactable = Roost.Singleton_MonoBehaviour<GameManager>.Instance.State is GameState_OfflineShellUI;
+                m_settingsPanel.QualityButton.interactable = GameManager.Instance.State is GameState_OfflineShellUI;
 
                 System.Action updateQualitySettingsText = () =>
                 {
@@ -306,7 +306,7 @@ public class SettingsController : PanelController
 
         // During a demo build outside the offline shell, every option control is locked after
         // wiring.
-        if ((Roost.Singleton_MonoBehaviour<GameManager>.Instance.State is GameState_OfflineShellUI == false) && GlobalSettings.IsDemoBuild)
+        if ((GameManager.Instance.State is GameState_OfflineShellUI == false) && GlobalSettings.IsDemoBuild)
         {
             // Disable controls
             m_settingsPanel.ChatButton.interactable = false;
@@ -351,8 +351,8 @@ public class SettingsController : PanelController
 
             if (EventSystem.current.currentSelectedGameObject == button.gameObject)
             {
-                var analogAxis = (Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.PlayerInput.AnalogCameraLeft.IsPressed ? -1.0f: 0.0f) +
-                                    (Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.PlayerInput.AnalogCameraRight.IsPressed ? 1.0f: 0.0f);
+                var analogAxis = (ApplicationManager.Instance.PlayerInput.AnalogCameraLeft.IsPressed ? -1.0f: 0.0f) +
+                                    (ApplicationManager.Instance.PlayerInput.AnalogCameraRight.IsPressed ? 1.0f: 0.0f);
                 bar.value += analogAxis * Time.deltaTime * 0.5f;
             }
         };
@@ -363,7 +363,7 @@ public class SettingsController : PanelController
         updateScrollbar(m_settingsPanel.VoiceVolumeButton, m_settingsPanel.VoiceVolumeScrollbar);
         updateScrollbar(m_settingsPanel.SFXVolumeButton, m_settingsPanel.SFXVolumeScrollbar);
 
-        if (Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.PlayerInput.MenuClose.WasPressed)
+        if (ApplicationManager.Instance.PlayerInput.MenuClose.WasPressed)
         {
             // Close only backs out of the panel when no prompt widget is open, so the close input
             // does not leave a prompt orphaned.
@@ -376,7 +376,7 @@ public class SettingsController : PanelController
 
     void SaveProfile()
     {
-        Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.Profile.SavePlayerProfile();
+        ApplicationManager.Instance.Profile.SavePlayerProfile();
     }
 
     void ClearSettingsAndResetUI()
@@ -384,7 +384,7 @@ public class SettingsController : PanelController
         PlayerProfile.ClearSettings();
         // ClearSettings may replace the profile's settings object, so the reference is read again
         // before refreshing widgets.
-        m_settingsData = Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.Profile.Settings;
+        m_settingsData = ApplicationManager.Instance.Profile.Settings;
 
         // Setting widget values fires their change listeners, which write the same values back and
         // save the profile again.

@@ -68,9 +68,9 @@ public class ShellUIChatBox : MonoBehaviour
         m_onEndEdit = onEndEdit;
 
         // This chat log holds everything we may need to know about the chat, but is to be treated as readonly
-        m_text.text = Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.ChatLog.Trim();
+        m_text.text = ApplicationManager.Instance.ChatLog.Trim();
         // The untrimmed log is stored because UpdateChatText compares against the raw string.
-        m_previousChatText = Roost.Singleton_MonoBehaviour<ApplicationManager>.Instance.ChatLog;
+        m_previousChatText = ApplicationManager.Instance.ChatLog;
     }
 
     /// <summary>
@@ -103,7 +103,7 @@ public class ShellUIChatBox : MonoBehaviour
             if(m_chirpSoundEffect != null)
             {
                 // To make this a sound that doesn't use the gameplay audio manager, but still works like a sound effect
-                Roost.Singleton_MonoBehaviour<UIManager>.Instance.PlaySoundEffect(m_chirpSoundEffect);
+                UIManager.Instance.PlaySoundEffect(m_chirpSoundEffect);
             }
             // This position is read before the text changes, because the new content moves the
             // scroll position.

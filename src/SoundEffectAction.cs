@@ -12,7 +12,7 @@ public class SoundEffectAction : TriggeredAction
 	{
         if (m_soundEffect != null)
         {
-            Roost.Singleton_MonoBehaviour<GameManager>.Instance.PlaySoundEffect(m_soundEffect);
+            GameManager.Instance.PlaySoundEffect(m_soundEffect);
         }
 
 		Complete();

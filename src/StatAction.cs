@@ -22,13 +22,13 @@ public class StatAction : TriggeredAction
 			if (m_activatorOnly)
 			{
 				// Needs an Activator; it is not checked for null here.
-				Roost.Singleton_MonoBehaviour<GameManager>.Instance.AwardStat(Activator.Data, m_stat, m_amount);
+				GameManager.Instance.AwardStat(Activator.Data, m_stat, m_amount);
 			}
 			else
 			{
-				foreach (PlayerData playerData in Roost.Singleton_MonoBehaviour<GameManager>.Instance.GameData.ValidPlayers)
+				foreach (PlayerData playerData in GameManager.Instance.GameData.ValidPlayers)
 				{
-					Roost.Singleton_MonoBehaviour<GameManager>.Instance.AwardStat(playerData, m_stat, m_amount);
+					GameManager.Instance.AwardStat(playerData, m_stat, m_amount);
 				}
 			}
 		}

@@ -7,7 +7,7 @@ public class StopMusicAction : TriggeredAction
 {
     protected override void OnActivated()
     {
-        Roost.Singleton_MonoBehaviour<GameManager>.Instance.StopMusic();
+        GameManager.Instance.StopMusic();
 
         Complete();
     }

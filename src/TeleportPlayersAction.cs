@@ -14,7 +14,7 @@ public class TeleportPlayersAction : TriggeredAction
     protected override void OnActivated()
     {
         int teleportIndex = 0;
-        foreach (PlayerData playerData in Roost.Singleton_MonoBehaviour<GameManager>.Instance.GameData.ValidPlayers)
+        foreach (PlayerData playerData in GameManager.Instance.GameData.ValidPlayers)
         {
             PlayerCharacter playerCharacter = playerData.GetPlayerCharacter();
             // A null slot stops all further teleports, since the index only moves forward after a

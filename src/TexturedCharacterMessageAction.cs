@@ -37,7 +37,7 @@ public class TexturedCharacterMessageAction : CharacterMessageAction
 
 	private void Update()
     {
-        if(Roost.Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer)
+        if(ConnectionManager.Instance.IsServer)
         {
             // Only the server knows when the message plays; clients get m_messagePlaying through
             // serialization.

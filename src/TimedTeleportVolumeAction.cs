@@ -53,7 +53,7 @@ public class TimedTeleportVolumeAction : TriggeredAction
         {
             // The marker is shown only to local players outside the volume while the countdown
             // runs.
-            m_poiTarget.Show = (m_showCountdown && (m_volume.IsPlayerInsideVolume(Roost.Singleton_MonoBehaviour<GameManager>.Instance.LocalPlayer) == false));
+            m_poiTarget.Show = (m_showCountdown && (m_volume.IsPlayerInsideVolume(GameManager.Instance.LocalPlayer) == false));
             // Rounded up, so 0.2 s left shows as 1.
             m_poiTarget.Label = Mathf.CeilToInt(m_timeRemainingSeconds).ToString();
         }
@@ -67,7 +67,7 @@ public class TimedTeleportVolumeAction : TriggeredAction
     private IEnumerator WaitThenTeleportPlayers_Coroutine()
     {
         // Runs only on the server; clients see the countdown through serialization.
-        Roost.Debug.Assert(Roost.Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer);
+        Roost.Debug.Assert(ConnectionManager.Instance.IsServer);
 
         m_showCountdown = true;
         m_timeRemainingSeconds = m_waitTimeSeconds;
@@ -98,10 +98,10 @@ public class TimedTeleportVolumeAction : TriggeredAction
     [PunRPC]
     private void TeleportLocalPlayer_RPC()
     {
-        if (Roost.Singleton_MonoBehaviour<GameManager>.Instance.LocalPlayer != null &&
-            m_volume.IsPlayerInsideVolume(Roost.Singleton_MonoBehaviour<GameManager>.Instance.LocalPlayer) == false)
+        if (GameManager.Instance.LocalPlayer != null &&
+            m_volume.IsPlayerInsideVolume(GameManager.Instance.LocalPlayer) == false)
         {
-            Roost.Singleton_MonoBehaviour<GameManager>.Instance.LocalPlayer.Teleport(m_teleportTransform, m_doCameraFade);
+            GameManager.Instance.LocalPlayer.Teleport(m_teleportTransform, m_doCameraFade);
         }
     }
 

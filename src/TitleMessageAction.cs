@@ -16,11 +16,11 @@ public class TitleMessageAction : TriggeredAction
 
     protected override void OnActivated()
 	{
-        Roost.Singleton_MonoBehaviour<GameManager>.Instance.ShowTitleMessage(m_titleMessage, m_subtitleMessage);
+        GameManager.Instance.ShowTitleMessage(m_titleMessage, m_subtitleMessage);
 
         if (m_soundEffect != null)
         {
-            Roost.Singleton_MonoBehaviour<GameManager>.Instance.PlaySoundEffect(m_soundEffect);
+            GameManager.Instance.PlaySoundEffect(m_soundEffect);
         }
 
 		Complete();

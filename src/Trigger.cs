@@ -20,7 +20,7 @@ public class Trigger : MonoBehaviour
         Roost.Debug.Assert(!m_activated);
 
         // Only server handles triggers
-        if (!Roost.Singleton_MonoBehaviour<ConnectionManager>.Instance.IsServer)
+        if (!ConnectionManager.Instance.IsServer)
         {
             return;
         }

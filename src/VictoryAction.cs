@@ -10,8 +10,8 @@ public class VictoryAction : TriggeredAction
 	protected override void OnActivated ()
 	{
 		Debug.Assert (Singleton_MonoBehaviour <ConnectionManager>.Instance.IsServer);
-		Debug.Assert (Singleton_MonoBehaviour<GameManager>.Instance.Mode != null);
-		Singleton_MonoBehaviour<GameManager>.Instance.Mode.Victory ();
+		Debug.Assert (GameManager.Instance.Mode != null);
+		GameManager.Instance.Mode.Victory ();
 		Complete ();
 	}
 }
