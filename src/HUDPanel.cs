@@ -65,7 +65,7 @@ public class HUDPanel : Panel
 	[Header( "Low-health/Dying" )]
 	public Image DamagedVignette;
 	public Image LowHealthVignette;
-	public GameObject KOdMessage;
+	public GameObject KOdMessaage;
 	public Text RespawnCountdown;
 
 	[Header( "MiniMap" )]

@@ -525,7 +525,7 @@ public class PlayerController
             // Revive then does nothing because it checks IsDead.
             if (GameManager.Instance.LocalPlayer.IsDead)
             {
-                m_hudPanel.KOdMessage.SetActive(true);
+                m_hudPanel.KOdMessaage.SetActive(true);
                 m_hudPanel.RespawnCountdown.text = string.Format("复活时间: {0}", ((int)timeSeconds).ToString());
             }
             else
@@ -540,7 +540,7 @@ public class PlayerController
     {
         if (m_playerCharacter.IsDead)
         {
-            m_hudPanel.KOdMessage.SetActive(false);
+            m_hudPanel.KOdMessaage.SetActive(false);
 
             Transform respawnTransform = m_playerCharacter.transform;
 

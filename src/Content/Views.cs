@@ -405,8 +405,8 @@ public static class Views
         hud.DamagedVignette.gameObject.SetActive(false);
         hud.LowHealthVignette = NewImage("LowHealthVignette", t);
         hud.LowHealthVignette.gameObject.SetActive(false);
-        hud.KOdMessage = NewMessage("KnockedOut", t, "你倒下了");
-        hud.RespawnCountdown = NewText("RespawnCountdown", hud.KOdMessage.transform);
+        hud.KOdMessaage = NewMessage("KnockedOut", t, "你倒下了");
+        hud.RespawnCountdown = NewText("RespawnCountdown", hud.KOdMessaage.transform);
 
         Minimap minimap = NewComponent<Minimap>("Minimap", t);
         minimap.Mask = NewComponent<Mask>("Mask", minimap.transform);

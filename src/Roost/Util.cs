@@ -31,7 +31,7 @@ namespace Roost
 
 			// The position and rotation are world-space, so the instance appears there before any
 			// parenting.
-			GameObject goInstantiated = Object.Instantiate(prefab.gameObject, position, rotation) as GameObject;
+			GameObject goInstantiated = Object.Instantiate(prefab.gameObject, position, rotation);
 			Debug.Assert(goInstantiated != null);
 
 			if (parent != null)
